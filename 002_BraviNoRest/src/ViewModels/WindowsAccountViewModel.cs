@@ -1,0 +1,57 @@
+using ReactiveUI;
+using System;
+using BraviNo.Rest.Core.Logic;
+using BraviNo.Rest.DataAccess;
+
+namespace BraviNo.Rest.ViewModels
+{
+    /// <summary>
+    /// Wraps one stored WindowsAuthDTO. Only UseAsDefault raises change notification, and changing
+    /// it is saved straight away.
+    /// </summary>
+    public class WindowsAccountViewModel : ReactiveUI.ReactiveObject
+    {
+        private bool _UseAsDefault;
+
+        public WindowsAccountViewModel(WindowsAuthDTO dto)
+        {
+            this.AppliesTo = dto.AppliesTo;
+            this.Domain = dto.Domain;
+            this.Password = dto.Password;
+            this.Scope = dto.Scope;
+            this.UseAsDefault = dto.UseAsDefault;
+            this.UseDefaultCredentials = dto.UseDefaultCredentials;
+            this.Username = dto.Username;
+            this.Dto = dto;
+
+            // WhenAny fires once at once with the current value. Comparing with Dto skips that
+            // initial save. Dto is never updated, so toggling back to the original value is not
+            // saved.
+            this.WhenAny(x => x.UseAsDefault, i2 => i2.Value).Subscribe((useAsDefault) =>
+                {
+                    if (useAsDefault != Dto.UseAsDefault)
+                        WindowsAuthCop.upsertAccount(this.Domain, this.Username, this.Password, this.UseDefaultCredentials, useAsDefault, this.Scope, this.AppliesTo);
+                });
+        }
+
+        public WindowsAuthDTO Dto { get; private set; }
+
+        public string AppliesTo { get; set; }
+        public string Domain { get; set; }
+        public string Password { get; set; }
+        public string Scope { get; set; }
+        public bool UseAsDefault
+        {
+            get
+            {
+                return _UseAsDefault;
+            }
+            set
+            {
+                this.RaiseAndSetIfChanged(x => x.UseAsDefault, ref _UseAsDefault, value);
+            }
+        }
+        public bool UseDefaultCredentials { get; set; }
+        public string Username { get; set; }
+    }
+}

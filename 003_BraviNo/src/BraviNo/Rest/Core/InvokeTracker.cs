@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using BraviNo.Rest.Core;
+
+namespace BraviNo.Rest.Core
+{
+    /// <summary>
+    /// One shared instance, created on the first read of inst.Value.
+    /// </summary>
+    public class UriInvokeTracker
+    {
+        public static Lazy<UriInvokeTracker> inst = LazyExtensions.Create(FSharpFunc<Unit, UriInvokeTracker>.FromConverter(unitVar0 => new UriInvokeTracker()));
+        /// <summary>
+        /// Call count per base address.
+        /// </summary>
+        public Dictionary<string, int> traces = new Dictionary<string, int>();
+    }
+}
+
+namespace Dependencies
+{
+    internal static class UriTrackerHolder
+    {
+        /// <summary>
+        /// Returns the new count: the first call for an address gives 1 and the next gives 2.
+        /// </summary>
+        internal static int IncrementTrace(UriInvokeTracker x, string baseuri, Unit unitVar0)
+        {
+            if (x.traces.ContainsKey(baseuri))
+            {
+                var i = x.traces[baseuri];
+                var ni = System.Threading.Interlocked.Increment(ref i);
+                x.traces[baseuri] = ni;
+                return ni;
+            }
+            else
+            {
+                x.traces[baseuri] = 1;
+                return 1;
+            }
+        }
+        /// <summary>
+        /// Only addresses already tracked are set to 0. Unknown ones stay absent, and either way
+        /// the next increment returns 1.
+        /// </summary>
+        internal static void ResetTrace(UriInvokeTracker x, string baseuri, Unit unitVar0)
+        {
+            if (x.traces.ContainsKey(baseuri))
+            {
+                x.traces[baseuri] = 0;
+                return;
+            }
+            else
+                return;
+        }
+    }
+}

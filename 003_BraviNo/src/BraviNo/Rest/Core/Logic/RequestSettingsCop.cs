@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BraviNo.Rest.DataAccess;
+using BraviNo.Rest.Core.Config;
+using BraviNo.FS.BraviNoHost.Common;
+using RestSharp;
+
+namespace BraviNo.Rest.Core.Logic
+{
+    /// <summary>
+    /// Request defaults live under keys prefixed with "Req.", so callers pass the bare name and
+    /// never the prefixed form.
+    /// </summary>
+    public static class RequestSettingsCop
+    {
+        internal static BraviNo.Rest.DataAccess.RequestSetupDAO setupDao = new BraviNo.Rest.DataAccess.RequestSetupDAO(AppConfig.connectionString);
+        internal static BraviNo.Rest.DataAccess.RequestHeadersDAO defHeadersDao = new BraviNo.Rest.DataAccess.RequestHeadersDAO(AppConfig.connectionString);
+        /// <summary>
+        /// Header names resolve to ids case-insensitively; an unknown name throws
+        /// KeyNotFoundException in upsertHeaders.
+        /// </summary>
+        public static Dictionary<string, int> allHeaders = new Dictionary<string, int>(StringComparer.CurrentCultureIgnoreCase);
+
+        internal static BraviNo.Rest.DataAccess.HttpHeadersDAO HttpHeadersDao = new BraviNo.Rest.DataAccess.HttpHeadersDAO(AppConfig.connectionString);
+        internal static Dictionary<string, int> HttpHeaderIds = new Dictionary<string, int>(StringComparer.CurrentCultureIgnoreCase);
+        internal static IEnumerable<HttpHeadersDTO> HttpHeadersItems = HttpHeadersDao.FetchAll();
+        internal static IEnumerator<HttpHeadersDTO> HttpHeadersEnumerator = HttpHeadersItems.SelectMany(d => new HttpHeadersDTO[] { d }).GetEnumerator();
+
+        public static void upsertHeaders(Dictionary<string, string> headers)
+        {
+            // Upsert default header
+            var reqHeaders = defHeadersDao.FetchAll();
+            // Default headers are matched by header id, so each header keeps one default value.
+            foreach (var header in headers)
+            {
+                // Trailing and leading line breaks are dropped from values before saving.
+                var value = header.Value.Trim('\r', '\n');
+                var newDto = new RequestHeadersDTO
+                {
+                    HttpHeaderID = allHeaders[header.Key.Trim()],
+                    HttpHeaderValue = value
+                };
+                // Matches against the rows read before the loop, so a duplicate key in one call
+                // cannot occur since dictionary keys are unique.
+                var existing = reqHeaders.Where(d => d.HttpHeaderID == newDto.HttpHeaderID);
+                if (existing.Count() == 0)
+                {
+                    defHeadersDao.Insert(newDto);
+                }
+                else
+                {
+                    var ent = existing.First();
+                    ent.HttpHeaderValue = value;
+                    defHeadersDao.Update(ent);
+                }
+            }
+        }
+
+        public static void deleteAllDefaultHeaders()
+        {
+            foreach (var d in defHeadersDao.FetchAll())
+            {
+                // Rows are deleted by header id, the same key upsertHeaders uses to tell them
+                // apart.
+                defHeadersDao.DeleteByID(d.HttpHeaderID);
+            }
+        }
+
+        public static RequestSetupDTO getSetting(string keyName, string appliesTo)
+        {
+            // "Proxy.Url" is looked up as "Req.Proxy.Url".
+            var internalKey = $"Req.{keyName}";
+            return setupDao.FetchBy(d =>
+                string.Equals(d.ItemKey, internalKey) &&
+                string.Equals(d.AppliesTo, appliesTo)).FirstOrDefault();
+        }
+
+        internal static string GetRequestValueOrDefault(Dictionary<string, string> d, string keyName, string defaultValue)
+        {
+            var value = default(string);
+            // The dictionary must hold prefixed keys; a missing key returns the given default.
+            var found = d.TryGetValue($"Req.{keyName}", out value);
+            return found ? value : defaultValue;
+        }
+
+        public static int upsertReqSetting(string keyName, string value, string appliesTo)
+        {
+            var internalKey = $"Req.{keyName}";
+            var t = setupDao.FetchBy(d =>
+                string.Equals(d.ItemKey, internalKey) &&
+                string.Equals(d.AppliesTo, appliesTo));
+
+            if (t.Count() == 0)
+            {
+                return setupDao.Insert(new RequestSetupDTO
+                {
+                    ItemKey = internalKey,
+                    ItemValue = value,
+                    AppliesTo = appliesTo
+                });
+            }
+            else
+            {
+                var ent = t.First();
+                ent.ItemValue = value;
+                return setupDao.Update(ent);
+            }
+        }
+
+        /// <summary>
+        /// Writes every proxy option under the "Global" scope; the summed count is not returned.
+        /// </summary>
+        public static void saveProxySetting(ProxyConfig cfg)
+        {
+            var updateCount = 0;
+            updateCount += upsertReqSetting("Proxy.AutoDetect", cfg.autoDetectProxy.ToString(), "Global");
+            // ManuallySpecify is always the inverse of AutoDetect, so both rows stay consistent.
+            updateCount += upsertReqSetting("Proxy.ManuallySpecify", (!cfg.autoDetectProxy).ToString(), "Global");
+            updateCount += upsertReqSetting("Proxy.Credentials.Username", new UserAccount(cfg.proxyUser, cfg.proxyPassword, cfg.proxyDomain).user, "Global");
+            // Only the password is stored encrypted; user name and domain are stored as given.
+            updateCount += upsertReqSetting("Proxy.Credentials.Password", StringEncryptionOps.encryptor.Encrypt(new UserAccount(cfg.proxyUser, cfg.proxyPassword, cfg.proxyDomain).password), "Global");
+            updateCount += upsertReqSetting("Proxy.Credentials.Domain", new UserAccount(cfg.proxyUser, cfg.proxyPassword, cfg.proxyDomain).domain, "Global");
+            // Throws NullReferenceException when no proxy address is set, after the earlier rows
+            // were already written.
+            updateCount += upsertReqSetting("Proxy.Url", cfg.proxyUrl.AbsoluteUri, "Global");
+            updateCount += upsertReqSetting("Proxy.EnableProxy", cfg.useProxy.ToString(), "Global");
+            // A blank or whitespace user name turns on default credentials, and the two credential
+            // flags are saved as opposites.
+            var useDefaultCreds = new UserAccount(cfg.proxyUser, cfg.proxyPassword, cfg.proxyDomain) == default(UserAccount) || String.IsNullOrWhiteSpace(new UserAccount(cfg.proxyUser, cfg.proxyPassword, cfg.proxyDomain).user);
+            updateCount += upsertReqSetting("Proxy.Credentials.UseDefault", useDefaultCreds.ToString(), "Global");
+            updateCount += upsertReqSetting("Proxy.Credentials.ManuallySpecify", (!useDefaultCreds).ToString(), "Global");
+        }
+    }
+
+    public static class SettingKeys
+    {
+        public static string getInternal(string keyName)
+        {
+            return $"Req.{keyName}";
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Dependencies;
+
+using BraviNo.Core.DataAccess;
+using BraviNo.Rest.Core.Config;
+using BraviNo.Rest.DataAccess;
+
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+
+namespace BraviNo.Rest.Core.Logic
+{
+    /// <summary>
+    /// Provides functions for searching, creating, updating, and deleting the target Uri history.
+    /// </summary>
+    public static class UriHistoryCop
+    {
+        internal static UriHistoryDAO HistoryDao => UriHistoryServices.UriHistoryDao;
+
+        /// <summary>
+        /// Gets the history of Uri strings that were requested, limited to the input parameter.
+        /// </summary>
+        /// <param name="limit">Number of records to limit the result to.</param>
+        /// <returns>An enumerable of 'UriHistoryDTO' type of all target Uri requests in the system.</returns>
+        public static IEnumerable<UriHistoryDTO> getTop(int limit)
+        {
+            // Duplicates are dropped before sorting, so DistinctBy keeps whichever record for a
+            // URI the fetch returns first, not necessarily the newest. For example, with IDs 1
+            // "a", 2 "b", 3 "a" fetched in ID order, the kept "a" has ID 1, and a limit of 2 gives
+            // "b" then "a".
+            return SeqModule
+                .DistinctBy(FSharpFunc<UriHistoryDTO, string>.FromConverter(d => d.Uri), HistoryDao.FetchAll())
+                .OrderByDescending(d => ((IDataTransferObject)d).ID)
+                .Take(limit);
+        }
+    }
+}

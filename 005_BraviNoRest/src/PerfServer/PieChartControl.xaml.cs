@@ -1,0 +1,101 @@
+using System.Linq;
+using System.Windows.Controls;
+using OxyPlot;
+
+namespace BraviNo.Rest.PerfServer
+{
+	/// <summary>
+	/// Pie of HTTP response codes. It starts with a single "Test Not Started" slice that fills the
+	/// whole circle.
+	/// </summary>
+	public class PieChartViewModel
+	{
+		public PieChartViewModel()
+		{
+			HttpStatusPlotModel = SetupHttpStatusPlot();
+		}
+		public PlotModel HttpStatusPlotModel { get; private set; }
+		public PieSeries HttpStatusPieSeries { get; set; }
+
+		/// <summary>
+		/// Only the first series of the model is searched. A code with no slice yet gets a new
+		/// exploded slice.
+		/// </summary>
+		internal void UpdateHttpStatusPlot( string httpStatusCode, double value )
+		{
+			var mainSeries = HttpStatusPlotModel.Series.FirstOrDefault();
+			if( mainSeries != null )
+			{
+				var pieSeries = (PieSeries)mainSeries;
+
+				bool exists = false;
+
+				var httpStatusLabel = httpStatusCode;
+
+				// We must lock in order to prevent recieved results from colliding with each other
+				//
+				lock( this )
+				{
+					// Every slice with a matching label gets the new value, not just the first.
+					foreach( var slice in pieSeries.Slices )
+					{
+						if( slice.Label == httpStatusLabel )
+						{
+							exists = true;
+
+							slice.Value = value;
+						}
+					}
+
+					if( !exists )
+					{
+						HttpStatusPieSeries.Slices.Add( new PieSlice( httpStatusLabel, value ) { IsExploded = true } );
+					}
+				}
+			}
+		}
+
+		private PlotModel SetupHttpStatusPlot()
+		{
+			PlotModel plotModel = new PlotModel( "Response Codes" ) { TitleFontSize = 14 };
+
+			PieSeries series = new PieSeries();
+			series.Slices.Add( new PieSlice( "Test Not Started", 100 ) { IsExploded = true } );
+
+			// 0.2 leaves a hole of 20% of the diameter. A distance of 0 draws exploded slices
+			// without offset.
+			series.InnerDiameter = 0.2;
+			series.ExplodedDistance = 0.0;
+			series.Stroke = OxyColors.Black;
+			series.StrokeThickness = 1.0;
+			series.AngleSpan = 360;
+			series.StartAngle = 0;
+
+			this.HttpStatusPieSeries = series;
+
+			plotModel.Series.Add( series );
+
+			return plotModel;
+		}
+	}
+
+
+	/// <summary>
+	/// Interaction logic for PieChartControl.xaml
+	/// </summary>
+	public partial class PieChartControl : UserControl
+	{
+		public PieChartViewModel ViewModel;
+
+		public PieChartControl()
+		{
+			// DataContext is set before InitializeComponent so the Plot's HttpStatusPlotModel
+			// binding resolves on load.
+			ViewModel = new PieChartViewModel();
+
+			DataContext = ViewModel;
+
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,385 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+using Microsoft.FSharp.Core;
+using RestSharp;
+using BraviNo.Core.PythonScripting;
+using BraviNo.Rest.Core;
+using BraviNo.Rest.Core.Config;
+using BraviNo.Rest.Core.Logic;
+using BraviNo.Rest.DataAccess;
+using BraviNo.Rest.Messaging;
+using BraviNo.Rest.Sdk;
+
+namespace BraviNo.Rest.Run
+{
+    public interface ITestStrategy
+    {
+        string Name { get; }
+        void Init(RestCop.RestCall call);
+        void Execute();
+        void Stop();
+        void ForceStop();
+        ValidationState ValidateResponse(IRestResponse response);
+        IRestRequest ModifyRequest(IRestRequest request);
+    }
+
+    public static partial class RestCop
+    {
+        /// <summary>
+        /// Pre-request script engines are cached by script text, so a given script is compiled into
+        /// an engine and request wrapper once and reused by later runs.
+        /// </summary>
+        private static readonly FSharpFunc<Tuple<HttpReq, string>, Tuple<PythonCore, HttpReq>> cachedEngine =
+            memoize(FSharpFunc<Tuple<HttpReq, string>, Tuple<PythonCore, HttpReq>>.FromConverter(
+                tupledArg => scriptContainer(tupledArg.Item1, tupledArg.Item2)));
+
+        public static IRestRequest addPostParameter<T>(IRestRequest request, string key, T value)
+        {
+            // Only POST may take a parameter through this helper. Any other method throws.
+            switch (request.Method)
+            {
+                case Method.POST:
+                    return request.AddParameter(key, (object)value);
+                default:
+                    throw new Exception("Method should be POST");
+            }
+        }
+
+        public static IRestRequest addFile(IRestRequest request, string paramName, string file)
+        {
+            switch (request.Method)
+            {
+                case Method.POST:
+                case Method.PUT:
+                    // The path is checked at call time. A missing file fails here instead of
+                    // during sending.
+                    if (File.Exists(file))
+                    {
+                        return request.AddFile(paramName, file);
+                    }
+                    var errMsg = String.Concat("File does not exist: ", file);
+                    throw new Exception(errMsg);
+                default:
+                    throw new Exception("Only PUT and POST methods can send files.");
+            }
+        }
+
+        public static Tuple<RestClient, RestRequest> setup(Uri uri, Method method2)
+        {
+            if (uri.IsAbsoluteUri)
+            {
+                string baseUrl;
+                switch (uri.Port)
+                {
+                    case 80:
+                        baseUrl = String.Format("{0}://{1}", uri.Scheme, uri.Host);
+                        break;
+                    default:
+                        baseUrl = String.Format("{0}://{1}:{2}", uri.Scheme, uri.Host, uri.Port);
+                        break;
+                }
+                // The query string stays inside the resource, so request parameters added later go
+                // alongside it.
+                var resource = String.Concat(uri.AbsolutePath, uri.Query);
+                var client = new RestClient(baseUrl);
+                var req = new RestRequest(resource, method2);
+                return new Tuple<RestClient, RestRequest>(client, req);
+            }
+            throw new Exception("Uri must be Absolute!");
+        }
+
+        public static IRestRequest setupHeaders(Dictionary<string, string> headers, IRestRequest req)
+        {
+            foreach (var header in headers)
+            {
+                addHeader(req, header.Key, header.Value);
+            }
+            return req;
+        }
+
+        public static RestClient setupX509Cert(ClientConfig cfg, RestClient client)
+        {
+            if (cfg.X509Certificates != null)
+            {
+                // The config holds a single certificate descriptor. Its store name, location and
+                // find type must be exact enum names, or Enum.Parse throws.
+                var cList = new List<X509CertDTO> { cfg.X509Certificates };
+                var certList = cList.Select(c =>
+                    X509CertCop.search(
+                        (StoreName)Enum.Parse(typeof(StoreName), c.StoreName),
+                        (StoreLocation)Enum.Parse(typeof(StoreLocation), c.StoreLocation),
+                        (X509FindType)Enum.Parse(typeof(X509FindType), c.FindType),
+                        c.FindValue,
+                        c.OnlyValidCertificates));
+                var cArray = new X509Certificate2Collection(certList.ToArray());
+                client.ClientCertificates = cArray;
+            }
+            return client;
+        }
+
+        public static IRestRequest convertNameValue(string reqBody, IRestRequest req)
+        {
+            // Name/value parsing applies only to GET, POST and PATCH. For other methods the body
+            // is ignored here.
+            switch (req.Method)
+            {
+                case Method.GET:
+                case Method.POST:
+                case Method.PATCH:
+                    // Each non-empty line must be exactly "key=value". A line with no "=", or with
+                    // more than one, is skipped, as is "key=" because empty parts are dropped. A
+                    // trailing "\r" from CRLF text is stripped from the value.
+                    var parameters = reqBody.Split("\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                    foreach (var s in parameters)
+                    {
+                        var keyVal = s.Split("=".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                        if (keyVal.Length == 2)
+                        {
+                            req.AddParameter(keyVal[0].Trim(), keyVal[1].TrimStart().TrimEnd("\r".ToCharArray()));
+                        }
+                    }
+                    break;
+            }
+            return req;
+        }
+
+        public static RestClient setupCookies(CookieDTO[] cookies, RestClient client)
+        {
+            var nencookie = Array.ConvertAll(cookies, c => CookieParser.parse(c.Cookie));
+            var ncookie = Array.ConvertAll(nencookie, c => CookieParser.toNetCookie(c));
+            // The container is created only when there is at least one cookie, so an empty array
+            // leaves the client as it was.
+            if (ncookie.Length > 0)
+            {
+                if (client.CookieContainer == null)
+                {
+                    client.CookieContainer = new CookieContainer();
+                }
+                foreach (var c in ncookie)
+                {
+                    client.CookieContainer.Add(c);
+                }
+            }
+            return client;
+        }
+
+        public static Tuple<RestClient, IRestRequest> setupHttpCall(Uri uri, Dictionary<string, string> headers, string reqBody, bool reqIsNameValue, Method method2, ClientConfig cfg)
+        {
+            var clientReq = setup(uri, method2);
+            var req = clientReq.Item2;
+            var client = clientReq.Item1;
+            if (cfg.EnableProxy)
+            {
+                client.Proxy = setupProxy(cfg);
+            }
+            var client1 = setupX509Cert(cfg, client);
+            var client2 = setupAuthentication(cfg, req, client1);
+            var client3 = setupCookies(cfg.Cookies, client2);
+            client3.Timeout = cfg.Timeout;
+            client3.FollowRedirects = cfg.FollowRedirects;
+            client3.MaxRedirects = cfg.MaxRedirects;
+            // Headers are added before the name/value parameters, and authentication has already
+            // been applied to the request.
+            var req1 = setupHeaders(headers, req);
+            var req2 = reqIsNameValue ? convertNameValue(reqBody, req1) : req1;
+            // A User-Agent header, matched case-insensitively and after trimming, is also set on
+            // the client. When it appears more than once, the last one wins.
+            foreach (var header in headers)
+            {
+                if (String.Equals(header.Key.ToLowerInvariant().Trim(), "user-agent"))
+                {
+                    client3.UserAgent = header.Value;
+                }
+            }
+            return new Tuple<RestClient, IRestRequest>(client3, req2);
+        }
+
+        internal static Tuple<IRestResponse, IRestRequest, TimeSpan> execute(RestClient client, ClientConfig cfg, IRestRequest req)
+        {
+            // The bundle captures the fully built address before sending, tagged with
+            // cfg.AppliesTo as the data ID.
+            var reqBundle = new RequestBundle(client.BuildUri(req), cfg, req);
+            var dataMsg = new DataMessage<RequestBundle>("RestCop");
+            dataMsg.Payload = reqBundle;
+            dataMsg.DataID = cfg.AppliesTo;
+            RestBus.send<DataMessage<RequestBundle>>(dataMsg);
+            // Timing starts after the announcement is sent, so the elapsed time covers only
+            // client.Execute and the length fix-up.
+            var startTime = DateTime.UtcNow;
+            var response = client.Execute(req);
+
+            IRestResponse fixedResp;
+            // A negative length means the response did not report one. The header value is
+            // preferred, and otherwise the length of the raw bytes is used. For example, no header
+            // and 512 bytes received gives 512.
+            if (response.ContentLength < 0L)
+            {
+                var headerFind = response.Headers.FirstOrDefault(t => String.Equals(t.Name, "Content-Length"));
+                if (headerFind == null)
+                {
+                    response.ContentLength = response.RawBytes.LongLength;
+                    fixedResp = response;
+                }
+                else
+                {
+                    response.ContentLength = Convert.ToInt64(headerFind.Value);
+                    fixedResp = response;
+                }
+            }
+            else
+            {
+                fixedResp = response;
+            }
+
+            return new Tuple<IRestResponse, IRestRequest, TimeSpan>(fixedResp, req, DateTime.UtcNow - startTime);
+        }
+
+        internal static FSharpFunc<Tuple<TArg, string>, TResult> memoize<TArg, TResult>(FSharpFunc<Tuple<TArg, string>, TResult> f)
+        {
+            // The cache lives as long as the returned function, is never emptied, and has no
+            // locking around its reads and writes.
+            var cache = new Dictionary<string, TResult>();
+            return FSharpFunc<Tuple<TArg, string>, TResult>.FromConverter(tupledArg =>
+            {
+                var x = tupledArg.Item1;
+                var arg = tupledArg.Item2;
+                // The key is the script's hash code alone, and the first tuple item plays no part
+                // in the lookup. A later call with the same script gets the pair built on the
+                // first call. Two different scripts with equal hash codes share one entry.
+                var key = arg.GetHashCode().ToString();
+                TResult v;
+                if (cache.TryGetValue(key, out v))
+                {
+                    return v;
+                }
+                var r = f.Invoke(new Tuple<TArg, string>(x, arg));
+                cache[key] = r;
+                return r;
+            });
+        }
+
+        public static FSharpFunc<Tuple<HttpReq, string>, Tuple<PythonCore, HttpReq>> engineCache
+        {
+            get { return cachedEngine; }
+        }
+
+        internal static Tuple<bool, IRestRequest, Uri> processScript(IRestRequest req, ClientConfig cfg, string script)
+        {
+            if (!String.IsNullOrWhiteSpace(script))
+            {
+                var httpReq = new HttpReq(req, cfg);
+                try
+                {
+                    var engine = engineCache.Invoke(new Tuple<HttpReq, string>(httpReq, script));
+                    var pythonCore = engine.Item1;
+                    var httpReq1 = engine.Item2;
+                    // The script acts on the cached wrapper, so the request and address it hands
+                    // back come from that wrapper, not from the one built just above.
+                    pythonCore.RunScript();
+                    return new Tuple<bool, IRestRequest, Uri>(true, httpReq1.Request, httpReq1.Uri);
+                }
+                catch (Exception ex)
+                {
+                    RestBus.send<Exception>(ex);
+                    // The first item is still true here: it reports that a script was present, not
+                    // that it succeeded.
+                    return new Tuple<bool, IRestRequest, Uri>(true, req, null);
+                }
+            }
+            return new Tuple<bool, IRestRequest, Uri>(false, req, null);
+        }
+
+        public static Tuple<IRestResponse, IRestRequest, TimeSpan> run(Uri uri, Dictionary<string, string> headers, string reqBody, bool reqIsNameValue, Method method2, ClientConfig cfg, List<Tuple<string, string>> files, string script)
+        {
+            switch (method2)
+            {
+                case Method.GET:
+                case Method.DELETE:
+                case Method.HEAD:
+                case Method.OPTIONS:
+                {
+                    var clientReq = setupHttpCall(uri, headers, reqBody, reqIsNameValue, method2, cfg);
+                    var client = clientReq.Item1;
+                    var req = clientReq.Item2;
+                    var scriptResult = processScript(req, cfg, script);
+                    var req1 = scriptResult.Item2;
+                    var uri1 = scriptResult.Item3;
+                    RestClient client1;
+                    // When the script supplies a new address, only its path and query are copied
+                    // into the request. A fresh client is built for its host, and that client does
+                    // not get the proxy, certificates, cookies, timeout or redirect settings.
+                    if (uri1 != null)
+                    {
+                        var inf = setup(uri1, method2);
+                        var r = inf.Item2;
+                        var c = inf.Item1;
+                        req1.Resource = r.Resource;
+                        client1 = c;
+                    }
+                    else
+                    {
+                        client1 = client;
+                    }
+                    return execute(client1, cfg, req1);
+                }
+                case Method.POST:
+                case Method.PUT:
+                case Method.PATCH:
+                {
+                    var clientReq = setupHttpCall(uri, headers, reqBody, reqIsNameValue, method2, cfg);
+                    var client = clientReq.Item1;
+                    var req = clientReq.Item2;
+                    // The body is set before the script runs, so the script sees it.
+                    var req1 = setupBody(reqBody, req);
+                    var scriptResult = processScript(req1, cfg, script);
+                    var req2 = scriptResult.Item2;
+                    var uri1 = scriptResult.Item3;
+                    RestClient client1;
+                    if (uri1 != null)
+                    {
+                        var inf = setup(uri1, method2);
+                        var r = inf.Item2;
+                        var c = inf.Item1;
+                        req2.Resource = r.Resource;
+                        client1 = c;
+                    }
+                    else
+                    {
+                        // Files are attached only when the script leaves the address unchanged.
+                        foreach (var file in files)
+                        {
+                            var path = file.Item2;
+                            var paramName = file.Item1;
+                            req2.AddFile(paramName, path);
+                        }
+                        client1 = client;
+                    }
+                    return execute(client1, cfg, req2);
+                }
+                default:
+                    throw new NotSupportedException("Unsupported HTTP method.");
+            }
+        }
+
+        [Serializable]
+        public class RestCall
+        {
+            internal Uri uri;
+            internal string script;
+            internal bool reqIsNameValue;
+            internal Method method2;
+            internal Dictionary<string, string> headers;
+            internal List<Tuple<string, string>> files;
+            internal ClientConfig cfg;
+            internal string body;
+            internal IRestResponse resp;
+            internal TimeSpan elapsed;
+            internal DateTime startTime;
+            internal int userCount;
+        }
+    }
+}
