@@ -10,7 +10,7 @@ namespace BraviNo.Rest.Core.Logic
     /// </summary>
     public static class WindowsAuthCop
     {
-        internal static BraviNo.FS.BraviNoHost.Common.IAESEncryptor enc = BraviNo.FS.BraviNoHost.Common.StringEncryptionOps.aes;
+        internal static BraviNo.FS.BraviNoHost.Common.IAESEncryptor enc = BraviNo.FS.BraviNoHost.Common.StringEncryptionOps.encryptor;
         internal static BraviNo.Rest.DataAccess.WindowsAuthDAO dao = new BraviNo.Rest.DataAccess.WindowsAuthDAO(AppConfig.connectionString);
 
         public static WindowsAuthDTO getUserRaw(string username, string domain, string appliesTo)
