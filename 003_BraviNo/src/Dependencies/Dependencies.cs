@@ -14,7 +14,7 @@ namespace Dependencies
 
         static DataMonitorHolder()
         {
-            Monitor = new DataMonitor();
+            Monitor = new DataMonitor(new BraviNo.Rest.Core.Utility.QueuedTasks(), new System.Collections.Generic.List<System.IDisposable>());
         }
     }
 

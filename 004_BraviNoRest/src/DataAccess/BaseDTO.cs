@@ -17,5 +17,11 @@ namespace BraviNo.Rest.DataAccess
         internal string updatedBy;
 
         internal DateTime updatedDate;
+
+        public int ID { get { return Id; } set { Id = value; } }
+        public string CreatedBy { get { return createdBy; } set { createdBy = value; } }
+        public DateTime CreatedDate { get { return createdDate; } set { createdDate = value; } }
+        public string UpdatedBy { get { return updatedBy; } set { updatedBy = value; } }
+        public DateTime UpdatedDate { get { return updatedDate; } set { updatedDate = value; } }
     }
 }

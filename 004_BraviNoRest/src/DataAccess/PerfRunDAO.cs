@@ -6,6 +6,7 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using BraviNo.Rest.DataAccess;
 using BraviNo.Core.DataAccess;
+using BraviNo.Rest.Helpers;
 
 namespace BraviNo.Rest.DataAccess
 {
@@ -30,6 +31,27 @@ namespace BraviNo.Rest.DataAccess
         public int max;
         [DefaultValue]
         public long sumRespLength;
+        public PerfRunDAO(string connectionString, string key, int procID, int bufferSize) : base(connectionString)
+        {
+            this.key = key;
+            this.procID = procID;
+            this.bufferSize = bufferSize;
+            this.ResetComputedStats();
+        }
+
+        /// <summary>
+        /// Counts the row into the running totals before it is stored.
+        /// </summary>
+        public override int Insert(PerfRunDTO t)
+        {
+            lock (this)
+            {
+                this.respCount++;
+                StatsUpdater.Accumulate(this, t, null);
+            }
+            return base.Insert(t);
+        }
+
         public void SetupBuffering()
         {
             // Wraps the current table model, so inserts go into a queue and are written in batches

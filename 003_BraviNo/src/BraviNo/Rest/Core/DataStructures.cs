@@ -24,6 +24,13 @@ namespace BraviNo.Rest.Core
         public string Uri { get { return this.bundleUri; } set { this.bundleUri = value; } }
         public Config.ClientConfig Config { get { return this.clientConfig; } set { this.clientConfig = value; } }
         public RestRequest Request { get { return this.restRequest; } set { this.restRequest = value; } }
+
+        public RequestBundle(System.Uri uri, Config.ClientConfig cfg, IRestRequest req)
+        {
+            this.bundleUri = uri.AbsoluteUri;
+            this.clientConfig = cfg;
+            this.restRequest = req as RestRequest;
+        }
     }
 
     /// <summary>
@@ -72,6 +79,12 @@ namespace BraviNo.Rest.Core
         internal IQueuedTasks worker;
         internal List<IDisposable> listeners;
 
+        public DataMonitor(IQueuedTasks worker, List<IDisposable> listeners)
+        {
+            this.worker = worker;
+            this.listeners = listeners;
+        }
+
         public void Start()
         {
             // The worker starts before subscribing, so messages arriving at once have a running
@@ -82,9 +95,7 @@ namespace BraviNo.Rest.Core
             var handleRespMsg = RestBus.listen<DataMessage<ResponseInfo>>().Subscribe(new Action<DataMessage<ResponseInfo>>(new MonitorBridge.ResponseMonitorEnqueuer(this).Invoke));
             var handleLogMsg = RestBus.listen<LogMessage>().Subscribe(new Action<LogMessage>(new MonitorBridge.LogMonitorEnqueuer(this).Invoke));
 
-            // Only these two subscriptions are tracked, so Stop disposes them but the log
-            // subscription stays live.
-            this.listeners.AddRange(new List<IDisposable>() { handleDataMsg, handleRespMsg });
+            this.listeners.AddRange(new List<IDisposable>() { handleDataMsg, handleRespMsg, handleLogMsg });
         }
 
         public void Stop()
@@ -95,6 +106,15 @@ namespace BraviNo.Rest.Core
 
             foreach (var listen in this.listeners)
                 listen.Dispose();
+            this.listeners.Clear();
+        }
+
+        /// <summary>
+        /// Logs each request that goes out, with the address it was sent to.
+        /// </summary>
+        internal void monitorRequests<T>(T msg) where T : DataMessage<RequestBundle>
+        {
+            Logic.Log.sysLog.Info(string.Format("{0} {1} ({2})", msg.Payload.restRequest.Method, msg.Payload.bundleUri, msg.DataID));
         }
 
         internal void monitorLogMsg(LogMessage log)

@@ -19,6 +19,35 @@ namespace BraviNo.Rest.Core
 
         internal static DataMonitor Monitor => DataMonitorHolder.Monitor;
 
+        static bool started;
+
+        /// <summary>
+        /// Start-up: the log store is set up and purged, the main database compacted, left-over
+        /// backups removed and the monitor that stores logs and cookies started. Only the first
+        /// call does the work.
+        /// </summary>
+        public static void exec()
+        {
+            lock (typeof(Initialization))
+            {
+                if (started)
+                {
+                    return;
+                }
+                started = true;
+            }
+            setupLog();
+            compressMainDB();
+            cleanupTempFiles();
+            preloadSettings();
+            Monitor.Start();
+        }
+
+        public static void stopDataMon()
+        {
+            Monitor.Stop();
+        }
+
         /// <summary>
         /// Deletes entries stamped more than 24 hours before local now, then compacts the database
         /// so the space from the deletions is reclaimed.

@@ -37,5 +37,16 @@ namespace BraviNo.Rest.Core.Config
         internal String user;
         internal String password;
         internal String domain;
+
+        public UserAccount(string user, string password, string domain)
+        {
+            this.user = user;
+            this.password = password;
+            this.domain = domain;
+        }
+
+        public string Username { get { return this.user; } }
+        public string Password { get { return this.password; } }
+        public string Domain { get { return this.domain; } }
     }
 }

@@ -290,6 +290,7 @@ namespace Dependencies
         static ConfigValues()
         {
             ConnectionString = ConfigurationManager.ConnectionStrings["BraviNoDatabase"].ConnectionString;
+            MainDatabase.ensure(ConnectionString);
 
             var headers = new HttpHeadersDAO(ConnectionString).FetchAll();
             HttpRequestHeaders = new Dictionary<string, string>();

@@ -9,7 +9,6 @@ using Dependencies;
 
 using BraviNo.Core.DataAccess;
 using BraviNo.Rest.Core.Config;
-using BraviNo.Rest.Core.Services.Certificates;
 using BraviNo.Rest.DataAccess;
 
 namespace BraviNo.Rest.Core.Logic
