@@ -33,9 +33,9 @@ namespace BraviNo.Rest.Sdk
         {
             // The body parameter's Name carries the MIME type; Plain and any other value fall back
             // to text/plain. RequestFormat is not changed here.
-            if (contentType == ContentType.Xml) _req.AddParameter(new Parameter() { Name = "application/xml", Value = reqBody, Type = ParameterType.RequestBody });
-            else if (contentType == ContentType.Json) _req.AddParameter(new Parameter() { Name = "application/json", Value = reqBody, Type = ParameterType.RequestBody });
-            else _req.AddParameter(new Parameter() { Name = "text/plain", Value = reqBody, Type = ParameterType.RequestBody });
+            if (contentType == ContentType.Xml) _req.AddParameter(new Parameter("application/xml", reqBody, ParameterType.RequestBody));
+            else if (contentType == ContentType.Json) _req.AddParameter(new Parameter("application/json", reqBody, ParameterType.RequestBody));
+            else _req.AddParameter(new Parameter("text/plain", reqBody, ParameterType.RequestBody));
         }
 
         public void AddCookie(string name, string value)
@@ -435,6 +435,26 @@ namespace BraviNo.Rest.Sdk
             set
             {
                 _resp.StatusCode = value;
+            }
+        }
+
+        public bool IsSuccessful
+        {
+            get
+            {
+                return _resp.IsSuccessful;
+            }
+        }
+
+        public Version ProtocolVersion
+        {
+            get
+            {
+                return _resp.ProtocolVersion;
+            }
+            set
+            {
+                _resp.ProtocolVersion = value;
             }
         }
 

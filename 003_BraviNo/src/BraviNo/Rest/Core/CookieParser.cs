@@ -215,6 +215,23 @@ namespace BraviNo.Rest.Core
         }
 
         /// <summary>
+        /// The same cookie as a System.Net.Cookie, for a request's cookie container.
+        /// </summary>
+        public static System.Net.Cookie toNetCookie(RestResponseCookie cookie)
+        {
+            return new System.Net.Cookie(cookie.Name, cookie.Value, cookie.Path ?? "/", cookie.Domain)
+            {
+                Expires = cookie.Expires,
+                HttpOnly = cookie.HttpOnly,
+                Secure = cookie.Secure,
+                Discard = cookie.Discard,
+                Comment = cookie.Comment,
+                CommentUri = cookie.CommentUri,
+                Version = cookie.Version
+            };
+        }
+
+        /// <summary>
         /// Parses the cookie string returned from an HTTP response and converts that to a
         /// RestResponseCookie instance.
         /// </summary>

@@ -92,6 +92,75 @@ namespace BraviNo.Rest.Run
             throw new Exception("Uri must be Absolute!");
         }
 
+        internal static IRestRequest addHeader(IRestRequest req, string key, string value)
+        {
+            return req.AddHeader(key.Trim(), value.Trim());
+        }
+
+        /// <summary>
+        /// The proxy the config names, or the system's when it is to be detected, with the default
+        /// or the configured account.
+        /// </summary>
+        internal static IWebProxy setupProxy(ClientConfig cfg)
+        {
+            var p = cfg.ProxyConfig;
+            var proxy = p.AutoDetectProxy ? WebRequest.GetSystemWebProxy() : new WebProxy(p.Url, false);
+            proxy.Credentials = p.UseDefaultCredentials
+                ? CredentialCache.DefaultCredentials
+                : new NetworkCredential(p.UserAccount.Username, p.UserAccount.Password, p.UserAccount.Domain);
+            return proxy;
+        }
+
+        /// <summary>
+        /// Basic and Windows modes sign the call with the config's account; stored passwords are
+        /// decrypted first.
+        /// </summary>
+        internal static RestClient setupAuthentication(ClientConfig cfg, IRestRequest req, RestClient client)
+        {
+            var encryptor = BraviNo.FS.BraviNoHost.Common.StringEncryptionOps.encryptor;
+            if (cfg.AuthenticationMode == AuthMode.Basic && cfg.BasicAuthentication != null)
+            {
+                client.Authenticator = new RestSharp.Authenticators.HttpBasicAuthenticator(
+                    cfg.BasicAuthentication.Username, encryptor.Decrypt(cfg.BasicAuthentication.Password));
+            }
+            else if (cfg.AuthenticationMode == AuthMode.Windows && cfg.WindowsAuthentication != null)
+            {
+                var win = cfg.WindowsAuthentication;
+                client.Authenticator = win.UseDefaultCredentials
+                    ? new RestSharp.Authenticators.NtlmAuthenticator()
+                    : new RestSharp.Authenticators.NtlmAuthenticator(new NetworkCredential(win.Username, encryptor.Decrypt(win.Password), win.Domain));
+            }
+            return client;
+        }
+
+        /// <summary>
+        /// Sets the raw body, typed by the Content-Type header (text/plain without one). A request
+        /// whose body went out as name=value parameters is left as it is.
+        /// </summary>
+        internal static IRestRequest setupBody(string reqBody, IRestRequest req)
+        {
+            if (String.IsNullOrEmpty(reqBody) || req.Parameters.Any(p => p.Type == ParameterType.GetOrPost))
+            {
+                return req;
+            }
+            var contentType = req.Parameters.FirstOrDefault(p => p.Type == ParameterType.HttpHeader && String.Equals(p.Name, "Content-Type", StringComparison.OrdinalIgnoreCase));
+            return req.AddParameter(contentType == null ? "text/plain" : contentType.Value.ToString(), reqBody, ParameterType.RequestBody);
+        }
+
+        /// <summary>
+        /// The engine of a pre-request script, which sees the request as httpReq and the script
+        /// log as scriptLog.
+        /// </summary>
+        internal static Tuple<PythonCore, HttpReq> scriptContainer(HttpReq req, string script)
+        {
+            var variables = new Dictionary<string, object>
+            {
+                { ScriptingConstants.httpReq, req },
+                { ScriptingConstants.scriptLog, new LogSdk() }
+            };
+            return new Tuple<PythonCore, HttpReq>(new PythonCore(variables, script), req);
+        }
+
         public static IRestRequest setupHeaders(Dictionary<string, string> headers, IRestRequest req)
         {
             foreach (var header in headers)
@@ -178,7 +247,7 @@ namespace BraviNo.Rest.Run
             }
             var client1 = setupX509Cert(cfg, client);
             var client2 = setupAuthentication(cfg, req, client1);
-            var client3 = setupCookies(cfg.Cookies, client2);
+            var client3 = setupCookies(cfg.Cookies ?? new CookieDTO[0], client2);
             client3.Timeout = cfg.Timeout;
             client3.FollowRedirects = cfg.FollowRedirects;
             client3.MaxRedirects = cfg.MaxRedirects;
@@ -380,6 +449,35 @@ namespace BraviNo.Rest.Run
             internal TimeSpan elapsed;
             internal DateTime startTime;
             internal int userCount;
+
+            public RestCall(Uri uri, Dictionary<string, string> headers, string body, bool isNameValue, Method method2, ClientConfig cfg, List<Tuple<string, string>> files, string script)
+            {
+                this.uri = uri;
+                this.headers = headers;
+                this.body = body;
+                this.reqIsNameValue = isNameValue;
+                this.method2 = method2;
+                this.cfg = cfg;
+                this.files = files;
+                this.script = script;
+            }
+
+            public IRestResponse Response => resp;
+
+            /// <summary>
+            /// Sends the call once. startTime keeps the first start, so a load test's rates run
+            /// from the start of the test.
+            /// </summary>
+            public void Run()
+            {
+                if (startTime == default(DateTime))
+                {
+                    startTime = DateTime.UtcNow;
+                }
+                var result = RestCop.run(uri, headers, body, reqIsNameValue, method2, cfg, files, script);
+                resp = result.Item1;
+                elapsed = result.Item3;
+            }
         }
     }
 }

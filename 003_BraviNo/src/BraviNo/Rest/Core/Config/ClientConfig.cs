@@ -19,6 +19,17 @@ namespace BraviNo.Rest.Core.Config
         internal string proxyDomain;
         internal bool autoDetectProxy;
 
+        public ProxyConfig(bool useProxy, bool autoDetect, bool useDefaultCred, System.Uri url, string user, string password, string domain)
+        {
+            this.useProxy = useProxy;
+            this.autoDetectProxy = autoDetect;
+            this.useDefaultCred = useDefaultCred;
+            this.proxyUrl = url;
+            this.proxyUser = user;
+            this.proxyPassword = password;
+            this.proxyDomain = domain;
+        }
+
         public bool UseProxy => useProxy;
         public bool AutoDetectProxy => autoDetectProxy;
         public System.Uri Url => proxyUrl;

@@ -21,6 +21,38 @@ namespace BraviNo.Rest.Core.Logic
         internal static X509CertDAO CertDao => X509CertServices.X509CertDao;
 
         /// <summary>
+        /// Finds the first certificate in the store that matches, or null.
+        /// </summary>
+        public static X509Certificate2 search(StoreName storeName, StoreLocation storeLocation, X509FindType findType, string findValue, bool onlyValidCertificates)
+        {
+            var store = new X509Store(storeName, storeLocation);
+            try
+            {
+                store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
+                return store.Certificates.Find(findType, findValue, onlyValidCertificates).Cast<X509Certificate2>().FirstOrDefault();
+            }
+            catch (CryptographicException)
+            {
+                // A store that does not exist has no certificate.
+                return null;
+            }
+            finally
+            {
+                store.Close();
+            }
+        }
+
+        public static X509CertDTO[] getAll()
+        {
+            return CertDao.FetchAll().ToArray();
+        }
+
+        public static int delete(int id)
+        {
+            return CertDao.DeleteByID(id);
+        }
+
+        /// <summary>
         /// Upserts a X509 certificate search criteria.
         /// </summary>
         /// <param name="storeName">The X509 certificate store name.</param>
