@@ -11,6 +11,11 @@ namespace BraviNo.Rest.Constants
     public static class AppConstants
     {
         /// <summary>
+        /// The AppliesTo of settings that hold for every tab.
+        /// </summary>
+        public static string AppliesToGlobal => "Global";
+
+        /// <summary>
         /// These properties expose the private path values to callers outside the module.
         /// </summary>
         [CompilationMapping(SourceConstructFlags.Value)]

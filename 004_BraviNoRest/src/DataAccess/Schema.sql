@@ -41,3 +41,8 @@ INSERT INTO [MimeTypes] ([ContentType], [Extension], [Encoding], [CompressionTyp
   ('image/png', '.png', '', '', 1),
   ('image/jpeg', '.jpg', '', '', 1),
   ('image/gif', '.gif', '', '', 1);
+INSERT INTO [Settings] ([ItemKey], [ItemValue], [AppliesTo]) VALUES
+  ('ShowStartScreen', 'true', 'Global'),
+  ('PrettyPrintXml', 'true', 'Global'),
+  ('PrettyPrintJson', 'true', 'Global'),
+  ('HeadersNotValidated', 'Date', 'Global');

@@ -4,21 +4,6 @@ using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using BraviNo.Rest.Core;
 
-namespace BraviNo.Rest.Core
-{
-    /// <summary>
-    /// One shared instance, created on the first read of inst.Value.
-    /// </summary>
-    public class UriInvokeTracker
-    {
-        public static Lazy<UriInvokeTracker> inst = LazyExtensions.Create(FSharpFunc<Unit, UriInvokeTracker>.FromConverter(unitVar0 => new UriInvokeTracker()));
-        /// <summary>
-        /// Call count per base address.
-        /// </summary>
-        public Dictionary<string, int> traces = new Dictionary<string, int>();
-    }
-}
-
 namespace Dependencies
 {
     internal static class UriTrackerHolder

@@ -21,5 +21,18 @@ namespace BraviNo.Rest.Core
         internal static Lazy<UriInvokeTracker> inst = new Lazy<UriInvokeTracker>(() => new UriInvokeTracker());
 
         public static UriInvokeTracker Value { get { return inst.Value; } }
+
+        /// <summary>
+        /// Counts one more call to the base address and gives the new count.
+        /// </summary>
+        public int Increment(string baseuri)
+        {
+            return Dependencies.UriTrackerHolder.IncrementTrace(this, baseuri, null);
+        }
+
+        public void Clear(string baseuri)
+        {
+            Dependencies.UriTrackerHolder.ResetTrace(this, baseuri, null);
+        }
     }
 }

@@ -22,6 +22,18 @@ namespace BraviNo.Rest.Core.Config
             }
         }
         /// <summary>
+        /// The global settings, read anew on each call: key to value.
+        /// </summary>
+        public static Dictionary<string, string> allSettings()
+        {
+            var all = new Dictionary<string, string>();
+            foreach (var s in new SettingsDAO(connectionString).FetchBy(s => s.AppliesTo == BraviNo.Rest.Constants.AppConstants.AppliesToGlobal))
+            {
+                all[s.ItemKey] = s.ItemValue;
+            }
+            return all;
+        }
+        /// <summary>
         /// Key and value are both the header name.
         /// </summary>
         public static Dictionary<string, string> allHttpRequestHeaders

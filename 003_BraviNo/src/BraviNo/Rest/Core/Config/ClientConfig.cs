@@ -1,4 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Dependencies;
+using Microsoft.FSharp.Core;
+using BraviNo.FS.BraviNoHost.Common;
+using BraviNo.Rest.Constants;
+using BraviNo.Rest.Core.Logic;
 using BraviNo.Rest.DataAccess;
 using BraviNo.Rest.Messaging;
 
@@ -83,5 +90,62 @@ namespace BraviNo.Rest.Core.Config
         public X509CertDTO X509Certificates { get { return this.x509Cert; } set { this.x509Cert = value; } }
         public WindowsAuthDTO WindowsAuthentication { get { return this.winAuth; } set { this.winAuth = value; } }
         public AuthMode AuthenticationMode { get { return this.authMode; } set { this.authMode = value; } }
+
+        /// <summary>
+        /// The saved proxy, which holds for every target.
+        /// </summary>
+        public ClientConfig()
+        {
+            string value(string key) => RequestSettingsCop.getSetting("Proxy." + key, AppConstants.AppliesToGlobal)?.ItemValue;
+            bool flag(string key) => bool.TryParse(value(key), out var b) && b;
+            var url = value("Url");
+            this.enableProxy = flag("EnableProxy");
+            this.proxyConfig = new ProxyConfig(this.enableProxy, flag("AutoDetect"), flag("Credentials.UseDefault"),
+                string.IsNullOrEmpty(url) ? null : new Uri(url), value("Credentials.Username"),
+                StringEncryptionOps.encryptor.Decrypt(value("Credentials.Password")), value("Credentials.Domain"));
+        }
+
+        /// <summary>
+        /// What is saved for the target: each item for appliesTo, else the global one, and the
+        /// accounts and authentication mode for the url's "host:port" scope.
+        /// </summary>
+        public ClientConfig(string appliesTo, string url) : this()
+        {
+            this.target = appliesTo;
+            this.targetUrl = url;
+            var uri = new Uri(url);
+            var scope = uri.Host + ":" + uri.Port;
+            var global = AppConstants.AppliesToGlobal;
+            string own(string key) => RequestSettingsCop.getSetting(key, appliesTo) != null ? appliesTo : global;
+
+            this.timeout = RequestSettingResolver.GetTimeout(own(SettingKeys.timeout));
+            this.followRedirect = RequestSettingResolver.GetFollowRedirects(own(SettingKeys.followRedirects));
+            this.maxRedirect = RequestSettingResolver.GetMaxRedirects(own(SettingKeys.maxRedirects));
+            this.authMode = ClientAuthModeCop.getAuthMode(scope, appliesTo) != null
+                ? ClientAuthModeCop.getAuthModeEnum(scope, appliesTo) : ClientAuthModeCop.getAuthModeEnum(scope, global);
+            this.basicAuth = pick(BasicAuthServices.BasicAuthDao.FetchAll(), new RequestSettingResolver.BasicAuthUriFilter(uri),
+                new RequestSettingResolver.BasicAuthDefaultFilter(), a => new RequestSettingResolver.BasicAuthAppliesToFilter(a), appliesTo);
+            this.winAuth = pick(WindowsAuthServices.WindowsAuthDao.FetchAll(), new RequestSettingResolver.WindowsAuthUriFilter(uri),
+                new RequestSettingResolver.WindowsAuthDefaultFilter(), a => new RequestSettingResolver.WindowsAuthAppliesToFilter(a), appliesTo);
+            this.x509Cert = X509CertServices.X509CertDao.FetchBy(new RequestSettingResolver.X509CertAppliesToFilter(appliesTo).Invoke).FirstOrDefault();
+            this.cookies = CookieMonster.cookieDao.FetchBy(new RequestSettingResolver.CookieBaseUrlFilter { config = this }.Invoke).ToArray();
+        }
+
+        /// <summary>
+        /// The account for the scope under appliesTo, else under the global settings; the one
+        /// marked default wins.
+        /// </summary>
+        static T pick<T>(IEnumerable<T> all, FSharpFunc<T, bool> inScope, FSharpFunc<T, bool> isDefault, Func<string, FSharpFunc<T, bool>> appliesTo, string target) where T : class
+        {
+            foreach (var a in new[] { target, AppConstants.AppliesToGlobal })
+            {
+                var found = all.Where(d => appliesTo(a).Invoke(d) && inScope.Invoke(d)).ToList();
+                if (found.Count > 0)
+                {
+                    return found.FirstOrDefault(isDefault.Invoke) ?? found[0];
+                }
+            }
+            return null;
+        }
     }
 }

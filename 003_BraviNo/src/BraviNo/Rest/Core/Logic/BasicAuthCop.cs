@@ -32,5 +32,30 @@ namespace BraviNo.Rest.Core.Logic
                 .FetchBy(d => string.Equals(d.Username, username) && string.Equals(d.AppliesTo, appliesTo))
                 .FirstOrDefault();
         }
+
+        /// <summary>
+        /// Stores the account for its scope and AppliesTo, the password encrypted.
+        /// </summary>
+        public static int upsertAccount(string username, string password, bool useAsDefault, string scope, string appliesTo)
+        {
+            var dto = Dao.FetchBy(d => d.Username == username && d.Scope == scope && d.AppliesTo == appliesTo).FirstOrDefault()
+                ?? new BasicAuthDTO { Username = username, Scope = scope, AppliesTo = appliesTo };
+            dto.Password = Encryptor.Encrypt(password);
+            dto.UseAsDefault = useAsDefault;
+            return dto.ID == 0 ? Dao.Insert(dto) : Dao.Update(dto);
+        }
+
+        public static BasicAuthDTO[] getAllUsersRaw()
+        {
+            return Dao.FetchAll().ToArray();
+        }
+
+        public static void deleteUser(string username, string appliesTo)
+        {
+            foreach (var d in Dao.FetchBy(d => d.Username == username && d.AppliesTo == appliesTo))
+            {
+                Dao.Delete(d);
+            }
+        }
     }
 }

@@ -57,6 +57,16 @@ namespace BraviNo.Rest.Core.Logic
             }
         }
 
+        public static CookieDTO[] getCurrentCookies()
+        {
+            return cookieDao.FetchAll().ToArray();
+        }
+
+        public static int upsertCookie2(string url, string name, string path, string cookie, bool includeInRequest)
+        {
+            return upsertCookie(url, name, path, cookie, FSharpOption<bool>.Some(includeInRequest));
+        }
+
         public static void deleteCookiesOf(string url)
         {
             // Only cookies saved under the site's base address match, so rows stored under a

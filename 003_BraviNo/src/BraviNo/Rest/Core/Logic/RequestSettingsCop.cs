@@ -20,7 +20,8 @@ namespace BraviNo.Rest.Core.Logic
         /// Header names resolve to ids case-insensitively; an unknown name throws
         /// KeyNotFoundException in upsertHeaders.
         /// </summary>
-        public static Dictionary<string, int> allHeaders = new Dictionary<string, int>(StringComparer.CurrentCultureIgnoreCase);
+        public static Dictionary<string, int> allHeaders = new BraviNo.Rest.DataAccess.HttpHeadersDAO(AppConfig.connectionString).FetchAll()
+            .ToDictionary(h => h.Name, h => h.ID, StringComparer.CurrentCultureIgnoreCase);
 
         internal static BraviNo.Rest.DataAccess.HttpHeadersDAO HttpHeadersDao = new BraviNo.Rest.DataAccess.HttpHeadersDAO(AppConfig.connectionString);
         internal static Dictionary<string, int> HttpHeaderIds = new Dictionary<string, int>(StringComparer.CurrentCultureIgnoreCase);
@@ -55,6 +56,11 @@ namespace BraviNo.Rest.Core.Logic
                     defHeadersDao.Update(ent);
                 }
             }
+        }
+
+        public static IEnumerable<RequestHeadersDTO> getCurrentHeaders()
+        {
+            return defHeadersDao.FetchAll();
         }
 
         public static void deleteAllDefaultHeaders()
@@ -135,6 +141,10 @@ namespace BraviNo.Rest.Core.Logic
 
     public static class SettingKeys
     {
+        public static readonly string timeout = "Timeout";
+        public static readonly string followRedirects = "FollowRedirects";
+        public static readonly string maxRedirects = "MaxRedirects";
+
         public static string getInternal(string keyName)
         {
             return $"Req.{keyName}";

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using BraviNo.Rest.DataAccess;
 using BraviNo.Rest.Core.Config;
@@ -12,6 +13,11 @@ namespace BraviNo.Rest.Core.Logic
     public static class SettingsCop
     {
         internal static SettingsDAO settingsDao = new SettingsDAO(AppConfig.connectionString);
+
+        public static IEnumerable<SettingsDTO> getCurrentSettings()
+        {
+            return settingsDao.FetchAll();
+        }
 
         public static SettingsDTO getSetting(string keyName, string appliesTo)
         {

@@ -21,6 +21,19 @@ namespace BraviNo.Rest.Core.Logic
         internal static UriHistoryDAO HistoryDao => UriHistoryServices.UriHistoryDao;
 
         /// <summary>
+        /// Records a request to the address; an earlier record of the same address is replaced, so
+        /// the history lists each address once at its latest use.
+        /// </summary>
+        public static int save(Uri uri)
+        {
+            foreach (var old in HistoryDao.FetchBy(d => d.Uri == uri.AbsoluteUri))
+            {
+                HistoryDao.Delete(old);
+            }
+            return HistoryDao.Insert(new UriHistoryDTO { Uri = uri.AbsoluteUri });
+        }
+
+        /// <summary>
         /// Gets the history of Uri strings that were requested, limited to the input parameter.
         /// </summary>
         /// <param name="limit">Number of records to limit the result to.</param>

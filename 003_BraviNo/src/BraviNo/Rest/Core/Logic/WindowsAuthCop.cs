@@ -20,5 +20,31 @@ namespace BraviNo.Rest.Core.Logic
                                         && String.Equals(d.Domain, domain)
                                         && String.Equals(d.AppliesTo, appliesTo)).FirstOrDefault();
         }
+
+        /// <summary>
+        /// Stores the account for its scope and AppliesTo, the password encrypted.
+        /// </summary>
+        public static int upsertAccount(string domain, string username, string password, bool useDefaultCredentials, bool useAsDefault, string scope, string appliesTo)
+        {
+            var dto = dao.FetchBy(d => d.Username == username && d.Domain == domain && d.Scope == scope && d.AppliesTo == appliesTo).FirstOrDefault()
+                ?? new WindowsAuthDTO { Username = username, Domain = domain, Scope = scope, AppliesTo = appliesTo };
+            dto.Password = enc.Encrypt(password);
+            dto.UseDefaultCredentials = useDefaultCredentials;
+            dto.UseAsDefault = useAsDefault;
+            return dto.ID == 0 ? dao.Insert(dto) : dao.Update(dto);
+        }
+
+        public static WindowsAuthDTO[] getAllUsersRaw()
+        {
+            return dao.FetchAll().ToArray();
+        }
+
+        public static void deleteUser(string username, string domain, string appliesTo)
+        {
+            foreach (var d in dao.FetchBy(d => d.Username == username && d.Domain == domain && d.AppliesTo == appliesTo))
+            {
+                dao.Delete(d);
+            }
+        }
     }
 }

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using BraviNo.Core.Extensions;
+using BraviNo.Rest.Core.Config;
+using BraviNo.Rest.Core.Logic;
+using BraviNo.Rest.Messaging;
+using BraviNo.Rest.Run;
+using RestSharp;
+using Xunit;
+
+namespace BraviNo.Rest.Core.Tests
+{
+    public class SettingsTests : IDisposable
+    {
+        readonly LocalServer server = new LocalServer();
+        readonly string tab = Wait.Unique("tab");
+
+        public SettingsTests()
+        {
+            Initialization.exec();
+        }
+
+        public void Dispose() => server.Dispose();
+
+        IRestResponse Send(string path, Dictionary<string, string> headers = null)
+        {
+            var url = server.Url(path);
+            var call = new RestCop.RestCall(url, headers ?? new Dictionary<string, string>(), "", false, Method.GET,
+                new ClientConfig(tab, url.AbsoluteUri), new List<Tuple<string, string>>(), "");
+            call.Run();
+            return call.Response;
+        }
+
+        [Fact]
+        public void SavedDefaultHeaderAndTimeoutAreUsed()
+        {
+            RequestSettingsCop.upsertHeaders(new Dictionary<string, string> { { "Accept", "application/x-" + tab + "\r\n" } });
+            RequestSettingsCop.upsertReqSetting(SettingKeys.timeout, "400", tab);
+            var names = RequestSettingsCop.allHeaders.ToDictionary(h => h.Value, h => h.Key);
+            var defaults = RequestSettingsCop.getCurrentHeaders().ToDictionary(h => names[h.HttpHeaderID], h => h.HttpHeaderValue);
+
+            Send("/defaults", defaults);
+            Assert.Equal("application/x-" + tab, server.Last.Headers["Accept"]);
+
+            server.Respond = r => { Thread.Sleep(1500); return (200, "late", new string[0]); };
+            Assert.Equal(400, new ClientConfig(tab, server.Url("/").AbsoluteUri).Timeout);
+            Assert.Equal(ResponseStatus.TimedOut, Send("/slow").ResponseStatus);
+        }
+
+        [Fact]
+        public void SavedBasicAccountIsUsedInBasicMode()
+        {
+            var scope = "127.0.0.1:" + server.Port;
+            BasicAuthCop.upsertAccount("ann", "first", false, scope, tab);
+            BasicAuthCop.upsertAccount("ann", "s3cret", true, scope, tab);
+            Send("/anonymous");
+            Assert.False(server.Last.Headers.ContainsKey("Authorization"));
+
+            ClientAuthModeCop.upsertAuthMode(AuthMode.Basic, scope, tab);
+            Send("/basic");
+
+            Assert.Equal("Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("ann:s3cret")), server.Last.Headers["Authorization"]);
+            Assert.Single(BasicAuthCop.getAllUsersRaw(), a => a.AppliesTo == tab);
+        }
+
+        [Fact]
+        public void SavedProxyReceivesTheRequest()
+        {
+            using (var proxy = new LocalServer())
+            {
+                try
+                {
+                    RequestSettingsCop.saveProxySetting(new ProxyConfig(true, false, false, proxy.Url("/"), "pu", "pp", "dom"));
+                    var saved = new ClientConfig().ProxyConfig;
+                    Assert.Equal(("pu", "pp", "dom"), (saved.UserAccount.Username, saved.UserAccount.Password, saved.UserAccount.Domain));
+
+                    Send("/proxied");
+
+                    Assert.Equal(server.Url("/proxied").AbsoluteUri, proxy.Last.Target);
+                    Assert.Empty(server.Requests);
+                }
+                finally
+                {
+                    RequestSettingsCop.saveProxySetting(new ProxyConfig(false, false, true, proxy.Url("/"), "", "", ""));
+                }
+            }
+        }
+
+        [Fact]
+        public void ResponseCookiesAreStoredForTheAddressAndSentAgain()
+        {
+            var expires = DateTime.UtcNow.AddDays(1).ToString("R");
+            server.Respond = r => (200, "ok", new[] { $"Set-Cookie: {tab}=abc; Path=/; Expires={expires}" });
+            var url = server.Url("/login");
+            var first = Send("/login");
+            RestBus.send(new DataMessage<ResponseInfo>("test") { Payload = new ResponseInfo { AppliesTo = tab, Url = url.AbsoluteUri, Response = first } });
+
+            Assert.True(Wait.For(() => CookieMonster.getCookie(url.GetBaseUrl(), tab, "/") != null));
+            Assert.True(CookieMonster.getCookie(url.GetBaseUrl(), tab, "/").IncludeInRequest);
+
+            server.Respond = r => (200, "ok", new string[0]);
+            Send("/next");
+            Assert.Contains(tab + "=abc", server.Last.Headers["Cookie"]);
+        }
+
+        [Fact]
+        public void UriHistoryListsNewestFirstWithoutRepeats()
+        {
+            var a = server.Url("/a-" + tab);
+            var b = server.Url("/b-" + tab);
+            UriHistoryCop.save(a);
+            UriHistoryCop.save(b);
+            UriHistoryCop.save(a);
+
+            Assert.Equal(new[] { a.AbsoluteUri, b.AbsoluteUri }, UriHistoryCop.getTop(2).Select(h => h.Uri));
+        }
+    }
+}
