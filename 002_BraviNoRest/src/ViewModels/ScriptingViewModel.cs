@@ -109,7 +109,7 @@ namespace BraviNo.Rest.ViewModels
                 }
                 else
                 {
-                    return SnippetCop.getOne("script", SelectedSnipID).Snippet;
+                    return SnippetCop.getOne(SnippetCop.scriptType, SelectedSnipID).Snippet;
                 }
             }
             return "";

@@ -12,6 +12,16 @@ namespace BraviNo.Rest.Core.Logic
     {
         internal static SnippetDAO SnippetDao { get { return SnippetDaoHolder.SnippetDao; } }
 
+        /// <summary>
+        /// The snippet type of pre-request scripts.
+        /// </summary>
+        public static readonly string scriptType = "script";
+
+        public static int insert(SnippetDTO dto)
+        {
+            return SnippetDao.Insert(dto);
+        }
+
         public static IEnumerable<SnippetDTO> getAll(string snipType)
         {
             return SnippetDao.FetchAll().Where(s => string.Equals(s.SnippetType, snipType));
