@@ -86,7 +86,8 @@ namespace BraviNo.Rest.Core.Tests
 
                 var (status, body, headers) = Respond(req);
                 var bytes = Encoding.UTF8.GetBytes(body);
-                var answer = new StringBuilder($"HTTP/1.1 {status} {(HttpStatusCode)status}\r\nContent-Type: text/plain; charset=utf-8\r\n");
+                var answer = new StringBuilder($"HTTP/1.1 {status} {(HttpStatusCode)status}\r\n");
+                if (!headers.Any(h => h.StartsWith("Content-Type:"))) answer.Append("Content-Type: text/plain; charset=utf-8\r\n");
                 answer.Append($"Content-Length: {bytes.Length}\r\nConnection: close\r\n");
                 foreach (var h in headers) answer.Append(h).Append("\r\n");
                 answer.Append("\r\n");

@@ -1,4 +1,4 @@
-using GitSharp.Diff;
+using static GitSharp.Diff;
 using MigraDoc.DocumentObjectModel;
 using MigraDoc.DocumentObjectModel.Shapes;
 using MigraDoc.Rendering;

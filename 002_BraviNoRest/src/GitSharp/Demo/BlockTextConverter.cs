@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Data;
-using GitSharp.Diff;
+using static GitSharp.Diff;
 
 namespace GitSharp.Demo
 {

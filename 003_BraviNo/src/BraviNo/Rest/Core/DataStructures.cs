@@ -52,6 +52,20 @@ namespace BraviNo.Rest.Core
         public bool IsNameValue { get { return this.isNameValue2; } set { this.isNameValue2 = value; } }
         public string Headers { get { return this.headers2; } set { this.headers2 = value; } }
         public string HttpMethod { get { return this.httpMethod2; } set { this.httpMethod2 = value; } }
+
+        public TestCaseRequest()
+        {
+        }
+
+        public TestCaseRequest(string uri, string httpMethod, Config.ClientConfig cfg, string body, bool isNameValue, string headers)
+        {
+            this.caseUri = uri;
+            this.httpMethod2 = httpMethod;
+            this.caseConfig = cfg;
+            this.reqBody2 = body;
+            this.isNameValue2 = isNameValue;
+            this.headers2 = headers;
+        }
     }
 
     /// <summary>

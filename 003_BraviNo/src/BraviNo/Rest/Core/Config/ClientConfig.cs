@@ -26,6 +26,10 @@ namespace BraviNo.Rest.Core.Config
         internal string proxyDomain;
         internal bool autoDetectProxy;
 
+        public ProxyConfig()
+        {
+        }
+
         public ProxyConfig(bool useProxy, bool autoDetect, bool useDefaultCred, System.Uri url, string user, string password, string domain)
         {
             this.useProxy = useProxy;
