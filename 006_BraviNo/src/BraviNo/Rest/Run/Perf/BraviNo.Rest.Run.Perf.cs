@@ -16,8 +16,8 @@ namespace BraviNo.Rest.Run.Perf {
   [CompilationMapping(SourceConstructFlags.ObjectType)]
   public partial class SimpleTestStrategy : ITestStrategy {
     /// <summary>
-    /// Fields ending in 2 back the public properties; appliesTo (no suffix) is only used to clear
-    /// the perf table in init, while AppliesTo sets appliesTo2.
+    /// Fields ending in 2 back the public properties; the rows of the test are stored and cleared
+    /// under appliesTo2, which AppliesTo sets.
     /// </summary>
     internal string appliesTo;
     internal PerfRunDAO dao;
@@ -167,7 +167,7 @@ namespace BraviNo.Rest.Run.Perf {
     internal void storeTestData(BraviNo.Rest.Run.RestCop.RestCall req) {
       PerfRunDTO dto = new PerfRunDTO();
       dto.ProcessID = curProc;
-      dto.AppliesTo = req.cfg.AppliesTo;
+      dto.AppliesTo = appliesTo2;
       dto.Elapsed = Convert.ToInt32(req.elapsed.TotalMilliseconds);
       // Fixed at 1 for every row; the real request size is not recorded.
       dto.RequestLength = 1;
@@ -200,7 +200,7 @@ namespace BraviNo.Rest.Run.Perf {
     }
 
     /// <summary>
-    /// Clears rows for this process id and appliesTo before the run, so stats only cover the new
+    /// Clears rows for this process id and AppliesTo before the run, so stats only cover the new
     /// test.
     /// </summary>
     internal void init(BraviNo.Rest.Run.RestCop.RestCall req) {
@@ -208,7 +208,7 @@ namespace BraviNo.Rest.Run.Perf {
       tasks.Clear();
       testTimer.Stop();
       testTimer.Interval = Convert.ToDouble(durationMsec2);
-      dao.ClearPerfTable<string, int>(appliesTo, Process.GetCurrentProcess().Id);
+      dao.ClearPerfTable<string, int>(appliesTo2, curProc);
       rampupTimer.Dispose();
       // Zero rampup starts all vUserCount users at once, each sharing the same req object.
       if (rampup2 == 0) {

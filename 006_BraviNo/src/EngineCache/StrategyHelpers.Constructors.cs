@@ -1,0 +1,18 @@
+namespace EngineCache {
+  internal static partial class StrategyHelpers {
+    internal sealed partial class VirtualUserRunner {
+      internal VirtualUserRunner(BraviNo.Rest.Run.Perf.SimpleTestStrategy strategy, BraviNo.Rest.Run.RestCop.RestCall req) {
+        this.strategy = strategy;
+        this.req = req;
+      }
+    }
+
+    internal sealed partial class RampupTickHandler {
+      internal RampupTickHandler(BraviNo.Rest.Run.Perf.SimpleTestStrategy strategy, BraviNo.Rest.Run.RestCop.RestCall req, System.Timers.Timer temp) {
+        this.strategy = strategy;
+        this.req = req;
+        this.temp = temp;
+      }
+    }
+  }
+}
