@@ -1,8 +1,8 @@
 using System;
 using System.IO;
 using System.Diagnostics;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.Rendering;
 using BraviNo.FS.BraviNoHost.Common;
 using BraviNo.Rest.ViewModels;
 using System.Collections.Generic;
@@ -14,7 +14,7 @@ namespace BraviNo.Rest.Entities.Reporting
     /// Call CreateReport before CreateReportFile. Otherwise the PDF contains only the document
     /// setup and none of the test content.
     /// </summary>
-    class AllTestsReportGenerator
+    partial class AllTestsReportGenerator
     {
         public List<FunctionalTestViewModel> FunctionalTestModels { get; private set; }
         public Document ReportDocument { get; private set; }
@@ -43,7 +43,7 @@ namespace BraviNo.Rest.Entities.Reporting
         public string CreateReportFile()
         {
             // The first argument asks PdfDocumentRenderer for Unicode text output.
-            var pdfRenderer = new PdfDocumentRenderer(true, PdfSharp.Pdf.PdfFontEmbedding.Default);
+            var pdfRenderer = new PdfDocumentRenderer(true);
             pdfRenderer.Document = this.ReportDocument;
 
             pdfRenderer.RenderDocument();
@@ -52,17 +52,7 @@ namespace BraviNo.Rest.Entities.Reporting
             var fullpath = Path.Combine(Utils.exePath, AppConstants.reportsSubPath, fname);
             pdfRenderer.PdfDocument.Save(fullpath);
 
-            // The finally block runs after the return value is computed and opens the saved PDF
-            // with its default program. If Process.Start throws, the caller gets that exception
-            // instead of the path.
-            try
-            {
-                return fullpath;
-            }
-            finally
-            {
-                Process.Start(fullpath);
-            }
+            return OpenReport(fullpath);
         }
 
         public void CreateReport()
@@ -87,29 +77,6 @@ namespace BraviNo.Rest.Entities.Reporting
 
                 rg.ProcessValidationResults();
                 rg.ProcessDiffs();
-            }
-        }
-
-        /// <summary>
-        /// Builds names like "AllTests_4821.pdf", with the number in 0..9999. It creates the
-        /// reports directory and retries with a new number while the file already exists.
-        /// </summary>
-        public static string GetRandomReportFileName(string preFix, string @extension)
-        {
-            var rnd = new Random();
-            var k = preFix + "_" + rnd.Next(10000).ToString() + @extension;
-
-            var dir = Path.Combine(Utils.exePath, AppConstants.reportsSubPath);
-            Utils.createDir(dir);
-            var rval = Path.Combine(dir, k);
-
-            if (File.Exists(rval))
-            {
-                return GetRandomReportFileName(preFix, @extension);
-            }
-            else
-            {
-                return rval;
             }
         }
 

@@ -1,5 +1,6 @@
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
 using System.IO;
 using BraviNo.FS.BraviNoHost.Common;
 using BraviNo.Rest.Constants;
@@ -28,7 +29,7 @@ namespace BraviNo.Rest.Entities.Reporting
                 // The fallback image is loaded from beside the executable; MigraDoc does not read
                 // the image file until rendering.
                 imgPath = Path.Combine(Utils.exePath, "rest.png");
-                var image = section.AddImage(imgPath);
+                var image = section.AddImage(ImageSource.FromFile(imgPath));
                 image.Width = "10cm";
                 var flyingTitle = section.AddParagraph("http://www.bravino.example");
                 flyingTitle.Format.Font.Size = 16;
@@ -38,7 +39,7 @@ namespace BraviNo.Rest.Entities.Reporting
             }
             else
             {
-                var img = section.AddImage(imgPath);
+                var img = section.AddImage(ImageSource.FromFile(imgPath));
                 img.Width = "10cm";
             }
 
@@ -76,7 +77,7 @@ namespace BraviNo.Rest.Entities.Reporting
         /// The heading style name is taken from the enum member name, so HeadingTypes names must
         /// match style names defined in the document.
         /// </summary>
-        public static Paragraph DefineParagraphs(Document document, string title, HeadingTypes head, string text)
+        public static Paragraph DefineParagraphs(Document document, string title, HeadingTypes head, string text = "")
         {
             Paragraph paragraph;
             if (head == HeadingTypes.Normal)

@@ -1,8 +1,8 @@
 using static GitSharp.Diff;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.Rendering;
-using PdfSharp.Pdf;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.Rendering;
+using PdfSharpCore.Pdf;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -50,7 +50,7 @@ namespace BraviNo.Rest.Entities.Reporting
 
         public string CreateReportFile()
         {
-            var pdfRenderer = new PdfDocumentRenderer(true, PdfFontEmbedding.Default)
+            var pdfRenderer = new PdfDocumentRenderer(true)
             {
                 Document = ReportDocument
             };
@@ -60,16 +60,7 @@ namespace BraviNo.Rest.Entities.Reporting
             var fName = AllTestsReportGenerator.GetRandomReportFileName(Path.GetFileNameWithoutExtension(_testCase), ".pdf");
             var fPath = Path.Combine(Utils.exePath, AppConstants.reportsSubPath, fName);
             pdfRenderer.PdfDocument.Save(fPath);
-            try
-            {
-                return fPath;
-            }
-            finally
-            {
-                // The finally block opens the PDF in the viewer before the path reaches the
-                // caller.
-                Process.Start(fPath);
-            }
+            return AllTestsReportGenerator.OpenReport(fPath);
         }
 
         public void PrepareReport()

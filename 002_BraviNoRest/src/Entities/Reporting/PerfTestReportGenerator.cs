@@ -1,9 +1,9 @@
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.Rendering;
 using OxyPlot;
-using OxyPlot.Pdf;
-using PdfSharp.Pdf;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -23,6 +23,10 @@ namespace BraviNo.Rest.Entities.Reporting
         private double _height;
         Dictionary<string, string> _httpModel;
         private List<Tuple<string, PlotModel>> _plots;
+        /// <summary>
+        /// The page region kept for each chart, with the chart's PDF file.
+        /// </summary>
+        private Dictionary<TextFrame, string> _chartRegions = new Dictionary<TextFrame, string>();
 
         private string _testCase;
         private Dictionary<string, string> _testStat;
@@ -62,26 +66,41 @@ namespace BraviNo.Rest.Entities.Reporting
         /// </summary>
         public string CreateReportFile()
         {
-            var pdfRenderer = new PdfDocumentRenderer(true, PdfFontEmbedding.Default)
+            var pdfRenderer = new PdfDocumentRenderer(true)
             {
                 Document = ReportDocument
             };
 
             pdfRenderer.RenderDocument();
+            DrawCharts(pdfRenderer);
 
             var fName = AllTestsReportGenerator.GetRandomReportFileName("Perf_" + Path.GetFileNameWithoutExtension(_testCase), ".pdf");
             var fPath = Path.Combine(Utils.exePath, AppConstants.reportsSubPath, fName);
             pdfRenderer.PdfDocument.Save(fPath);
 
-            try
+            return AllTestsReportGenerator.OpenReport(fPath);
+        }
+
+        /// <summary>
+        /// Draws each chart's PDF into the region the layout kept for it.
+        /// </summary>
+        private void DrawCharts(PdfDocumentRenderer pdfRenderer)
+        {
+            for (var page = 1; page <= pdfRenderer.PdfDocument.PageCount; page++)
             {
-                // The finally block opens the saved PDF in the default viewer before the path is
-                // returned; if Process.Start throws, the path is never returned.
-                return fPath;
-            }
-            finally
-            {
-                Process.Start(fPath);
+                foreach (var info in pdfRenderer.DocumentRenderer.GetRenderInfoFromPage(page))
+                {
+                    string file;
+                    if (info.DocumentObject is TextFrame frame && _chartRegions.TryGetValue(frame, out file))
+                    {
+                        var area = info.LayoutInfo.ContentArea;
+                        using (var gfx = XGraphics.FromPdfPage(pdfRenderer.PdfDocument.Pages[page - 1], XGraphicsPdfPageOptions.Append))
+                        using (var chart = XPdfForm.FromFile(file))
+                        {
+                            gfx.DrawImage(chart, area.X, area.Y, area.Width, area.Height);
+                        }
+                    }
+                }
             }
         }
 
@@ -119,10 +138,9 @@ namespace BraviNo.Rest.Entities.Reporting
             tableHttp.Columns[0].Shading.Color = Colors.LightGray;
 
             /* Show the headers if present */
-            if (_httpModel.ContainsKey("Body"))
+            if (_httpModel.ContainsKey("Headers"))
             {
-                // Request headers are parsed from the "Body" entry of the HTTP model.
-                var headers = HttpHeaderParser.parse(_httpModel["Body"]);
+                var headers = HttpHeaderParser.parse(_httpModel["Headers"]);
                 tableSetup = GetTableSetup(headers);
                 var tableHeaders = Tables.DefineTable(ReportDocument, "HTTP Headers", HeadingTypes.Heading3, tableSetup, true, "");
                 tableHeaders.Columns[0].Shading.Color = Colors.LightGray;
@@ -136,19 +154,24 @@ namespace BraviNo.Rest.Entities.Reporting
             {
                 var plotModel = plot.Item2;
                 var fileCaption = plot.Item1;
-                // The plot is exported as PDF so MigraDoc can embed it as a vector image; the file
-                // must exist until rendering, which is why it is tracked in TempFiles.
+                // The plot is exported as PDF and drawn as a vector image into a region of the
+                // page; the file must exist until rendering, which is why it is tracked in
+                // TempFiles.
                 var fImgName = AllTestsReportGenerator.GetRandomReportFileName("tempPlot", ".pdf");
                 var fimgPath = Path.Combine(Utils.exePath, AppConstants.reportsSubPath, fImgName);
 
-                PdfExporter.Export(plotModel, fimgPath, _width, _height);
+                using (var stream = File.Create(fimgPath))
+                {
+                    PdfExporter.Export(plotModel, stream, _width, _height);
+                }
 
-                var paragraph = ReportDocument.LastSection.AddParagraph();
-                var chart = paragraph.AddImage(fimgPath);
-                // The fixed 15 cm width fits inside the 16 cm table width, whatever export size
-                // was used.
+                // The fixed 15 cm width fits inside the 16 cm table width; the height keeps the
+                // export's proportions.
+                var chart = ReportDocument.LastSection.AddTextFrame();
                 chart.Width = Unit.FromCentimeter(15);
-                paragraph.AddLineBreak();
+                chart.Height = Unit.FromCentimeter(15 * _height / _width);
+                _chartRegions[chart] = fimgPath;
+                var paragraph = ReportDocument.LastSection.AddParagraph();
                 paragraph.AddFormattedText(string.Format("Figure {0}. {1}", count, fileCaption)).Italic = true;
 
                 TempFiles.Add(fimgPath);

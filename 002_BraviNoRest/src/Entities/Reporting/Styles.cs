@@ -1,4 +1,4 @@
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 
 namespace BraviNo.Rest.Entities.Reporting
 {
@@ -10,6 +10,7 @@ namespace BraviNo.Rest.Entities.Reporting
         /// </summary>
         public static void DefineStyles(Document document)
         {
+            ReportFontResolver.install();
             document.Styles["Normal"].Font.Name = "Segoe UI";
 
             var style = document.Styles["Heading1"];
