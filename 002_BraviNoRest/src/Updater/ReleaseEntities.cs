@@ -8,6 +8,8 @@ using BraviNo.FS.BraviNoHost.Common;
 using BraviNo.Licensing;
 using BraviNo.Rest.Core;
 using BraviNo.Rest.Core.Licensing;
+using BraviNo.Rest.Core.Logic;
+using BraviNo.Rest.Constants;
 
 namespace BraviNo.Rest.Updater {
     public class Release {
@@ -49,7 +51,8 @@ namespace BraviNo.Rest.Updater {
     }
 
     internal class UpdateManager {
-        private string _updatesUrlBasePath    = "http://updates.example/wcf/Data/Sites/1/BraviNoRest/Updates/";
+        // The "UpdatesUrl" global setting names another update server.
+        private string _updatesUrlBasePath    = SettingsCop.getSetting("UpdatesUrl", AppConstants.AppliesToGlobal)?.ItemValue ?? "http://updates.example/wcf/Data/Sites/1/BraviNoRest/Updates/";
         private string _releaseNotesUrl       = "";
         private string _releaseXmlUrl         = "";
         private string _releaseXmlFileName    = "Release.xml";
@@ -138,7 +141,7 @@ namespace BraviNo.Rest.Updater {
             _backupBaseLocalFolder  = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ZenriFen/BackupBeta");
         }
 
-        private IWebProxy CreateProxy(Config.ClientConfig cfg) {
+        private IWebProxy CreateProxy(Core.Config.ClientConfig cfg) {
             IWebProxy proxy;
             if (cfg.ProxyConfig.AutoDetectProxy) {
                 proxy = WebRequest.GetSystemWebProxy();
@@ -160,7 +163,7 @@ namespace BraviNo.Rest.Updater {
         }
 
         private void SetupWebClient() {
-            var cfg = new Config.ClientConfig();
+            var cfg = new Core.Config.ClientConfig();
             _client = new WebClient();
             _client.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.BypassCache);
             if (cfg.EnableProxy) {
@@ -352,8 +355,10 @@ namespace BraviNo.Rest.Updater {
             if (backUpCreated) {
                 ReleaseManifest manifest = updMgr.NewReleaseManifest;
                 string baseDir = Utils.exePath;
-                string dir = baseDir;
                 foreach (ReleaseFile f in manifest.ReleaseFiles) {
+                    // Each file's folder is its own install path under the program folder.
+                    string dir = f.InstallPath.Path != "." ? EnsureWithin(baseDir, Path.Combine(baseDir, f.InstallPath.Path)) : baseDir;
+                    Utils.createDir(dir);
                     if (f.FileName.ToLower().EndsWith(".exe") || f.FileName.ToLower().EndsWith(".dll") || f.FileName.ToLower().EndsWith(".pdb")) {
                         var fileToMove         = EnsureWithin(baseDir, Path.Combine(dir, f.FileName));
                         string fileNameToMove  = fileToMove + ".bak";
@@ -363,10 +368,6 @@ namespace BraviNo.Rest.Updater {
                         }
                     }
 
-                    if (f.InstallPath.Path != ".") {
-                        dir = EnsureWithin(baseDir, Path.Combine(dir, f.InstallPath.Path));
-                    }
-                    
                     string installFilePath  = EnsureWithin(baseDir, Path.Combine(dir, f.FileName));
                     string releaseFilePath  = EnsureWithin(updMgr.NewReleaseLocalFolder, Path.Combine(updMgr.NewReleaseLocalFolder, f.FileName));
                     
@@ -390,6 +391,8 @@ namespace BraviNo.Rest.Updater {
                 string rlsXml   = Path.Combine(_updatesLocalFolder, $"Release.{this.NewRelease.CurrentReleaseVersion}.xml");
 
                 log("Finishing up installation...");
+                // Downloading this version as a required release already left a copy there.
+                Utils.fileDeleteForced(rlsXml);
                 File.Move(_localReleaseXml, rlsXml);
             }
         }
