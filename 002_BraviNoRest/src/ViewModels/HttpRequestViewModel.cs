@@ -46,7 +46,7 @@ namespace BraviNo.Rest.ViewModels
             SettingsCommand.RegisterAsyncAction(_ =>
                 {
                     // In restricted mode an error box is shown in place of the settings dialog.
-                    if (LicenseCop.instance.OperationMode == BraviNo.Licensing.ProductOperationMode.RESTRICTED)
+                    if (LicenseCop.instance.OperationMode == BraviNo.Licensing.ProductOperationMode.Lite)
                     {
                         var errMsg = "Modifying individual request settings is not allowed in Lite mode.";
                         var mbm = new MessageBoxMessage(typeof (HttpRequestViewModel).FullName)

@@ -156,7 +156,7 @@ namespace BraviNo.Rest.Views
 		private void PopoutButton_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			// Lite mode blocks the pop-out before any editor or window state is touched.
-			if(LicenseCop.instance.OperationMode == BraviNo.Licensing.ProductOperationMode.LiteMode)
+			if(LicenseCop.instance.OperationMode == BraviNo.Licensing.ProductOperationMode.Lite)
 			{
 				PrettyBox.Show("Info", "Operation not allowed in Lite Mode.", PrettyBox.MsgState.Info);
 				return;

@@ -172,7 +172,7 @@ namespace BraviNo.Rest.Views {
 
         private void OpenScriptButton_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
             // Lite mode blocks loading scripts from a file; export stays available.
-            if (LicenseCop.instance.OperationMode == BraviNo.Licensing.ProductOperationMode.LITE) {
+            if (LicenseCop.instance.OperationMode == BraviNo.Licensing.ProductOperationMode.Lite) {
                 PrettyBox.Show("Info", "Loading saved scripts is not allowed in Lite mode", PrettyBox.MsgState.Info);
                 return;
             }
