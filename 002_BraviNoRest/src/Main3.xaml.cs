@@ -75,7 +75,7 @@ namespace BraviNo.Rest
                 AppliesTo = "QuickTest"
             });
 
-            PlusTab.DataContext = new TabItemDataContext(PlusTab);
+            PlusTab.DataContext = new TabItemDataContext(PlusTab) { TabHeader = "[ + ]" };
 
             this.Loaded += Main3_Loaded;
 
@@ -85,6 +85,7 @@ namespace BraviNo.Rest
             if (AppConfig.allSettings()["ShowStartScreen"].Trim().ToLower() != "true")
                 MainTestTab.Items.Remove(tab);
             tab.DataContext = new TabItemDataContext(tab);
+            tab.Content = new StartControl();
 
             // The prompt only appears while the project explorer is visible, which is taken to
             // mean a project is open. Cancel keeps the window open. No closes without saving. Both
@@ -194,7 +195,7 @@ namespace BraviNo.Rest
                        case Level.Error:
                            PrettyBox.Show(msg.Title, msg.Message, PrettyBox.MsgState.Error);
                            break;
-                       case Level.Warn:
+                       case Level.Warning:
                            PrettyBox.Show(msg.Title, msg.Message, PrettyBox.MsgState.Warning);
                            break;
                        default:
@@ -291,7 +292,8 @@ namespace BraviNo.Rest
                 // Matching is by TreePath.
                 var tab = MainTestTab.Items.Cast<MetroTabItem>().FirstOrDefault(t => 
                     {
-                        if (t.Tag != null && t.Tag is TestFileViewModel)
+                        // A new test from the start screen has no file yet, so no tab holds it.
+                        if (t.Tag != null && t.Tag is TestFileViewModel && tm.Tag is TestFileViewModel)
                         {
                             return (t.Tag as TestFileViewModel).TreePath == (tm.Tag as TestFileViewModel).TreePath;
                         }
@@ -647,6 +649,9 @@ namespace BraviNo.Rest
 
         void ShowThemesClick(object sender, RoutedEventArgs e)
         {
+            var button = (Button)sender;
+            button.ContextMenu.PlacementTarget = button;
+            button.ContextMenu.IsOpen = true;
         }
 
         #endregion
@@ -709,7 +714,7 @@ namespace BraviNo.Rest
             ControlsHelper.SetHeaderFontSize(pitem, 18);
             pitem.Header = "[ + ]";
             pitem.Tag = "PlusTab";
-            pitem.DataContext = new TabItemDataContext(pitem);
+            pitem.DataContext = new TabItemDataContext(pitem) { TabHeader = "[ + ]" };
             pitem.SetBinding(MetroTabItem.HeaderProperty,
                              new System.Windows.Data.Binding("TabHeader"));
 

@@ -86,7 +86,7 @@ namespace BraviNo.Rest.ViewModels {
 		private void OpenSelectedTest() {
 			if (SelectedTest != null) {
 				RestBus.send(new NewTabMessage(typeof(AllFunctionalTestsViewModel).FullName) {
-					Type = TabType.FunctionalTestCaseView,
+					Type = TabType.FunctionalTestCase,
 					Name = SelectedTest.TestFileViewModel.TestFile.FileName,
 					Tag = SelectedTest.TestFileViewModel
 				});

@@ -41,7 +41,7 @@ namespace BraviNo.Rest.ViewModels {
 					// GetCurrentAuthMode find them again.
 					var scope = String.Format("{0}:{1}", this.ScopeHost, this.ScopePort);
 					BasicAuthCop.upsertAccount(Username, Password, AccountScopeIsChecked, scope, _AppliesTo);
-					ClientAuthModeCop.upsertAuthMode(AuthMode.BasicAuthentication, scope, _AppliesTo);
+					ClientAuthModeCop.upsertAuthMode(AuthMode.Basic, scope, _AppliesTo);
 					return Username;
 				}
 
@@ -107,20 +107,20 @@ namespace BraviNo.Rest.ViewModels {
 			// unlisted enum value through the default label.
 			if (authModeDto != null && Enum.TryParse<AuthMode>(authModeDto.AuthMode, out authMode)) {
 				switch (authMode) {
-					case AuthMode.BasicAuthentication: {
+					case AuthMode.Basic: {
 							IsUsingBasicAuthentication = true;
 							IsUsingAnonoymousAuthentication = false;
 							IsUsingWindowsAuthentication = false;
 							break;
 						}
-					case AuthMode.WindowsAuthentication: {
+					case AuthMode.Windows: {
 							IsUsingBasicAuthentication = false;
 							IsUsingAnonoymousAuthentication = false;
 							IsUsingWindowsAuthentication = true;
 							break;
 						}
 					default:
-					case AuthMode.AnonoymousAuthentication: {
+					case AuthMode.Anonymous: {
 							IsUsingBasicAuthentication = false;
 							IsUsingAnonoymousAuthentication = true;
 							IsUsingWindowsAuthentication = false;

@@ -828,7 +828,7 @@ namespace BraviNo.Rest.ViewModels {
                             expeResponse.LoadXml(TestCaseResponse.parseRaw(expectedResp));
                         } catch (Exception exc) {
                             MessageBoxMessage msgexc = new MessageBoxMessage(typeof(FunctionalTestValidationViewModel).FullName);
-                            msgexc.Level = Level.Warn;
+                            msgexc.Level = Level.Warning;
                             msgexc.Message = ("Unable to run custom validation rules. " + exc.Message);
                             msgexc.Title = "Invalid Expected Response";
                             RestBus.send(msgexc);

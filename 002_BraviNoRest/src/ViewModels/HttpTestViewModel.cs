@@ -254,7 +254,7 @@ namespace BraviNo.Rest.ViewModels
                     var httpCallMessage = new HttpCallMessage(typeof (HttpTestViewModel).FullName)
                     {
                         CallStatus = HttpCallStatus.Finished,
-                        Level = Level.Warn,
+                        Level = Level.Warning,
                         AppliesTo = AppliesTo
                     };
 
@@ -292,7 +292,7 @@ namespace BraviNo.Rest.ViewModels
                 var httpCallMessage = new HttpCallMessage(typeof(HttpTestViewModel).FullName)
                 {
                     CallStatus = HttpCallStatus.Finished,
-                    Level = Level.Warn,
+                    Level = Level.Warning,
                     AppliesTo = AppliesTo
                 };
                 RestBus.send(httpCallMessage);

@@ -53,7 +53,7 @@ namespace BraviNo.Rest.ViewModels
 			if (Utils.countProcess(Utils.exeName) > 1)
 			{
 				string umsg = "Unable to install update.  Please close other instances of BraviNo.Rest";
-				RestBus.send(new MessageBoxMessage(typeof(CheckUpdatesViewModel).FullName) { Title = "Install Failed", Message = umsg, Level = Level.Severe });
+				RestBus.send(new MessageBoxMessage(typeof(CheckUpdatesViewModel).FullName) { Title = "Install Failed", Message = umsg, Level = Level.Error });
 				return;
 			}
 			string installpath = System.IO.Path.Combine(Utils.exePath, "Install.log");

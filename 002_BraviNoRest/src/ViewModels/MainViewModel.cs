@@ -83,7 +83,7 @@ namespace BraviNo.Rest.ViewModels
             // Only these accent names reach the menu, in ThemeManager's order; names it does not
             // know are skipped.
             string[] allowed = { "Crimson", "Blue", "Red", "Pink", "Amber", "Green" };
-            AccentColors = ThemeManager.Accents
+            AccentColors = ThemeManager.DefaultAccents
                                     .Where(a => allowed.Contains(a.Name))
                                     .Select(a => new AccentColorMenuData() { Name = a.Name, ColorBrush = a.Resources["AccentColorBrush"] as Brush })
                                     .ToList();

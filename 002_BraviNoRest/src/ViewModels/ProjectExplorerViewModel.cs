@@ -126,7 +126,7 @@ namespace BraviNo.Rest.ViewModels
                 newFile.IsSelected = true;
 
                 // Trigger new tab
-                RestBus.send(new NewTabMessage(src) { Type = TabType.RestPerfTest, Name = item.FileName, Tag = newFile });
+                RestBus.send(new NewTabMessage(src) { Type = TabType.HttpTestCase, Name = item.FileName, Tag = newFile });
             }
         }
 
@@ -150,7 +150,7 @@ namespace BraviNo.Rest.ViewModels
                 ProjectModel.SaveProject();                
 
                 // Trigger new tab
-                RestBus.send(new NewTabMessage(src) { Type = TabType.FunctionalTest, Name = item.FileName, Tag = newFile });
+                RestBus.send(new NewTabMessage(src) { Type = TabType.FunctionalTestCase, Name = item.FileName, Tag = newFile });
             }
         }
 

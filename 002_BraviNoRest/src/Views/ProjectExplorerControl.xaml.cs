@@ -138,7 +138,7 @@ namespace BraviNo.Rest.Views {
                 // Open this file as a tab if it is not already open
                 var fileVM = (ProjectTree.SelectedItem as TestFileViewModel);
                 // Any file name that does not end in ".func" opens as a load test.
-                var tabType = (fileVM.TestFile.FileName.EndsWith(".func") ? TabType.TYPE_FUNCTIONALTEST : TabType.TYPE_LOADTEST);
+                var tabType = (fileVM.TestFile.FileName.EndsWith(".func") ? TabType.FunctionalTestCase : TabType.HttpTestCase);
                 RestBus.send(new NewTabMessage(typeof(ProjectExplorerControl).FullName) {
                     Name = fileVM.Name,
                     Type = tabType,
@@ -198,7 +198,7 @@ namespace BraviNo.Rest.Views {
                 // and no confirmation is asked.
                 if (folder.Children.Count > 0) {
                     // Cannot DELETE a folder that has children.
-                    RestBus.send(new MessageBoxMessage(src) { Level = Level.SEVERE, Message = "Folder is not empty. Please delete its contents first.", Title = "Unable to proceed" });
+                    RestBus.send(new MessageBoxMessage(src) { Level = Level.Error, Message = "Folder is not empty. Please delete its contents first.", Title = "Unable to proceed" });
                     return;
                 }
                 folder.Parent.Children.Remove(folder);

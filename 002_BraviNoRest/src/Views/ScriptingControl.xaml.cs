@@ -197,7 +197,7 @@ namespace BraviNo.Rest.Views {
                     pyEditor.Text = text;
                 }
                 else {
-                    RestBus.send(new MessageBoxMessage(GetType().FullName) { Level = Level.WARNING, Message = "Script is empty.", Title = "Warning" });
+                    RestBus.send(new MessageBoxMessage(GetType().FullName) { Level = Level.Warning, Message = "Script is empty.", Title = "Warning" });
                 }
             }
         }

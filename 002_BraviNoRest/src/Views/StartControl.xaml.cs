@@ -38,12 +38,12 @@ namespace BraviNo.Rest.Views
 
         private void TileNewTest_Click(object sender, RoutedEventArgs e)
         {
-            RestBus.send(new NewTabMessage(src) { Type = TabType.FunctionalTest, Tag = "" });
+            RestBus.send(new NewTabMessage(src) { Type = TabType.FunctionalTestCase, Tag = "" });
         }
 
         private void TileNewPerfTest_Click(object sender, RoutedEventArgs e)
         {
-            RestBus.send(new NewTabMessage(src) { Type = TabType.PerformanceTest, Tag = "PerfTest" });
+            RestBus.send(new NewTabMessage(src) { Type = TabType.PerfTest, Tag = "PerfTest" });
         }
 
         private void TileGlobalSettings_Click(object sender, RoutedEventArgs e)

@@ -443,7 +443,7 @@ namespace BraviNo.Rest.PerfServer
                 if (File.Exists(file))
                 {
                     MessageBoxMessage msg = new MessageBoxMessage(typeof(PerfServerViewModel).FullName);
-                    msg.Level = Level.Information;
+                    msg.Level = Level.Info;
                     msg.Message = "Report created at " + file;
                     msg.Title = "Perf Test Report";
                     RestBus.send(msg);
