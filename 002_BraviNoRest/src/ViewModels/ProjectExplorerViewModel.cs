@@ -72,6 +72,13 @@ namespace BraviNo.Rest.ViewModels
             NewPerfTestCommand = new ReactiveCommand();
             NewPerfTestCommand.Subscribe(_ => CreateNewPerfTest());
 
+            AddFolderCommand = new ReactiveCommand();
+            AddFolderCommand.Subscribe(_ => AddFolder());
+
+            // The new-or-open project window answers this message.
+            OpenProjectCommand = new ReactiveCommand();
+            OpenProjectCommand.Subscribe(_ => RestBus.send(new NewProjectMessage(src)));
+
             NewSubFolderCommand = new ReactiveCommand();
             NewSubFolderCommand.Subscribe(_ => CreateSubFolder());
 
@@ -197,6 +204,19 @@ namespace BraviNo.Rest.ViewModels
         /// Also creates the directory on disk. Existing names starting with the default are
         /// counted: none gives "New Test Group", and two give "New Test Group (3)".
         /// </summary>
+        /// <summary>
+        /// Adds a top-level folder to the open project, whatever is selected.
+        /// </summary>
+        private void AddFolder()
+        {
+            if (ProjectModel != null)
+            {
+                ProjectModel.AddTestFolder(GetFolderName(ProjectModel.ProjectPath), ProjectModel);
+                ProjectModel.IsExpanded = true;
+                ProjectModel.SaveProject();
+            }
+        }
+
         private string GetFolderName(string dir)
         {
             string def = "New Test Group";
@@ -220,6 +240,7 @@ namespace BraviNo.Rest.ViewModels
                 Name = string.Format("Project {0}", Path.GetFileNameWithoutExtension(projName)),
             };
             newProj.SaveProject();
+            ProjectViewModels.Clear();
             ProjectViewModels.Add(newProj);
         }
 

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 
 using BraviNo.Rest.Messaging;
 using BraviNo.Rest.ViewModels;

@@ -171,6 +171,7 @@ namespace BraviNo.Rest.Views {
                     // Load document
                     string filename = dlg.FileName;
                     ViewModel.LoadProjectFile(filename);
+                    RestBus.send(new ShowProjectMessage("ProjectExplorerControl") { Path = Path.GetDirectoryName(filename), ProjectName = Path.GetFileName(filename) });
                 }
             }
         }
@@ -202,6 +203,13 @@ namespace BraviNo.Rest.Views {
                     return;
                 }
                 folder.Parent.Children.Remove(folder);
+                // The project model loses the folder too, so the save below does not write it back.
+                if (folder.Parent is TestFolderViewModel) {
+                    (folder.Parent as TestFolderViewModel).TestFolder.FolderItems.Remove(folder.TestFolder);
+                }
+                else if (folder.Parent is ProjectViewModel) {
+                    (folder.Parent as ProjectViewModel).Project.Folders.Remove(folder.TestFolder);
+                }
                 ViewModel.SaveProject();
             }
         }

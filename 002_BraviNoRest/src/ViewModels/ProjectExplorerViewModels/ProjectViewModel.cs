@@ -68,7 +68,7 @@ namespace BraviNo.Rest.ViewModels.ProjectExplorerViewModels
 			var projCount = this.Project.Folders.Count;
 			if (projCount > childCount)
 			{
-				for (int i = childCount == 0 ? 0 : projCount - childCount; i < projCount; i++)
+				for (int i = childCount; i < projCount; i++)
 				{
 					var folderModel = new TestFolderViewModel(Project.Folders[i], this, true);
 					this.Children.Add(folderModel);
