@@ -133,6 +133,10 @@ namespace BraviNo.Rest.ViewModels
         public DefaultReqParametersViewModel(string appliesTo) : this()
         {
             _AppliesTo = appliesTo;
+            // Read again now that the scope is set; this() read them under the global scope.
+            TimeoutMsec = GetStoredTimeoutValue();
+            FollowRedirects = GetStoredFollowRedirectValue();
+            MaxRedirects = GetStoredMaxRedirectValue();
         }
         public DefaultReqParametersViewModel()
         {

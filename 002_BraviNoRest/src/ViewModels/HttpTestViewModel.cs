@@ -5,7 +5,6 @@ using BraviNo.Rest.Core;
 using BraviNo.Rest.Core.Logic;
 using BraviNo.Rest.Messaging;
 using BraviNo.Rest.Run;
-using BraviNo.Rest.Sdk.Entities;
 using ReactiveUI;
 using ReactiveUI.Xaml;
 using RestSharp;

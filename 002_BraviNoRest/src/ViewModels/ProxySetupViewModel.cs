@@ -138,7 +138,8 @@ namespace BraviNo.Rest.ViewModels
 
             // Properties are filled before the derived helpers below are built, so each helper's
             // initial value reflects the loaded config rather than defaults.
-            Url = clientConfig.ProxyConfig.Url.AbsoluteUri;
+            // No proxy saved yet leaves the address empty.
+            Url = clientConfig.ProxyConfig.Url?.AbsoluteUri;
             Domain = clientConfig.ProxyConfig.UserAccount.Domain;
             Username = clientConfig.ProxyConfig.UserAccount.Username;
             Password = clientConfig.ProxyConfig.UserAccount.Password;
@@ -146,13 +147,10 @@ namespace BraviNo.Rest.ViewModels
             AutoDetectProxy = clientConfig.ProxyConfig.AutoDetectProxy;
             EnableProxy = clientConfig.EnableProxy;
 
-            // The initial value passed to ToProperty is the negation of the flag, yet the stream
-            // maps the flag unchanged, so once it fires the property equals UseDefaultCredentials
-            // itself.
-            _ManuallySpecifyCredentials = this.WhenAny(x => x.UseDefaultCredentials, i2 => i2.Value).ToProperty(this, x => x.ManuallySpecifyCredentials, !UseDefaultCredentials);
-            // Same shape as above: starts as the negation of AutoDetectProxy, then tracks
-            // AutoDetectProxy directly.
-            _ManuallySpecifyProxy = this.WhenAny(x => x.AutoDetectProxy, i2 => i2.Value).ToProperty(this, x => x.ManuallySpecifyProxy, !AutoDetectProxy);
+            // Each is the negation of its flag: credentials and address are typed in only when they
+            // are not taken from the system.
+            _ManuallySpecifyCredentials = this.WhenAny(x => x.UseDefaultCredentials, i2 => !i2.Value).ToProperty(this, x => x.ManuallySpecifyCredentials, !UseDefaultCredentials);
+            _ManuallySpecifyProxy = this.WhenAny(x => x.AutoDetectProxy, i2 => !i2.Value).ToProperty(this, x => x.ManuallySpecifyProxy, !AutoDetectProxy);
 
             SetupWatermarks();
 
@@ -179,10 +177,8 @@ namespace BraviNo.Rest.ViewModels
                 {
                     if (canExec(null))
                     {
-                        // The first argument always passes true, so the saved config does not take
-                        // its value from EnableProxy.
                         RequestSettingsCop.saveProxySetting(
-                        new ProxyConfig(true, 
+                        new ProxyConfig(EnableProxy, 
                             AutoDetectProxy, UseDefaultCredentials, 
                             new Uri(Url), 
                             Username, Password, Domain));

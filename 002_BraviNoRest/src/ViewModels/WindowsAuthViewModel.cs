@@ -314,10 +314,20 @@ namespace BraviNo.Rest.ViewModels
                     TestWindowsAccount();
                 });
 
+            // Saves the chosen authentication mode for the scope, and the account on the form when
+            // Windows authentication is chosen.
             SaveAccountCommand = new ReactiveAsyncCommand();
             SaveAccountCommand.RegisterAsyncAction(_ =>
                 {
+                    var scope = string.Format("{0}:{1}", ScopeHost, ScopePort);
+                    var mode = IsUsingWindowsAuthentication ? AuthMode.Windows : IsUsingBasicAuthentication ? AuthMode.Basic : AuthMode.Anonymous;
+                    ClientAuthModeCop.upsertAuthMode(mode, scope, _AppliesTo);
+                    if (IsUsingWindowsAuthentication && !string.IsNullOrWhiteSpace(Username))
+                    {
+                        WindowsAuthCop.upsertAccount(Domain, Username, Password, IsUsingDefaultCredentials, AccountScopeIsChecked, scope, _AppliesTo);
+                    }
                 });
+            SaveAccountCommand.ThrownExceptions.Subscribe(exc => RestBus.send<Exception>(exc));
 
             // Exceptions from the add command are passed to the bus instead of being rethrown.
             AddAccountCommand.ThrownExceptions.Subscribe(exc =>

@@ -4,7 +4,6 @@ using BraviNo.Rest.Core;
 using BraviNo.Rest.Messaging;
 using BraviNo.Rest.ViewModels;
 using BraviNo.Lib.Services;
-using BraviNo.Services.Entities;
 using BraviNo.Rest.ViewModels.ProjectExplorerViewModels;
 
 namespace BraviNo.Rest.Views

@@ -7,7 +7,6 @@ using System.Xml;
 using BraviNo.Rest.CustomUI;
 using BraviNo.Rest.ViewModels;
 using System.Windows.Input;
-using TreeViewTest.UserControls.Button;
 using BraviNo.Rest.Messaging;
 using GitSharp;
 using BraviNo.Rest.Core;

@@ -7,8 +7,6 @@ using BraviNo.Rest.Constants;
 using BraviNo.Rest.Core.Logic;
 using BraviNo.Rest.Entities;
 using BraviNo.Rest.ViewModels;
-using BraviNo.Rest.Sdk.Entities;
-using BraviNo.Rest.Sdk.Logic;
 using MahApps.Metro.Controls;
 
 namespace BraviNo.Rest.Views

@@ -18,7 +18,6 @@ using BraviNo.Rest.Core.Logic;
 using BraviNo.Rest.Editor;
 using BraviNo.Rest.ViewModels;
 using BraviNo.Rest.CustomUI;
-using BraviNo.Rest.Core.Logic.TestRest;
 using BraviNo.Rest.Core.Licensing;
 using BraviNo.Licensing;
 using System.Windows.Media.Animation;

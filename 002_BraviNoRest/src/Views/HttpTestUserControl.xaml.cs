@@ -15,7 +15,6 @@ using BraviNo.Rest.Core;
 using BraviNo.Rest.Core.Config;
 using BraviNo.Rest.Messaging;
 using BraviNo.Rest.ViewModels;
-using BraviNo.Rest.Framework;
 using BraviNo.Rest.Views.CustomControls;
 using BraviNo.Rest.CustomUI;
 

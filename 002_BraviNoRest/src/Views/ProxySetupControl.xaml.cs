@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using BraviNo.Rest.ViewModels;
 
 namespace BraviNo.Rest.Views

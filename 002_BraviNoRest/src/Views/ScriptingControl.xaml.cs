@@ -143,7 +143,7 @@ namespace BraviNo.Rest.Views {
                 foreach (var object_keyValue in funcs) {
                     // Keys containing "(" are methods; everything else is listed as a
                     // property-style variable.
-                    data.Add(new BraviNo.Rest.Editor.HttpHeaderCompletionData(object_keyValue.Key, object_keyValue.Value, (object_keyValue.Key.Contains("(") ? CompletionKeyType.Function : CompletionKeyType.Variable)));
+                    data.Add(new BraviNo.Rest.Editor.HttpHeaderCompletionData(object_keyValue.Key, object_keyValue.Value, (object_keyValue.Key.Contains("(") ? CompletionKeyType.Method : CompletionKeyType.Property)));
                 }
                 completionWindow.MoveListBox();
                 completionWindow.Show();

@@ -3,9 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using BraviNo.Rest.Constants;
 using BraviNo.Rest.Core.Logic;
-using BraviNo.Rest.Sdk.Entities;
-using BraviNo.Rest.Sdk.Logic;
-using BraviNo.Rest.Utils;
 using BraviNo.Rest.ViewModels;
 
 namespace BraviNo.Rest.Views

@@ -64,6 +64,7 @@ namespace BraviNo.Rest.Views
         private void WinAuthRadioButton_Checked_1(object sender, RoutedEventArgs e)
         {
             ViewModel.IsUsingBasicAuthentication = false;
+            ViewModel.IsUsingWindowsAuthentication = true;
         }
 
         /// <summary>
