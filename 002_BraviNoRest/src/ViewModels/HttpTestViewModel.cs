@@ -179,7 +179,7 @@ namespace BraviNo.Rest.ViewModels
                     // still send a Finished message.
                     RestBus.send(new HttpCallMessage(typeof(HttpTestViewModel).FullName)
                     {
-                        CallStatus = HttpCallStatus.Invoking,
+                        CallStatus = HttpCallStatus.Started,
                         AppliesTo = AppliesTo
                     });
 
@@ -321,6 +321,21 @@ namespace BraviNo.Rest.ViewModels
             this.HttpResponseViewModel.RequestUrl = this.Url;
             this.HttpResponseViewModel.RestResponse = resp.Item1;
             this.HttpResponseViewModel.Elapsed = resp.Item2;
+
+            // An address not yet in the history is announced: the history keeps it and the live
+            // chart gives its base address a line.
+            var uri = new Uri(this.Url);
+            if (!UriHistory.Contains(uri.AbsoluteUri))
+            {
+                RestBus.send(new NewUriDetectedMessage(typeof(HttpTestViewModel).FullName) { Uri = uri });
+            }
+            // The response is now in the response view, which is what Received listeners wait for.
+            RestBus.send(new HttpCallMessage(typeof(HttpTestViewModel).FullName)
+            {
+                CallStatus = HttpCallStatus.Received,
+                Level = Level.Info,
+                AppliesTo = AppliesTo
+            });
         }
 
         

@@ -1,4 +1,6 @@
 using OxyPlot;
+using OxyPlot.Axes;
+using OxyPlot.Series;
 using ReactiveUI;
 using ReactiveUI.Xaml;
 using System;
@@ -139,13 +141,13 @@ namespace BraviNo.Rest.ViewModels
 				if (seriesToClear != null)
 				{
 					// Reset all of the LineSerie data.
-					(seriesToClear as LineSeries).ClearQueue((seriesToClear as LineSeries).Points, 0);
+					(seriesToClear as LineSeries).Points.Clear();
 					(seriesToClear as LineSeries).Title = null;
 
 					// Purge the timestamps associated with this LineSerie
 					UriInvokeTracker.Value.Clear(plotToClear);
 					this.raisePropertyChanged("Plot");
-					Plot.RefreshPlot(true);
+					Plot.InvalidatePlot(true);
 				}
 				// The title is removed even when no matching series is found, keeping the list in
 				// step with the plot.
@@ -159,7 +161,7 @@ namespace BraviNo.Rest.ViewModels
 		{
 			lock (KEY)
 			{
-				Plot.RefreshPlot(p);
+				Plot.InvalidatePlot(p);
 			}
 		}
 
@@ -181,7 +183,7 @@ namespace BraviNo.Rest.ViewModels
 				}
 				if (s != null)
 				{
-					((LineSeries)s).Points.Enqueue(new DataPoint(pt.X, pt.Y));
+					((LineSeries)s).Points.Add(new DataPoint(pt.X, pt.Y));
 					this.raisePropertyChanged("Plot");
 				}
 			}

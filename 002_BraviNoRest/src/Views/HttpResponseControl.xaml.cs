@@ -138,7 +138,7 @@ namespace BraviNo.Rest.Views
 
             // Subtypes ending in "xml" (such as "xml" or "rss+xml") go to the XML view; everything
             // else, including JSON and text, is handed to the HTML view.
-            ContentType contType = ContentTypeParser.create(ViewModel.RestResponse.ContentType);
+            IContentTypeParser contType = ContentTypeParser.create(ViewModel.RestResponse.ContentType);
 
             if (contType.Subtype.ToLowerInvariant().Trim().EndsWith("xml"))
             {

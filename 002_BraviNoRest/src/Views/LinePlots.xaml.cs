@@ -42,7 +42,7 @@ namespace BraviNo.Rest.Views
         public void Plot_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
             // This nested if avoids showing the default context menu
-            var p = sender as OxyPlot.Wpf.Plot;
+            var p = sender as OxyPlot.Wpf.PlotView;
             if (p != null)
             {
                 // A fresh empty menu replaces any default one; because it has no items the else
