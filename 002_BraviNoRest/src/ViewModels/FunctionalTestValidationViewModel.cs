@@ -94,6 +94,20 @@ namespace BraviNo.Rest.ViewModels
                 );
             });
 
+            // Skip leaves the selected nodes unchecked: their rules are removed.
+            SkipCommand = new ReactiveCommand();
+            SkipCommand.Subscribe(_ =>
+            {
+                foreach (var key in SelectedItems.Keys.ToArray())
+                {
+                    var keyPath = GetXpath(key, new Stack<string>());
+                    foreach (var v in TestValidations.Where(v => v.NodePath == keyPath).ToList())
+                    {
+                        TestValidations.Remove(v);
+                    }
+                }
+            });
+
             ClearAllCommand = new ReactiveCommand();
             ClearAllCommand.Subscribe(_ =>
             {

@@ -74,7 +74,7 @@ namespace BraviNo.Rest.ViewModels {
         /// actual response for the diff, and parsed for validations. Changing it makes files saved
         /// earlier split and compare differently.
         /// </summary>
-        private const string HttpRespSeparator = "\r\n\r\n\r\n";
+        internal const string HttpRespSeparator = "\r\n\r\n\r\n";
         
         private TextDocument _ActualResponseBody;
         
@@ -211,6 +211,11 @@ namespace BraviNo.Rest.ViewModels {
             statusChanged.Subscribe(stat => {
                 if ((stat == TestCaseStatus.CallCompleted)) {
                     this.ProcessTestResponse();
+                    // The test now has its result, which is what Completed listeners wait for.
+                    RestBus.send(new HttpCallMessage(typeof(FunctionalTestViewModel).FullName) {
+                        CallStatus = HttpCallStatus.Completed,
+                        AppliesTo = this.AppliesTo
+                    });
                 }
             });
             // The summary is recomputed whenever the diff or the validation result changes. A null
@@ -582,7 +587,7 @@ namespace BraviNo.Rest.ViewModels {
                 foreach (Parameter header in this.ActualRestResponse.Headers) {
                     // Headers with the same name overwrite one another, so only the last value of
                     // a repeated header reaches the rules.
-                    headers[header.Name] = ((header == null) ? "null" : header.Value.ToString());
+                    headers[header.Name] = ((header.Value == null) ? "null" : header.Value.ToString());
                 }
                 // A failed call with no content type becomes a single ErrorMessage element. The
                 // text is escaped so it stays well-formed XML.

@@ -20,10 +20,11 @@ namespace BraviNo.Rest.ViewModels
         public ViewTestResultViewModel(FunctionalTestViewModel fModel)
             : base()
         {
-            ShortResult = fModel.TestResultShortSummary;
+            // The view built without a test (ViewTestResultUserControl(string)) has no result.
+            ShortResult = fModel?.TestResultShortSummary;
             ValidationResults = new ReactiveCollection<TestValidation>();
             // With no validation result, the list stays empty and TestValidationResult stays null.
-            if (fModel.ValidationResult != null)
+            if (fModel?.ValidationResult != null)
             {
                 TestValidationResult = fModel.ValidationResult;
                 foreach (TestValidation vr in TestValidationResult.ValidationRules)

@@ -281,7 +281,7 @@ namespace BraviNo.Rest.Views
                 {
                     // Header and body are joined with CRLF before parseRaw, so the expected
                     // response is parsed in raw HTTP form.
-                    string body = ViewModel.ExpectedResponseHeader.Text + "\r\n" + ViewModel.ExpectedResponseBody.Text;
+                    string body = ViewModel.ExpectedResponseHeader.Text + FunctionalTestViewModel.HttpRespSeparator + ViewModel.ExpectedResponseBody.Text;
                     expectedDoc.LoadXml(TestCaseResponse.parseRaw(body));
                 }
                 catch (Exception ex)

@@ -88,12 +88,12 @@ namespace BraviNo.Rest.Entities.Reporting
                         numUnchanged++;
                 }
 
-                // Only changed or conflicting sections are listed; TextA is shown as the expected
-                // text and TextB as the actual text.
+                // Only changed or conflicting sections are listed. The diff is built from the actual
+                // response (TextA) against the expected one (TextB).
                 var diffQuery =
                     from d in FuncTestModel.ResponseDiff
                     where d.Status != SectionStatus.Unchanged
-                    select new { Status = d.Status.ToString(), Expected = d.TextA, Actual = d.TextB };
+                    select new { Status = d.Status.ToString(), Expected = d.TextB, Actual = d.TextA };
 
                 var tableSetup = new TableSetup();
                 tableSetup.AddColumn("", col1Width);
