@@ -76,7 +76,7 @@ namespace BraviNo.Rest.ViewModels
 
             // Each counter is read only if it exists, so a missing counter leaves just its own
             // series empty.
-            if (counterReader.CreatedPerSecCounter.Value != null)
+            if (counterReader.CreatedPerSecCounter != null)
             {
                 // Calculate the new value
                 float fCurValue = counterReader.CreatedPerSecCounter.Value.NextValue();
@@ -84,50 +84,55 @@ namespace BraviNo.Rest.ViewModels
                 // itself.
                 var point = new DatePoint()
                 {
-                    Y = fCurValue
+                    Timestamp = DateTime.Now,
+                    value = fCurValue
                 };
                 RatesPlot.AddCreatedPerSecPoint(point);
             }
-            if (counterReader.AveLifetimeCounter.Value != null)
+            if (counterReader.AveLifetimeCounter != null)
             {
                 // Calculate the new value
                 float fCurValue = counterReader.AveLifetimeCounter.Value.NextValue();
                 var point = new DatePoint()
                 {
-                    Y = fCurValue
+                    Timestamp = DateTime.Now,
+                    value = fCurValue
                 };
                 AvePlot.AddAveLifetimePoint(point);
             }
 
-            if (counterReader.AbortedPerSecCounter.Value != null)
+            if (counterReader.AbortedPerSecCounter != null)
             {
                 // Calculate the new value
                 float fCurValue = counterReader.AbortedPerSecCounter.Value.NextValue();
                 var point = new DatePoint()
                 {
-                    Y = fCurValue
+                    Timestamp = DateTime.Now,
+                    value = fCurValue
                 };
                 RatesPlot.AddAbortedPerSecPoint(point);
             }
 
-            if (counterReader.AveQueueTimeCounter.Value != null)
+            if (counterReader.AveQueueTimeCounter != null)
             {
                 // Calculate the new value
                 float fCurValue = counterReader.AveQueueTimeCounter.Value.NextValue();
                 var point = new DatePoint()
                 {
-                    Y = fCurValue
+                    Timestamp = DateTime.Now,
+                    value = fCurValue
                 };
                 AvePlot.AddAveQueuetimePoint(point);
             }
 
-            if (counterReader.FailedPerSecCounter.Value != null)
+            if (counterReader.FailedPerSecCounter != null)
             {
                 // Calculate the new value
                 float fCurValue = counterReader.FailedPerSecCounter.Value.NextValue();
                 var point = new DatePoint()
                 {
-                    Y = fCurValue
+                    Timestamp = DateTime.Now,
+                    value = fCurValue
                 };
                 RatesPlot.AddFailedPerSecPoint(point);
             }

@@ -4,6 +4,8 @@ namespace BraviNo.Rest.ViewModels
     using System.Net;
 
     using OxyPlot;
+    using OxyPlot.Axes;
+    using OxyPlot.Series;
 
     /// <summary>
     /// Holds three OxyPlot models (response codes, rate by user count, average response time) and
@@ -42,7 +44,7 @@ namespace BraviNo.Rest.ViewModels
         /// </summary>
         private PlotModel SetupLineSeries(string title)
         {
-            var plotModel = new PlotModel(title) { TitleFontSize = 14 };
+            var plotModel = new PlotModel { Title = title, TitleFontSize = 14 };
             if (title == "Average Response")
             {
                 AveLineSeries_yAxis = new LinearAxis { Title = "Response time (msec)", MajorGridlineStyle = LineStyle.None, MinorGridlineStyle = LineStyle.None, Position = AxisPosition.Left };
@@ -50,20 +52,23 @@ namespace BraviNo.Rest.ViewModels
                 AveLineSeries_xAxis = new LinearAxis { Title = "Test Duration (sec)", MajorGridlineStyle = LineStyle.None, MinorGridlineStyle = LineStyle.None, Position = AxisPosition.Bottom, Minimum = 0 };
                 plotModel.Axes.Add(AveLineSeries_xAxis);
                 plotModel.Axes.Add(AveLineSeries_yAxis);
-                var rawSeries = new LineSeries("Raw")
+                var rawSeries = new LineSeries
                 {
+                    Title = "Raw",
                     StrokeThickness = 1,
                     Color = OxyColors.Navy
                 };
                 plotModel.Series.Add(rawSeries);
-                var avgSeries = new LineSeries("Average")
+                var avgSeries = new LineSeries
                 {
+                    Title = "Average",
                     StrokeThickness = 1,
                     Color = OxyColors.Orange
                 };
                 plotModel.Series.Add(avgSeries);
-                var limitSeries = new LineSeries("Limit line")
+                var limitSeries = new LineSeries
                 {
+                    Title = "Limit line",
                     LineStyle = LineStyle.LongDash,
                     StrokeThickness = 0.5,
                     Color = OxyColors.Red
@@ -82,8 +87,9 @@ namespace BraviNo.Rest.ViewModels
                 RateLineSeries_xAxis = new LinearAxis { Title = "# Users", MajorGridlineStyle = LineStyle.None, MinorGridlineStyle = LineStyle.None, Position = AxisPosition.Bottom  };
                 plotModel.Axes.Add(RateLineSeries_xAxis);
                 plotModel.Axes.Add(RateLineSeries_yAxis);
-                var rateSeries = new LineSeries("Rate")
+                var rateSeries = new LineSeries
                 {
+                    Title = "Rate",
                     StrokeThickness = 1,
                     Color = OxyColors.Navy
                 };
@@ -95,7 +101,7 @@ namespace BraviNo.Rest.ViewModels
 
         private PlotModel SetupHttpStatusPlot()
         {
-            var plotModel = new PlotModel("Response Codes") { TitleFontSize = 14 };
+            var plotModel = new PlotModel { Title = "Response Codes", TitleFontSize = 14 };
             var pieSeries = new PieSeries
             {
                 InnerDiameter = 0.2,

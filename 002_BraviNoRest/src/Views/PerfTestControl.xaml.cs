@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using OxyPlot;
-using OxyPlot.Pdf;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -16,6 +15,7 @@ using BraviNo.Rest.Entities.MessageBus;
 using BraviNo.Rest.Entities.Reporting;
 using BraviNo.Rest.Core;
 using BraviNo.Rest.Messaging;
+using BraviNo.Rest.PerfService;
 using BraviNo.Rest.ViewModels;
 using BraviNo.Rest.Views.CustomControls;
 
@@ -130,7 +130,7 @@ namespace BraviNo.Rest.Views
                     {"Min Response Time", testStat.MinRespTime + " msec"},
                     {"Rate (bytes/sec)", testStat.BytesPerSec + " bytes/sec"},
                     {"Number of Virtual Users", testStat.NumVirtualUsers.ToString()},
-                    {"Number of Responses", testStat.ResponseCount + " resp/sec"},
+                    {"Number of Responses", testStat.ResponseCount.ToString()},
                     {"Rate (responses/sec)", testStat.RespPerSec.ToString()},
                     {"Execution Time ", testStat.ExecTimeTotalMsec/1000.0 + " sec"}
                 };
@@ -152,7 +152,8 @@ namespace BraviNo.Rest.Views
                 {
                     {"Uri", httpModel.Url},
                     {"Verb", httpModel.HttpMethod},
-                    {"Body", httpModel.RequestBodyText}
+                    {"Body", httpModel.RequestBodyText},
+                    {"Headers", httpModel.RequestHeaderText}
                 };
         }
 
@@ -170,17 +171,21 @@ namespace BraviNo.Rest.Views
                 switch (ext)
                 {
                     case ".png":
-                        plotComposite.plotAve.SaveBitmap(dlg.FileName);
+                        using (var stream = File.Create(dlg.FileName))
+                        {
+                            new OxyPlot.Wpf.PngExporter { Width = (int)plotComposite.plotAve.ActualWidth, Height = (int)plotComposite.plotAve.ActualHeight }
+                                .Export(ViewModel.PerfChartsViewModel.AvePlotModel, stream);
+                        }
                         break;
                     case ".svg":
                         // SVG is rendered from the model at the plot's on-screen size, so a
                         // collapsed plot yields zero-sized output.
-                        ViewModel.PerfChartsViewModel.AvePlotModel.SaveSvg(
-                            dlg.FileName, plotComposite.plotAve.ActualWidth,
-                            plotComposite.plotAve.ActualHeight);
+                        using (var stream = File.Create(dlg.FileName))
+                        {
+                            new SvgExporter { Width = plotComposite.plotAve.ActualWidth, Height = plotComposite.plotAve.ActualHeight }
+                                .Export(ViewModel.PerfChartsViewModel.AvePlotModel, stream);
+                        }
                         break;
-
-
                 }
                 OpenContainingFolder(dlg.FileName);
             }
@@ -194,9 +199,9 @@ namespace BraviNo.Rest.Views
         private void ExportToReportTestButton_PreviewMouseLeftButtonDown_1(object sender, MouseButtonEventArgs e)
         {
             // Refresh to make sure we accounted for all recorded results
-            plotComposite.ViewModel.AvePlotModel.RefreshPlot(true);
-            plotComposite.ViewModel.RatePlotModel.RefreshPlot(true);
-            plotComposite.ViewModel.HttpStatusPlotModel.RefreshPlot(true);
+            plotComposite.ViewModel.AvePlotModel.InvalidatePlot(true);
+            plotComposite.ViewModel.RatePlotModel.InvalidatePlot(true);
+            plotComposite.ViewModel.HttpStatusPlotModel.InvalidatePlot(true);
             
             var appNamePath = AppliesTo;
             var testStatus = ViewModel.TestStatInfo;

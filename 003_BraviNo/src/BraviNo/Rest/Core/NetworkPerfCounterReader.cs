@@ -25,6 +25,42 @@ namespace BraviNo.Rest.Core
         internal FSharpOption<PerformanceCounter> aveLifetimeCounter;
         internal FSharpOption<PerformanceCounter> aveQueueTimeCounter;
 
+        const string category = ".NET CLR Networking 4.0.0.0";
+
+        /// <summary>
+        /// The HttpWebRequest counters of this process. A counter that cannot be made here (no such
+        /// category or instance, or no Windows counters at all) stays None.
+        /// </summary>
+        public NetworkPerfCounterReader()
+        {
+            try
+            {
+                this.tresiInstances = new PerformanceCounterCategory(category).GetInstanceNames();
+            }
+            catch (Exception)
+            {
+                this.tresiInstances = new string[0];
+            }
+            this.abortedPerSecCounter = counter("HttpWebRequests Aborted/Sec");
+            this.createdPerSecCounter = counter("HttpWebRequests Created/Sec");
+            this.failedPerSecCounter = counter("HttpWebRequests Failed/Sec");
+            this.queuedPerSecCounter = counter("HttpWebRequests Queued/Sec");
+            this.aveLifetimeCounter = counter("HttpWebRequests Average Lifetime");
+            this.aveQueueTimeCounter = counter("HttpWebRequests Average Queue Time");
+        }
+
+        FSharpOption<PerformanceCounter> counter(string name)
+        {
+            try
+            {
+                return FSharpOption<PerformanceCounter>.Some(new PerformanceCounter(category, name, getInstanceName(Process.GetCurrentProcess().Id), true));
+            }
+            catch (Exception)
+            {
+                return FSharpOption<PerformanceCounter>.None;
+            }
+        }
+
         public FSharpOption<PerformanceCounter> AbortedPerSecCounter { get { return this.abortedPerSecCounter; } }
 
         public FSharpOption<PerformanceCounter> CreatedPerSecCounter { get { return this.createdPerSecCounter; } }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using OxyPlot;
+using OxyPlot.Axes;
+using OxyPlot.Series;
 
 namespace BraviNo.Rest.Core
 {
@@ -24,6 +26,18 @@ namespace BraviNo.Rest.Core
         internal PlotModel failedPerSecPlotModel;
         internal PlotModel createdPerSecPlotModel;
         internal PlotModel abortedPerSecPlotModel;
+
+        public RatesPlot()
+        {
+            this.createdPerSecPoints = new List<DatePoint>();
+            this.abortedPerSecPoints = new List<DatePoint>();
+            this.failedPerSecPoints = new List<DatePoint>();
+            this.sizePerSecPoints = new List<DatePoint>();
+            this.sizePerAgentCountPoints = new List<XyPoint>();
+            this.createdPerSecPlotModel = AvePlot.createPlotModel("HttpWebRequests Created/sec", AvePlot.createSeries("Created", this.createdPerSecPoints));
+            this.abortedPerSecPlotModel = AvePlot.createPlotModel("HttpWebRequests Aborted/sec", AvePlot.createSeries("Aborted", this.abortedPerSecPoints));
+            this.failedPerSecPlotModel = AvePlot.createPlotModel("HttpWebRequests Failed/sec", AvePlot.createSeries("Failed", this.failedPerSecPoints));
+        }
 
         public void AddCreatedPerSecPoint(DatePoint p)
         {
@@ -88,6 +102,27 @@ namespace BraviNo.Rest.Core
         internal PlotModel aveLifeTimePlotModel;
         internal PlotModel aveQueueTimePlotModel;
 
+        public AvePlot()
+        {
+            this.aveLifetimePoints = new List<DatePoint>();
+            this.aveQueuetimePoints = new List<DatePoint>();
+            this.aveLifeTimePlotModel = createPlotModel("HttpWebRequest Average Lifetime", createSeries("Lifetime", this.aveLifetimePoints));
+            this.aveQueueTimePlotModel = createPlotModel("HttpWebRequest Average Queue Time", createSeries("Queue time", this.aveQueuetimePoints));
+        }
+
+        /// <summary>
+        /// A line over the points' times and values, read from the list at each redraw.
+        /// </summary>
+        internal static Series createSeries(string title, List<DatePoint> points)
+        {
+            return new LineSeries
+            {
+                Title = title,
+                ItemsSource = points,
+                Mapping = item => new DataPoint(DateTimeAxis.ToDouble(((DatePoint)item).Timestamp), ((DatePoint)item).value)
+            };
+        }
+
         public void AddAveLifetimePoint(DatePoint p)
         {
             this.aveLifetimePoints.Add(p);
@@ -116,7 +151,7 @@ namespace BraviNo.Rest.Core
         /// Builds a model with a value axis on the left and time axis at the bottom, holding one
         /// series.
         /// </summary>
-        internal PlotModel createPlotModel(string plotTitle, Series series)
+        internal static PlotModel createPlotModel(string plotTitle, Series series)
         {
             var plotModel = new PlotModel();
             plotModel.Title = plotTitle;
