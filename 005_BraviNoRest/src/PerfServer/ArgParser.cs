@@ -6,12 +6,13 @@ namespace BraviNo.Rest.PerfServer
 	{
 		public CmdLineArgument Parse( string cmdline )
 		{
-			// Needs at least three space-separated tokens. The first is ignored, the second is the
-			// port, the third "true" or "false". For example, "app 8080 true" gives TCP on port
-			// 8080. Fewer tokens or bad values throw.
+			// The last two space-separated tokens are the port and "true" or "false". For example,
+			// "app 8080 true" gives TCP on port 8080. Fewer tokens or bad values throw.
 			var argv = cmdline.Split( " ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries );
-			int port = Convert.ToInt32( argv[ 1 ] );
-			bool tcp = Convert.ToBoolean( argv[ 2 ] );
+			// The arguments are the last two tokens, so a program path with spaces does not shift
+			// them.
+			int port = Convert.ToInt32( argv[ argv.Length - 2 ] );
+			bool tcp = Convert.ToBoolean( argv[ argv.Length - 1 ] );
 
 			return new CmdLineArgument { IsTcp = tcp, PortNumber = port };
 		}

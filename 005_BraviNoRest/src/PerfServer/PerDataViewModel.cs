@@ -3,7 +3,6 @@ using System.Linq;
 using ReactiveUI;
 using ReactiveUI.Xaml;
 using BraviNo.Lib.Services;
-using BraviNo.Rest.PerfServer.ViewModels;
 using BraviNo.Rest.Core;
 
 namespace BraviNo.Rest.PerfServer

@@ -1,4 +1,7 @@
 using OxyPlot;
+using OxyPlot.Axes;
+using OxyPlot.Legends;
+using OxyPlot.Series;
 using ReactiveUI;
 using ReactiveUI.Xaml;
 using System;
@@ -13,7 +16,6 @@ using BraviNo.Lib.Services;
 using BraviNo.PerfService;
 using BraviNo.Rest.CustomUI;
 using BraviNo.Rest.Messaging;
-using BraviNo.Rest.PerfServer.ViewModels;
 using BraviNo.Rest.Core;
 using BraviNo.Rest.Core.Logic;
 using BraviNo.Rest.Entities.Reporting;
@@ -41,7 +43,6 @@ namespace BraviNo.Rest.PerfServer
             SetupPlotsAndUpdateRate();
         }
 
-        private List<LineChartType> LineCharts = new List<LineChartType>();
         private string _ip;
         private bool isChartVisible;
         private int _port;
@@ -180,6 +181,9 @@ namespace BraviNo.Rest.PerfServer
             Dictionary<string, string> results = new Dictionary<string, string>();
             foreach (PerfDataViewModel vm in perfDataViewModels)
             {
+                // An agent that has not sent its strategy yet has none to report.
+                if (vm.TestStrategy == null) continue;
+
                 // Report keys are "machine:process - field", so two clients that share a machine
                 // and process ID would overwrite each other's entries.
                 string key = string.Format("{0}:{1} - {2}", vm.PerfClient.MachineName, vm.PerfClient.ProcessID, "Url");
@@ -227,6 +231,9 @@ namespace BraviNo.Rest.PerfServer
             Dictionary<string, string> results = new Dictionary<string, string>();
             foreach (PerfDataViewModel vm in perfDataViewModels)
             {
+                // An agent that has not sent its strategy yet has none to report.
+                if (vm.TestStrategy == null) continue;
+
                 string key = string.Format("{0}:{1} - {2}", vm.PerfClient.MachineName, vm.PerfClient.ProcessID, "Number of Virtual Users");
                 results[key] = vm.TestStrategy.NumVirtualUsers.ToString();
                 key = string.Format("{0}:{1} - {2}", vm.PerfClient.MachineName, vm.PerfClient.ProcessID, "Invoke Interval");
@@ -318,34 +325,36 @@ namespace BraviNo.Rest.PerfServer
             // line.
             if (AvePlotModel.Series.Where(series => series.Title == seriesTitle).FirstOrDefault() == null)
             {
-                LineSeries ls = new LineSeries(seriesTitle);
+                LineSeries ls = new LineSeries { Title = seriesTitle };
                 ls.StrokeThickness = 1;
                 AvePlotModel.Series.Add(ls);
             }
         }
         private PlotModel SetupBarChartSeries(string title)
         {
-            var pm = new PlotModel(title)
+            var pm = new PlotModel { Title = title };
+            pm.Legends.Add(new Legend
             {
                 LegendPlacement = LegendPlacement.Outside,
                 LegendPosition = LegendPosition.RightTop,
                 LegendOrientation = LegendOrientation.Vertical
-            };
+            });
             var s3 = new List<string> { "A", "B", "C" };
-            var categoryAxis1 = new CategoryAxis { ItemsSource = s3 };
+            var categoryAxis1 = new CategoryAxis { Position = AxisPosition.Bottom, ItemsSource = s3 };
 
             pm.Axes.Add(categoryAxis1);
 
-            pm.Axes.Add(new LinearAxis(AxisPosition.Left) {
+            pm.Axes.Add(new LinearAxis {
+                Position = AxisPosition.Left,
                 MinimumPadding = 0,
                 AbsoluteMinimum = 0
             });
 
             foreach (int i in Enumerable.Range(0,3))
             {
-                var serie1 = new ColumnSeries();
+                var serie1 = new BarSeries();
 
-                serie1.Items.Add(new ColumnItem((i + 1)*100, i) { });
+                serie1.Items.Add(new BarItem((i + 1)*100, i) { });
                 serie1.Title = "Title" + i;
                 pm.Series.Add(serie1);
 
@@ -365,7 +374,7 @@ namespace BraviNo.Rest.PerfServer
             this.ClearAllTestCommand
                              .Subscribe(_ =>
                 {
-                    if (this.ClientPerfInfo.Count > 0 && PrettyBox.Show("Please confirm", "Are you sure you want to clear the current test?", PrettyBox.MsgState.Question, true))
+                    if (this.ClientPerfInfo.Count > 0 && PrettyBox.Show("Please confirm", "Are you sure you want to clear the current test?", PrettyBox.MsgState.Warning, true))
                     {
                         // Stopping runs before clearing so IsTestRunning is false before the data
                         // goes, and the next incoming report starts a fresh run and resets
@@ -388,13 +397,13 @@ namespace BraviNo.Rest.PerfServer
                 {
                     // Series hold their points in a queue; only the points are cleared, and the
                     // series and their titles stay.
-                    series.ClearQueue<IDataPoint>(series.Points, 0);
+                    series.Points.Clear();
                 }
                 foreach (Axis axis in plotmodel.Axes)
                 {
                     axis.Reset();
                 }
-                plotmodel.RefreshPlot(true);
+                plotmodel.InvalidatePlot(true);
             }
         }
         private void SetupCreateReportCommand()
@@ -462,7 +471,7 @@ namespace BraviNo.Rest.PerfServer
         /// </summary>
         private PlotModel SetupLineSeries(string title)
         {
-            var pm = new PlotModel(title);
+            var pm = new PlotModel { Title = title };
             pm.TitleFontSize = 14;
             if (title == "Average Response")
             {
@@ -508,9 +517,9 @@ namespace BraviNo.Rest.PerfServer
                 // test is running, so stopping freezes the charts in place.
                 if (IsTestRunning)
                 {
-                    this.AvePlotModel.RefreshPlot(true);
-                    this.RatePlotModel.RefreshPlot(true);
-                    this.RateBytesPlotModel.RefreshPlot(true);
+                    this.AvePlotModel.InvalidatePlot(true);
+                    this.RatePlotModel.InvalidatePlot(true);
+                    this.RateBytesPlotModel.InvalidatePlot(true);
                 }
             });
         }
@@ -518,13 +527,13 @@ namespace BraviNo.Rest.PerfServer
         {
             if (RatePlotModel.Series.Where(series => series.Title == seriesTitle).FirstOrDefault() == null)
             {
-                LineSeries ls = new LineSeries(seriesTitle);
+                LineSeries ls = new LineSeries { Title = seriesTitle };
                 ls.StrokeThickness = 1;
                 RatePlotModel.Series.Add(ls);
             }
             if (RateBytesPlotModel.Series.Where(series => series.Title == seriesTitle).FirstOrDefault() == null)
             {
-                LineSeries ls = new LineSeries(seriesTitle);
+                LineSeries ls = new LineSeries { Title = seriesTitle };
                 ls.StrokeThickness = 1;
                 RateBytesPlotModel.Series.Add(ls);
             }
@@ -545,18 +554,15 @@ namespace BraviNo.Rest.PerfServer
                     ClearCurrentData();
                     foreach (LineSeries lineSeries in AvePlotModel.Series)
                     {
-                        IDataPoint dp;
-                        while (lineSeries.Points.TryDequeue(out dp)) { }
+                        lineSeries.Points.Clear();
                     }
                     foreach (LineSeries lineSeries in RatePlotModel.Series)
                     {
-                        IDataPoint dp;
-                        while (lineSeries.Points.TryDequeue(out dp)) { }
+                        lineSeries.Points.Clear();
                     }
                     foreach (LineSeries lineSeries in RateBytesPlotModel.Series)
                     {
-                        IDataPoint dp;
-                        while (lineSeries.Points.TryDequeue(out dp)) { }
+                        lineSeries.Points.Clear();
                     }
                     Signal.Instance.InvokeStartAll(this, null);
                 });
@@ -591,19 +597,19 @@ namespace BraviNo.Rest.PerfServer
                 // The x value is seconds since StartTime; for example, a report 12.5 s after the
                 // first one plots at x = 12.5.
                 DataPoint dpAve = new DataPoint((DateTime.UtcNow - StartTime).TotalSeconds, vm.Average);
-                aveSeries.Points.Enqueue(dpAve);
+                aveSeries.Points.Add(dpAve);
             }
             LineSeries rateSeries = (LineSeries)RatePlotModel.Series.Where(series => series.Title == seriesTitle).FirstOrDefault();
             if (rateSeries != null)
             {
                 DataPoint dpRate = new DataPoint(vm.AgentCount, vm.RespPerUnitTime);
-                rateSeries.Points.Enqueue(dpRate);
+                rateSeries.Points.Add(dpRate);
             }
             LineSeries rateBytesSeries = (LineSeries)RateBytesPlotModel.Series.Where(series => series.Title == seriesTitle).FirstOrDefault();
             if (rateBytesSeries != null)
             {
                 DataPoint dpBytesRate = new DataPoint(vm.AgentCount, vm.BytesPerUnitTime);
-                rateBytesSeries.Points.Enqueue(dpBytesRate);
+                rateBytesSeries.Points.Add(dpBytesRate);
             }
 
         }

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Windows.Controls;
 using OxyPlot;
+using OxyPlot.Series;
 
 namespace BraviNo.Rest.PerfServer
 {
@@ -57,7 +58,7 @@ namespace BraviNo.Rest.PerfServer
 
 		private PlotModel SetupHttpStatusPlot()
 		{
-			PlotModel plotModel = new PlotModel( "Response Codes" ) { TitleFontSize = 14 };
+			PlotModel plotModel = new PlotModel { Title = "Response Codes", TitleFontSize = 14 };
 
 			PieSeries series = new PieSeries();
 			series.Slices.Add( new PieSlice( "Test Not Started", 100 ) { IsExploded = true } );
