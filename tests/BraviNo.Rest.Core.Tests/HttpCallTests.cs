@@ -141,6 +141,18 @@ namespace BraviNo.Rest.Core.Tests
         }
 
         [Fact]
+        public void ScriptRunsOnEachCallsOwnRequest()
+        {
+            var script = "httpReq.AddHeader('X-Run', '" + cfg.AppliesTo + "')";
+
+            Call("/first", Method.GET, script: script);
+            Call("/second", Method.GET, script: script);
+
+            Assert.Equal(new[] { "/first", "/second" }, server.Requests.Select(r => r.Target));
+            Assert.Equal(cfg.AppliesTo, server.Last.Headers["X-Run"]);
+        }
+
+        [Fact]
         public void FailingScriptIsReportedAndTheRequestGoesOutUnchanged()
         {
             var errors = new List<Exception>();

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using BraviNo.Core.Extensions;
 using BraviNo.Rest.Core.Config;
@@ -103,6 +105,34 @@ namespace BraviNo.Rest.Core.Tests
             server.Respond = r => (200, "ok", new string[0]);
             Send("/next");
             Assert.Contains(tab + "=abc", server.Last.Headers["Cookie"]);
+        }
+
+        [Fact]
+        public void SavedCertificateCriteriaReachTheClient()
+        {
+            using (var rsa = System.Security.Cryptography.RSA.Create(2048))
+            using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            {
+                var cert = new CertificateRequest("CN=" + tab, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                    .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(cert);
+                try
+                {
+                    X509CertCop.upsertX509SearchCriteria(StoreName.My, StoreLocation.CurrentUser, X509FindType.FindByThumbprint, cert.Thumbprint, false, true, false);
+                    var cfg = new ClientConfig(tab, server.Url("/").AbsoluteUri);
+
+                    var client = RestCop.setupX509Cert(cfg, new RestClient(server.Url("/").AbsoluteUri));
+
+                    Assert.Equal(cert.Thumbprint, cfg.X509Certificates.FindValue);
+                    Assert.Equal(cert.Thumbprint, client.ClientCertificates.Cast<X509Certificate2>().Single().Thumbprint);
+                }
+                finally
+                {
+                    store.Remove(cert);
+                    X509CertCop.delete(X509CertCop.getAll().Single(c => c.FindValue == cert.Thumbprint).ID);
+                }
+            }
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace BraviNo.Core.PythonScripting
         /// </summary>
         public event ScriptError _ScriptErrorHandler;
 
-        readonly Dictionary<string, object> variables;
+        internal readonly Dictionary<string, object> variables;
         readonly string script;
         readonly ScriptEngine engine = Python.CreateEngine();
 

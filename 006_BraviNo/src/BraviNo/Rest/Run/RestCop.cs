@@ -345,11 +345,14 @@ namespace BraviNo.Rest.Run
                 {
                     var engine = engineCache.Invoke(new Tuple<HttpReq, string>(httpReq, script));
                     var pythonCore = engine.Item1;
-                    var httpReq1 = engine.Item2;
-                    // The script acts on the cached wrapper, so the request and address it hands
-                    // back come from that wrapper, not from the one built just above.
-                    pythonCore.RunScript();
-                    return new Tuple<bool, IRestRequest, Uri>(true, httpReq1.Request, httpReq1.Uri);
+                    // The cached engine serves every call with this script, so it is handed this
+                    // call's wrapper, one call at a time.
+                    lock (pythonCore)
+                    {
+                        pythonCore.variables[ScriptingConstants.httpReq] = httpReq;
+                        pythonCore.RunScript();
+                    }
+                    return new Tuple<bool, IRestRequest, Uri>(true, httpReq.Request, httpReq.Uri);
                 }
                 catch (Exception ex)
                 {

@@ -85,7 +85,9 @@ namespace BraviNo.Rest.Core.Logic
                     FindValue = findValue,
                     OnlyValidCertificates = onlyValidCertificates,
                     IgnoreCertificateErrors = ignoreCertError,
-                    UseAsDefault = isDefault
+                    UseAsDefault = isDefault,
+                    // The criteria are global settings, which every request's config reads.
+                    AppliesTo = BraviNo.Rest.Constants.AppConstants.AppliesToGlobal
                 });
             }
             else
