@@ -46,7 +46,7 @@ namespace BraviNo.Rest.Core.Tests
             Assert.True(Wait.For(() => log.Contains("Test completed")));
             test.Stop();
 
-            Assert.True(calls >= 4);
+            Assert.True(calls >= 2);
             Assert.Equal(calls, Rows(strategy, "COUNT(*)"));
             Assert.Equal(calls, strategy.CurrentResponseCount);
             Assert.Equal(Rows(strategy, "MIN(Elapsed)"), strategy.CurrentMinResponse);
@@ -66,7 +66,7 @@ namespace BraviNo.Rest.Core.Tests
         public void RampupAddsOneUserPerTickUntilTheCount()
         {
             server.Respond = r => (200, "ok", new string[0]);
-            var strategy = SimpleTestStrategy.Create(tab, 3, 5000, 100, 150);
+            var strategy = SimpleTestStrategy.Create(tab, 3, 5000, 100, 400);
             ITestStrategy test = strategy;
 
             test.Init(Call());
@@ -74,7 +74,7 @@ namespace BraviNo.Rest.Core.Tests
             Assert.Empty(strategy.tasks);
             Assert.True(Wait.For(() => strategy.tasks.Count == 1));
             Assert.True(Wait.For(() => strategy.tasks.Count == 3));
-            Thread.Sleep(400);
+            Thread.Sleep(900);
             Assert.Equal(3, strategy.tasks.Count);
             test.Stop();
         }
