@@ -673,7 +673,8 @@ namespace BraviNo.Rest
 
         void OpenNewFunctionalTestCaseTab(MetroTabItem plustabItem, string tabName, object tag)
         {
-            var newTestTab = new FunctionalTestUserControl(tag as TestFileViewModel);
+            // A new test from the start screen has no project file yet.
+            var newTestTab = tag is TestFileViewModel ? new FunctionalTestUserControl(tag as TestFileViewModel) : new FunctionalTestUserControl();
             newTestTab.TestName = tabName;
             OpenTab(plustabItem, tabName, tag, newTestTab);
         }
