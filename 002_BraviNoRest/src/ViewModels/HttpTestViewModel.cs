@@ -175,7 +175,7 @@ namespace BraviNo.Rest.ViewModels
 
                 try
                 {
-                    // Invoking is announced before the URI is parsed, so every path below must
+                    // Started is announced before the URI is parsed, so every path below must
                     // still send a Finished message.
                     RestBus.send(new HttpCallMessage(typeof(HttpTestViewModel).FullName)
                     {

@@ -201,10 +201,6 @@ namespace BraviNo.Rest.ViewModels
         }
 
         /// <summary>
-        /// Also creates the directory on disk. Existing names starting with the default are
-        /// counted: none gives "New Test Group", and two give "New Test Group (3)".
-        /// </summary>
-        /// <summary>
         /// Adds a top-level folder to the open project, whatever is selected.
         /// </summary>
         private void AddFolder()
@@ -217,6 +213,10 @@ namespace BraviNo.Rest.ViewModels
             }
         }
 
+        /// <summary>
+        /// Also creates the directory on disk. Existing names starting with the default are
+        /// counted: none gives "New Test Group", and two give "New Test Group (3)".
+        /// </summary>
         private string GetFolderName(string dir)
         {
             string def = "New Test Group";

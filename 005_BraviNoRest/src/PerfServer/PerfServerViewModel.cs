@@ -395,8 +395,7 @@ namespace BraviNo.Rest.PerfServer
             {
                 foreach (LineSeries series in plotmodel.Series.Cast<LineSeries>())
                 {
-                    // Series hold their points in a queue; only the points are cleared, and the
-                    // series and their titles stay.
+                    // Only the points are cleared; the series and their titles stay.
                     series.Points.Clear();
                 }
                 foreach (Axis axis in plotmodel.Axes)
@@ -550,7 +549,7 @@ namespace BraviNo.Rest.PerfServer
                              .Subscribe(l =>
                 {
                     // Starting clears all data and the client list before signalling clients. The
-                    // dequeue loops below then find the point queues already empty.
+                    // loops below then find the series already empty.
                     ClearCurrentData();
                     foreach (LineSeries lineSeries in AvePlotModel.Series)
                     {

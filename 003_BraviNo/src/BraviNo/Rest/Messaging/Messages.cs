@@ -29,7 +29,6 @@ namespace BraviNo.Rest.Messaging
     /// </summary>
     public enum HttpCallStatus
     {
-        Invoking,
         Started,
         Finished,
         Received,
