@@ -118,7 +118,7 @@ namespace BraviNo.Rest.ViewModels
 
         private DuplexChannelFactory<ICentralPerfService> CreateChannelFactory()
 	    {
-            var binding = PerfHost.CreateTcpBinding();
+            System.ServiceModel.Channels.Binding binding = PerfHost.CreateTcpBinding();
             // TCP is the default; IsTcp is never read, so only IsHttp switches to the dual HTTP
             // binding with the same host, port and path.
             var uri = new Uri(string.Format("net.tcp://{0}:{1}/{2}/{3}/perf", TestServerIP, TestServerPort, "resttestserver", "bravino"));

@@ -73,7 +73,7 @@ namespace BraviNo.Rest.ViewModels
                     }
                 });
             // At most one request runs at a time; a second send waits for the first to finish.
-            SendHttpRequestCommand = new ReactiveAsyncCommand(canSendHttpRequest, maxDegreeOfParallelism: 1);
+            SendHttpRequestCommand = new ReactiveAsyncCommand(canSendHttpRequest, maximumConcurrent: 1);
 
             var txResult = SendHttpRequestCommand.RegisterAsyncFunction<Tuple<IRestResponse, Int64>>((arg) => HttpInvoke(arg));
 

@@ -18,7 +18,7 @@ namespace BraviNo.Rest.ViewModels
 
         public string Level
         {
-            get { return InternalDTO.Level; }
+            get { return InternalDTO.Level.ToString(); }
         }
 
         public System.DateTime LogStamp

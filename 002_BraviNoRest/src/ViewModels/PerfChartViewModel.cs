@@ -170,12 +170,14 @@ namespace BraviNo.Rest.ViewModels
                 // that locks the same view model.
                 lock (this)
                 {
-                    foreach (var slice in statusPieSeries.Slices)
+                    for (var i = 0; i < statusPieSeries.Slices.Count; i++)
                     {
+                        var slice = statusPieSeries.Slices[i];
                         if (slice.Label == statusCodeStr)
                         {
                             foundItem = true;
-                            slice.Value += 1;
+                            // A slice's value is read-only: the slice is replaced by one counted up.
+                            statusPieSeries.Slices[i] = new PieSlice(slice.Label, slice.Value + 1) { IsExploded = slice.IsExploded, Fill = slice.Fill };
                         }
                     }
                     if (!foundItem)

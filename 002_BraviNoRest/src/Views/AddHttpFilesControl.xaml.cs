@@ -11,6 +11,9 @@ using BraviNo.Rest.ViewModels;
 
 namespace BraviNo.Rest.Views
 {
+    // Inside the namespace, so that it comes before the namespace BraviNo.Rest.Run.
+    using Run = System.Windows.Documents.Run;
+
     /// <summary>
     /// Interaction logic for AddHttpFilesControl.xaml
     /// </summary>

@@ -38,13 +38,15 @@ namespace BraviNo.Rest.PerfServer
 				lock( this )
 				{
 					// Every slice with a matching label gets the new value, not just the first.
-					foreach( var slice in pieSeries.Slices )
+					for( var i = 0; i < pieSeries.Slices.Count; i++ )
 					{
+						var slice = pieSeries.Slices[i];
 						if( slice.Label == httpStatusLabel )
 						{
 							exists = true;
 
-							slice.Value = value;
+							// A slice's value is read-only: the slice is replaced by one with the new value.
+							pieSeries.Slices[i] = new PieSlice( slice.Label, value ) { IsExploded = slice.IsExploded, Fill = slice.Fill };
 						}
 					}
 
