@@ -27,6 +27,20 @@ namespace BraviNo.Rest.Core.Tests
         }
 
         [Fact]
+        public void BlankSourceSearchesAndClearsEverySource()
+        {
+            Initialization.exec();
+            var term = Wait.Unique("term");
+            Log.sysLog.Info("system " + term);
+            Log.uiLog.Info("ui " + term);
+
+            Assert.True(Wait.For(() => LogCop.search(term, "").Count() == 2));
+
+            LogCop.clear("");
+            Assert.Empty(LogCop.search("", ""));
+        }
+
+        [Fact]
         public void SetupLogPurgesEntriesOlderThanADay()
         {
             var source = Wait.Unique("src");

@@ -132,10 +132,12 @@ namespace BraviNo.Rest.ViewModels
 
             DownloadUpdateCommand = new ReactiveAsyncCommand();
 
+            // On the UI thread: the folder dialog needs an STA thread, and the download itself
+            // is awaited.
             DownloadUpdateCommand.RegisterAsyncAction(async a =>
                 await StartDownload(
                     str => Msg.Add(str)
-                )
+                ), RxApp.DeferredScheduler
             );
 
             #endregion

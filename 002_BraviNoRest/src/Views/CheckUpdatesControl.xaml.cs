@@ -20,7 +20,8 @@ namespace BraviNo.Rest.Views
     
         private CheckUpdatesViewModel ViewModel { get; set; }
         /// <summary>
-        /// The log box is built in code and only put into the log grid once Download is pressed.
+        /// The log box is built in code and only put into the log grid, in place of the check's
+        /// result message, once Download is pressed.
         /// </summary>
         private RichTextBox rtb = new RichTextBox()
         {
@@ -46,8 +47,8 @@ namespace BraviNo.Rest.Views
 
             this.Loaded += new RoutedEventHandler(CheckUpdatesControl_Loaded);
             // Each message added to the view model becomes a new line in the one paragraph, so the
-            // log grows in order.
-            ViewModel.Msg.ItemsAdded.Subscribe(str => { para.Inlines.Add(str + "\r\n"); });
+            // log grows in order. Messages may be added off the UI thread.
+            ViewModel.Msg.ItemsAdded.ObserveOnDispatcher().Subscribe(str => { para.Inlines.Add(str + "\r\n"); });
             // The indeterminate bar is shown only while the count is above zero; opacity hides it
             // without changing the layout.
             ViewModel.CheckUpdatesVisible.Subscribe(c => {var o = c > 0 ? 1 : 0; prg.Opacity = o; });
@@ -63,8 +64,7 @@ namespace BraviNo.Rest.Views
         {
             var bc = new BrowserControl();
             bc.DisplayHtml(ViewModel.ReleaseNotes);
-            // Uses NewRelease, so this assumes a release has been found before the button is
-            // pressed.
+            // The button shows only once a release has been found, so NewRelease is set.
             Window prev = new BlankWindow("Release Notes", $"for version {this.ViewModel.NewRelease.CurrentReleaseVersion}", bc);
             prev.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             prev.Owner = Application.Current.MainWindow;

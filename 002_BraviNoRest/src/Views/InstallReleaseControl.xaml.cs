@@ -44,8 +44,9 @@ namespace BraviNo.Rest.Views
             rtb.Document.Blocks.Add(para); 
 
             this.Loaded += new RoutedEventHandler(InstallReleaseControl_Loaded);
-            // Every message from the view model is appended as its own line in one paragraph.
-            ViewModel.Msg.ItemsAdded.Subscribe(str => { para.Inlines.Add(str + "\r\n"); });
+            // Every message from the view model is appended as its own line in one paragraph. The
+            // install adds them off the UI thread.
+            ViewModel.Msg.ItemsAdded.ObserveOnDispatcher().Subscribe(str => { para.Inlines.Add(str + "\r\n"); });
             // The progress bar shows while any install command is in flight and hides once the
             // count is back to zero.
             ViewModel.InstallCommand.ItemsInflight.Subscribe(c => { var o = c > 0 ? 1 : 0; prg.Opacity = o; });

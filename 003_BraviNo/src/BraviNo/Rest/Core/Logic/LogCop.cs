@@ -10,8 +10,7 @@ namespace BraviNo.Rest.Core.Logic
         internal static LogDAO LogDao => ServiceLocator.LogDao;
 
         /// <summary>
-        /// With no term, a blank source returns every entry; otherwise entries are filtered by
-        /// exact source.
+        /// A blank source means every source; otherwise entries are filtered by exact source.
         /// </summary>
         public static IEnumerable<LogDTO> search(string term, string logSource)
         {
@@ -23,15 +22,14 @@ namespace BraviNo.Rest.Core.Logic
                 }
                 return LogDao.FetchAll().Where(l => l.LogSource == logSource);
             }
-            // With a term, the source must match exactly, so a blank source here matches only
-            // entries with that same blank source.
-            return LogDao.FetchBy(f => f.Message.Contains(term) && f.LogSource == logSource);
+            return LogDao.FetchBy(f => f.Message.Contains(term) && (string.IsNullOrWhiteSpace(logSource) || f.LogSource == logSource));
         }
 
         public static void clear(string logSource)
         {
-            // Entries are deleted one at a time for an exact source match.
-            foreach (LogDTO entry in LogDao.FetchAll().Where(l => l.LogSource == logSource))
+            // Entries are deleted one at a time: every entry for a blank source, else those of
+            // that exact source.
+            foreach (LogDTO entry in LogDao.FetchAll().Where(l => string.IsNullOrWhiteSpace(logSource) || l.LogSource == logSource))
             {
                 LogDao.Delete(entry);
             }
