@@ -52,6 +52,14 @@ namespace BraviNo.Rest.Core.Tests
         }
 
         [Fact]
+        public void DeletingDefaultHeadersRemovesEverySavedOne()
+        {
+            RequestSettingsCop.upsertHeaders(new Dictionary<string, string> { { "Accept", "text/plain" }, { "User-Agent", tab } });
+            RequestSettingsCop.deleteAllDefaultHeaders();
+            Assert.Empty(RequestSettingsCop.getCurrentHeaders());
+        }
+
+        [Fact]
         public void SavedBasicAccountIsUsedInBasicMode()
         {
             var scope = "127.0.0.1:" + server.Port;
@@ -88,6 +96,15 @@ namespace BraviNo.Rest.Core.Tests
                     RequestSettingsCop.saveProxySetting(new ProxyConfig(false, false, true, proxy.Url("/"), "", "", ""));
                 }
             }
+        }
+
+        [Fact]
+        public void ProxyOffWithNoAddressIsSaved()
+        {
+            RequestSettingsCop.saveProxySetting(new ProxyConfig(false, false, true, null, "", "", ""));
+            var saved = new ClientConfig();
+            Assert.False(saved.EnableProxy);
+            Assert.Null(saved.ProxyConfig.Url);
         }
 
         [Fact]

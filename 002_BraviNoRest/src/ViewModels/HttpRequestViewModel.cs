@@ -257,7 +257,8 @@ namespace BraviNo.Rest.ViewModels
 
                 if (ba != null)
                 {
-                    BasicAuthCop.upsertAccount(ba.Username, ba.Password, ba.UseAsDefault, ba.Scope, ba.AppliesTo);
+                    // The saved password is already encrypted, and upsertAccount encrypts what it is given.
+                    BasicAuthCop.upsertAccount(ba.Username, BraviNo.FS.BraviNoHost.Common.StringEncryptionOps.encryptor.Decrypt(ba.Password), ba.UseAsDefault, ba.Scope, ba.AppliesTo);
                 }
 
                 var x509 = testCaseRequest.Config.X509Certificates;

@@ -180,7 +180,7 @@ namespace BraviNo.Rest.ViewModels
                         RequestSettingsCop.saveProxySetting(
                         new ProxyConfig(EnableProxy, 
                             AutoDetectProxy, UseDefaultCredentials, 
-                            new Uri(Url), 
+                            string.IsNullOrWhiteSpace(Url) ? null : new Uri(Url), 
                             Username, Password, Domain));
                     }                
                     return 0;

@@ -1,3 +1,4 @@
+using System;
 using ReactiveUI;
 using ReactiveUI.Xaml;
 
@@ -33,9 +34,13 @@ namespace BraviNo.Rest.ViewModels
 
         public QueryParams() : base()
         {
-            // Nothing in this class subscribes to the command, so executing it changes nothing
-            // here.
+            // Encode URL-encodes the row's value and marks the row encoded.
             EncodeCommand = new ReactiveAsyncCommand();
+            EncodeCommand.Subscribe(_ =>
+            {
+                Value = System.Net.WebUtility.UrlEncode(Value);
+                IsEncoded = true;
+            });
         }
     }
 }

@@ -67,9 +67,7 @@ namespace BraviNo.Rest.Core.Logic
         {
             foreach (var d in defHeadersDao.FetchAll())
             {
-                // Rows are deleted by header id, the same key upsertHeaders uses to tell them
-                // apart.
-                defHeadersDao.DeleteByID(d.HttpHeaderID);
+                defHeadersDao.DeleteByID(d.ID);
             }
         }
 
@@ -127,9 +125,8 @@ namespace BraviNo.Rest.Core.Logic
             // Only the password is stored encrypted; user name and domain are stored as given.
             updateCount += upsertReqSetting("Proxy.Credentials.Password", StringEncryptionOps.encryptor.Encrypt(new UserAccount(cfg.proxyUser, cfg.proxyPassword, cfg.proxyDomain).password), "Global");
             updateCount += upsertReqSetting("Proxy.Credentials.Domain", new UserAccount(cfg.proxyUser, cfg.proxyPassword, cfg.proxyDomain).domain, "Global");
-            // Throws NullReferenceException when no proxy address is set, after the earlier rows
-            // were already written.
-            updateCount += upsertReqSetting("Proxy.Url", cfg.proxyUrl.AbsoluteUri, "Global");
+            // No proxy address is saved as an empty one.
+            updateCount += upsertReqSetting("Proxy.Url", cfg.proxyUrl?.AbsoluteUri ?? "", "Global");
             updateCount += upsertReqSetting("Proxy.EnableProxy", cfg.useProxy.ToString(), "Global");
             // A blank or whitespace user name turns on default credentials, and the two credential
             // flags are saved as opposites.
