@@ -375,7 +375,9 @@ namespace BraviNo.Rest
                 PrettyBox.Show("Info", "Multiple tabs are not allowed in Lite mode", PrettyBox.MsgState.Info);
                 return;
             }
-            var newTestTab = new PerfTestControl {AppliesTo = tabName};
+            // Each load-test tab gets its own AppliesTo, so tabs keep their requests, PerfRun rows
+            // and stats apart.
+            var newTestTab = new PerfTestControl {AppliesTo = Guid.NewGuid().ToString()};
             OpenTab(plustabItem, tabName, tag, newTestTab);
         }
 

@@ -21,6 +21,7 @@ namespace BraviNo.Rest.ViewModels {
 
 		public AllFunctionalTestsViewModel(ProjectViewModel projectModel) {
 			this.FunctionalTestModels = projectModel.GetProjectFiles()
+				.Where(fileModel => fileModel.TestFile.Type == TestFileType.FunctionalTest)
 				.OrderBy(path => path.TreePath)
 				.Select(fileModel => {
 					// The key combines the file name with this instance's GUID, so bus messages

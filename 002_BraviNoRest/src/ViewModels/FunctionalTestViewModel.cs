@@ -125,6 +125,8 @@ namespace BraviNo.Rest.ViewModels {
         private int counter;
         
         public FunctionalTestViewModel() {
+            // An empty test, as LoadTestFile gives for an empty file, until a test file is loaded.
+            this.FunctionalTest = new FunctionalTestFile();
             this.CompareActualVsExpected = true;
             this.ViewDiffButtonOpacity = this.ViewValidationsButtonOpacity = 0.5;
             this.IsViewValidationsEnabled = false;
@@ -860,10 +862,11 @@ namespace BraviNo.Rest.ViewModels {
         
         /// <summary>
         /// Writes the current request and expected panes back to the test file as UTF-8 JSON.
-        /// Nothing is written when the URI is invalid.
+        /// Nothing is written when the URI is invalid or no test file is behind the tab (a test
+        /// from the start screen).
         /// </summary>
         private void SaveTestFile() {
-            if (this.IsValid()) {
+            if (this._TestFile != null && this.IsValid()) {
                 TestFile testFile = this.TestFileViewModel.TestFile;
                 FunctionalTestFile functionalTest = ((this.FunctionalTest == null) ? new FunctionalTestFile() : this.FunctionalTest);
                 functionalTest.Input = this.GetTestCaseRequestInput();
@@ -950,17 +953,17 @@ namespace BraviNo.Rest.ViewModels {
         
         private void SetupListeners() {
             // Completion arrives as a bus message shared by every open test. Only Received
-            // messages for this AppliesTo count. Throttle keeps only the last message in any 10 ms
-            // burst, and the handler runs on the dispatcher because it drives UI-bound properties.
-            RestBus.listen<HttpCallMessage>().Throttle(System.TimeSpan.FromMilliseconds(10)).ObserveOnDispatcher().Subscribe(x => {
-                if (((this.AppliesTo == x.AppliesTo) 
-                            && (x.CallStatus == HttpCallStatus.Received))) {
+            // messages for this AppliesTo count, and they are picked out before the throttle, so
+            // other tests' messages cannot hide this test's own. Throttle keeps only the last of
+            // them in any 10 ms burst, and the handler runs on the dispatcher because it drives
+            // UI-bound properties.
+            RestBus.listen<HttpCallMessage>().Where(x => ((this.AppliesTo == x.AppliesTo) 
+                            && (x.CallStatus == HttpCallStatus.Received))).Throttle(System.TimeSpan.FromMilliseconds(10)).ObserveOnDispatcher().Subscribe(x => {
                     this.counter++;
                     // The StartTestCommand sets the status to InProgress first, so this always
                     // registers as a change. That change fires the CallCompleted subscription,
                     // which processes the response.
                     this.TestCaseStatus = TestCaseStatus.CallCompleted;
-                }
             });
         }
     }

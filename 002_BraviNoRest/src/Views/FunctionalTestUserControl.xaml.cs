@@ -85,6 +85,9 @@ namespace BraviNo.Rest.Views
             // state; this must run after InitializeComponent has created httpReqControl.
             ViewModel.HttpReqViewModel = httpReqControl.ViewModel;
             ViewModel.HttpReqViewModel.IsDoingFunctionalTestCase = true;
+            // A test from the start screen keeps an AppliesTo of its own, as each quick tab does;
+            // the TestFileViewModel constructor replaces it with the file's TreePath.
+            ViewModel.HttpReqViewModel.AppliesTo = Guid.NewGuid().ToString();
 
             // Called again by the TestFileViewModel constructor once AppliesTo is known, so it
             // runs twice on that path.
