@@ -375,9 +375,9 @@ namespace BraviNo.Rest
                 PrettyBox.Show("Info", "Multiple tabs are not allowed in Lite mode", PrettyBox.MsgState.Info);
                 return;
             }
-            // Each load-test tab gets its own AppliesTo, so tabs keep their requests, PerfRun rows
-            // and stats apart.
-            var newTestTab = new PerfTestControl {AppliesTo = Guid.NewGuid().ToString()};
+            // A saved load test's tab keeps its name as AppliesTo, so its settings are found under it;
+            // a tab with no name gets its own, so tabs keep their requests, PerfRun rows and stats apart.
+            var newTestTab = new PerfTestControl {AppliesTo = string.IsNullOrEmpty(tabName) ? Guid.NewGuid().ToString() : tabName};
             OpenTab(plustabItem, tabName, tag, newTestTab);
         }
 

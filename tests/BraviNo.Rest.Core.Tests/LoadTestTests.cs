@@ -115,5 +115,12 @@ namespace BraviNo.Rest.Core.Tests
             Assert.True(Wait.For(() => dao.FetchBy(r => r.AppliesTo == tab).Count() == 5));
             Assert.Equal(new[] { 1, 2, 3, 4, 5 }, dao.FetchBy(r => r.AppliesTo == tab).Select(r => r.Elapsed).OrderBy(e => e));
         }
+
+        [Fact]
+        public void CounterReaderFailsWhileThisProcessHasNoCounterInstance()
+        {
+            // The counters window retries the reader until it succeeds, so it must not succeed empty.
+            Assert.ThrowsAny<Exception>(() => new NetworkPerfCounterReader());
+        }
     }
 }

@@ -111,9 +111,8 @@ namespace BraviNo.Rest.ViewModels
                 AngleSpan = 360,
                 StartAngle = 0,
             };
-            // This placeholder slice fills the whole pie until the first real code arrives.
-            // UpdateHttpStatusPlot never removes it, so it stays beside the real slices with value
-            // 100.
+            // This placeholder slice fills the whole pie until a test starts; each run clears the pie
+            // before its first code arrives.
             pieSeries.Slices.Add(new PieSlice("Test Not Started", 100) { IsExploded = true });
             HttpStatusPieSeries = pieSeries;
             plotModel.Series.Add(pieSeries);

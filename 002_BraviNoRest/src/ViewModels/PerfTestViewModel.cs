@@ -108,10 +108,11 @@ namespace BraviNo.Rest.ViewModels
             var parameters = TestStrategyViewModel;
             strategy = SimpleTestStrategy.Create(AppliesTo, parameters.NumVirtualUsers, parameters.Duration * 1000, parameters.InvokeInterval, parameters.Rampup);
             strategy.Log.Subscribe(s => TestStatusMessage = s);
-            // The call is read as it is reported; the charts and stats are updated on the UI thread.
+            // The call is read as it is reported; the charts and stats are updated on the UI thread
+            // (this runs on a pool thread, which has no dispatcher of its own).
             strategy.CallState
                 .Select(c => new { Seconds = (DateTime.UtcNow - c.startTime).TotalSeconds, Elapsed = c.elapsed.TotalMilliseconds, Code = c.resp.StatusCode, Users = c.userCount })
-                .ObserveOnDispatcher()
+                .ObserveOn(RxApp.DeferredScheduler)
                 .Subscribe(c => ShowCall(c.Seconds, c.Elapsed, c.Code, c.Users));
 
             Application.Current.Dispatcher.Invoke(new Action(ClearCharts));
@@ -120,7 +121,7 @@ namespace BraviNo.Rest.ViewModels
             {
                 DistributedTestClient.SendPerfStrategy(new TestStrategy
                 {
-                    Url = Url, Verb = request.HttpMethod, Body = request.RequestBodyText, Duration = parameters.Duration,
+                    Url = Url, Verb = request.HttpMethod, Body = request.RequestBodyText, Duration = parameters.Duration * 1000,
                     InvokeInterval = parameters.InvokeInterval, NumVirtualUsers = parameters.NumVirtualUsers, Rampup = parameters.Rampup
                 });
             }
@@ -136,6 +137,7 @@ namespace BraviNo.Rest.ViewModels
             PerfChartsViewModel.AveLineSeries.Points.Clear();
             PerfChartsViewModel.LimitLineSeries.Points.Clear();
             PerfChartsViewModel.RateLineSeries.Points.Clear();
+            PerfChartsViewModel.HttpStatusPieSeries.Slices.Clear();
         }
 
         private void ShowCall(double seconds, double elapsed, HttpStatusCode code, int users)

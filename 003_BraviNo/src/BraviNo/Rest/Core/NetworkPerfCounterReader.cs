@@ -28,8 +28,9 @@ namespace BraviNo.Rest.Core
         const string category = ".NET CLR Networking 4.0.0.0";
 
         /// <summary>
-        /// The HttpWebRequest counters of this process. A counter that cannot be made here (no such
-        /// category or instance, or no Windows counters at all) stays None.
+        /// The HttpWebRequest counters of this process. Throws while this process has no counter
+        /// instance yet (before its first request, or with no Windows counters at all), so the
+        /// caller can try again later; a single counter that cannot be made stays None.
         /// </summary>
         public NetworkPerfCounterReader()
         {
@@ -41,6 +42,7 @@ namespace BraviNo.Rest.Core
             {
                 this.tresiInstances = new string[0];
             }
+            getInstanceName(Process.GetCurrentProcess().Id);
             this.abortedPerSecCounter = counter("HttpWebRequests Aborted/Sec");
             this.createdPerSecCounter = counter("HttpWebRequests Created/Sec");
             this.failedPerSecCounter = counter("HttpWebRequests Failed/Sec");
