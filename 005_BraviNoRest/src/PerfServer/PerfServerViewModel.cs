@@ -273,6 +273,11 @@ namespace BraviNo.Rest.PerfServer
                 vm.SetupViewHttpCodesCommand();
                 ClientPerfInfo.Add(vm);
             }
+            else if (vm.PerfClient.Status == "Disconnected")
+            {
+                // A disconnect only marks the row; its last figures and chart points stay.
+                exist.PerfClient.Status = vm.PerfClient.Status;
+            }
             else
             {
                 exist.AgentCount = vm.AgentCount;
@@ -549,7 +554,9 @@ namespace BraviNo.Rest.PerfServer
                              .Subscribe(l =>
                 {
                     // Starting clears all data and the client list before signalling clients. The
-                    // loops below then find the series already empty.
+                    // loops below then find the series already empty. As after a stop, the next
+                    // report opens the new run and resets StartTime.
+                    IsTestRunning = false;
                     ClearCurrentData();
                     foreach (LineSeries lineSeries in AvePlotModel.Series)
                     {
