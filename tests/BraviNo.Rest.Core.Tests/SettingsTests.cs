@@ -52,6 +52,14 @@ namespace BraviNo.Rest.Core.Tests
         }
 
         [Fact]
+        public void BlankMaxRedirectsSendsAsWithNoSetting()
+        {
+            RequestSettingsCop.upsertReqSetting(SettingKeys.maxRedirects, "", tab);
+            Assert.Null(new ClientConfig(tab, server.Url("/").AbsoluteUri).MaxRedirects);
+            Assert.Equal(ResponseStatus.Completed, Send("/redirects").ResponseStatus);
+        }
+
+        [Fact]
         public void DeletingDefaultHeadersRemovesEverySavedOne()
         {
             RequestSettingsCop.upsertHeaders(new Dictionary<string, string> { { "Accept", "text/plain" }, { "User-Agent", tab } });

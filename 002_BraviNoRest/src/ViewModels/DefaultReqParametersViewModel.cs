@@ -231,7 +231,7 @@ namespace BraviNo.Rest.ViewModels
         private int? GetStoredMaxRedirectValue()
         {
             var maxRedirects = RequestSettingsCop.getSetting(SettingKeys.maxRedirects, _AppliesTo);
-            if (maxRedirects == null)
+            if (maxRedirects == null || string.IsNullOrWhiteSpace(maxRedirects.ItemValue))
             {
                 return null;
             }

@@ -13,6 +13,7 @@ using ICSharpCode.AvalonEdit.Folding;
 using ReactiveUI;
 using ReactiveUI.Xaml;
 using RestSharp;
+using BraviNo.Core.Extensions;
 using BraviNo.Rest.Core;
 using BraviNo.Rest.Core.Licensing;
 using BraviNo.Rest.Core.Logic;
@@ -235,7 +236,7 @@ namespace BraviNo.Rest.ViewModels
         private string _HttpVersion;
         private ReactiveUI.ObservableAsPropertyHelper<string> _FileCount;
         /// <summary>
-        /// Url is assigned before the cookies because each cookie is stored against it. Any
+        /// Url is assigned before the cookies because each cookie is stored against its base URL. Any
         /// failure, including an Enum.Parse name that does not match exactly, is sent to the bus.
         /// Steps that ran before the failure stay applied.
         /// </summary>
@@ -250,7 +251,7 @@ namespace BraviNo.Rest.ViewModels
 
                 foreach (var cookie in testCaseRequest.Config.Cookies)
                 {
-                    CookieMonster.upsertCookie2(Url, cookie.Name, cookie.Path, cookie.Cookie, cookie.IncludeInRequest);
+                    CookieMonster.upsertCookie2(new Uri(Url).GetBaseUrl(), cookie.Name, cookie.Path, cookie.Cookie, cookie.IncludeInRequest);
                 }
 
                 var ba = testCaseRequest.Config.BasicAuthentication;

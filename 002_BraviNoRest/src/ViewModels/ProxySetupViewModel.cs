@@ -154,16 +154,16 @@ namespace BraviNo.Rest.ViewModels
 
             SetupWatermarks();
 
-            // With the proxy disabled nothing is required. With it enabled, a non-blank URL the
-            // Uri constructor accepts is required, plus a username unless default credentials are
-            // used.
+            // With the proxy disabled nothing is required. With it enabled, a username is required
+            // unless default credentials are used, plus a URL the Uri constructor accepts unless the
+            // proxy is detected automatically.
             Func<object, bool> canExec = (arg) =>
             {
                 if(EnableProxy)
                 {
-                    if((UseDefaultCredentials || !string.IsNullOrWhiteSpace(Username)) && !string.IsNullOrWhiteSpace(Url))
+                    if(UseDefaultCredentials || !string.IsNullOrWhiteSpace(Username))
                     {
-                        return IsUrlValid();
+                        return AutoDetectProxy || IsUrlValid();
                     }
                     return false;
                 }
@@ -180,7 +180,7 @@ namespace BraviNo.Rest.ViewModels
                         RequestSettingsCop.saveProxySetting(
                         new ProxyConfig(EnableProxy, 
                             AutoDetectProxy, UseDefaultCredentials, 
-                            string.IsNullOrWhiteSpace(Url) ? null : new Uri(Url), 
+                            IsUrlValid() ? new Uri(Url) : null, 
                             Username, Password, Domain));
                     }                
                     return 0;

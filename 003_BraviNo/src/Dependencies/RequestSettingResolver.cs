@@ -36,9 +36,10 @@ namespace Dependencies
 
         internal static int? GetMaxRedirects(string appliesTo)
         {
-            // Null means no setting; an unparsable value gives zero, not null.
+            // Null means no setting or a blank one (the client's own limit); any other unparsable
+            // value gives zero.
             RequestSetupDTO setting = RequestSettingsCop.getSetting("MaxRedirects", appliesTo);
-            if (setting == null)
+            if (setting == null || string.IsNullOrWhiteSpace(setting.ItemValue))
             {
                 return null;
             }
