@@ -87,6 +87,13 @@ namespace BraviNo.Rest
             tab.DataContext = new TabItemDataContext(tab);
             tab.Content = new StartControl();
 
+            // Every way of closing a tab removes it from the tab control, which runs its close command.
+            ((System.Collections.Specialized.INotifyCollectionChanged)MainTestTab.Items).CollectionChanged += (_, e) =>
+            {
+                foreach (var closed in (e.OldItems ?? new TabItem[0]).OfType<TabItem>())
+                    (closed.DataContext as TabItemDataContext)?.CloseTabCommand.Execute(null);
+            };
+
             // The prompt only appears while the project explorer is visible, which is taken to
             // mean a project is open. Cancel keeps the window open. No closes without saving. Both
             // Yes and No, and the no-project case, reach stopDataMon.

@@ -50,11 +50,11 @@ namespace BraviNo.Rest
             // Init Close Command
             CloseTabCommand = new ReactiveAsyncCommand();
             // The async function only yields the tab's parent; cleanup runs in the subscriber and
-            // drops this tab's FunctionalTestViewModel from the open-tests list when the content
-            // is a UserControl bound to one.
+            // drops this tab's FunctionalTestViewModel from the open-tests list when the control
+            // inside the tab's TabItemControl wrapper is bound to one.
             CloseTabCommand.RegisterAsyncFunction(_ => (tab.Parent as TabControl)).Subscribe(t =>
             {
-                var ctrl = tab.Content as UserControl;
+                var ctrl = (tab.Content as TabItemControl)?.TabItemContent.Children[0] as UserControl;
                 if (ctrl != null)
                 {
                     var fncVm = ctrl.DataContext as FunctionalTestViewModel;

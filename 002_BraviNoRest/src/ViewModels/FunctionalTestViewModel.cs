@@ -750,6 +750,8 @@ namespace BraviNo.Rest.ViewModels {
                         this.HttpReqViewModel.HttpMethod = tcrequest.HttpMethod;
                         this.HttpReqViewModel.RequestBody.Text = tcrequest.RequestBody;
                         this.HttpReqViewModel.RequestHeader.Text = tcrequest.Headers;
+                        // The send reads the header text, which only the header editor copies from the document.
+                        this.HttpReqViewModel.RequestHeaderText = tcrequest.Headers;
                         this.HttpReqViewModel.RequestParamIsNameValue = tcrequest.IsNameValue;
                         if (tcrequest.IsNameValue) {
                             // Name/value bodies are stored one "name=value" pair per line. Blank

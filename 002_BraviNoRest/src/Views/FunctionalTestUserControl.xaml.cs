@@ -118,8 +118,8 @@ namespace BraviNo.Rest.Views
             SetupHTTPResponsePopup();
             SetupValdiationsWindow();
 
-            // Registered on every construction and never removed here, so the list keeps this view
-            // model after the control goes away.
+            // Registered on every construction; closing the tab removes it again
+            // (TabItemDataContext.CloseTabCommand).
             Entities.ActiveViewModels.Instance.OpenFunctionalTests.Add(ViewModel);
 
             ExpanderActualBody.Expanded += ExpanderProject_Expanded;

@@ -182,6 +182,8 @@ namespace BraviNo.Rest.Views {
                     var file = ProjectTree.SelectedItem as TestFileViewModel;
                     // Saves the project after deleting so it no longer lists the removed file.
                     file.DeleteFile();
+                    // Its open tab closes only on the message below, so its test leaves the saved ones first.
+                    Entities.ActiveViewModels.Instance.OpenFunctionalTests.RemoveAll(t => t.TestFileViewModel?.TreePath == file.TreePath);
                     ViewModel.SaveProject();
                     // Notify the entire application that the node has been deleted so that if it is open in a tab that tab can be closed.
                     RestBus.send(new ProjectItemDeletedMessage(src) {

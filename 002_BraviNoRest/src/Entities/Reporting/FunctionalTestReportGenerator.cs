@@ -36,7 +36,8 @@ namespace BraviNo.Rest.Entities.Reporting
 
         public FunctionalTestReportGenerator(FunctionalTestViewModel testModel)
         {
-            _testCase = testModel.TestFileViewModel.TestFile.FileName;
+            // A test from the start screen has no file and goes by its AppliesTo.
+            _testCase = testModel.TestFileViewModel?.TestFile.FileName ?? testModel.AppliesTo;
             FuncTestModel = testModel;
 
             var document = new Document();
