@@ -48,6 +48,16 @@ namespace BraviNo.Rest.Core.Tests
         }
 
         [Fact]
+        public void PrettyPrintingKeepsEveryValueAsWritten()
+        {
+            var pp = new JsonPrettyPrinter(new JsonPPStrategyContext());
+            var nl = Environment.NewLine;
+            Assert.Equal("{" + nl + "  \"at\": \"2024-05-01T10:00:00+02:00\"," + nl + "  \"price\": 19.90," + nl + "  \"s\": [" + nl + "    \"a, {b}: \\\"c\\\"\"," + nl + "    []" + nl + "  ]" + nl + "}",
+                pp.PrettyPrint("{\"at\":\"2024-05-01T10:00:00+02:00\", \"price\":19.90,\"s\":[\"a, {b}: \\\"c\\\"\",[ ]]}"));
+            Assert.Throws<Newtonsoft.Json.JsonReaderException>(() => pp.PrettyPrint("{\"a\":1}\n{\"a\":2}"));
+        }
+
+        [Fact]
         public void RawRequestAndResponseBecomeTheXmlTheValidatorReads()
         {
             var cfg = new ClientConfig { AppliesTo = "func", Url = "http://127.0.0.1:9/a?x=1&y=2" };

@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using BraviNo.Core.Extensions;
+using BraviNo.Rest.Constants;
 using BraviNo.Rest.Core.Config;
 using BraviNo.Rest.Core.Logic;
 using BraviNo.Rest.Messaging;
@@ -107,6 +108,14 @@ namespace BraviNo.Rest.Core.Tests
         }
 
         [Fact]
+        public void SettingsGridListsOneGlobalRowPerKey()
+        {
+            SettingsCop.upsertReqSetting(tab, "global", AppConstants.AppliesToGlobal);
+            SettingsCop.upsertReqSetting(tab, "own", tab);
+            Assert.Equal("global", SettingsCop.getCurrentSettings().Single(s => s.ItemKey == tab).ItemValue);
+        }
+
+        [Fact]
         public void ProxyOffWithNoAddressIsSaved()
         {
             RequestSettingsCop.saveProxySetting(new ProxyConfig(false, false, true, null, "", "", ""));
@@ -115,11 +124,13 @@ namespace BraviNo.Rest.Core.Tests
             Assert.Null(saved.ProxyConfig.Url);
         }
 
-        [Fact]
-        public void ResponseCookiesAreStoredForTheAddressAndSentAgain()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)] // a session cookie
+        public void ResponseCookiesAreStoredForTheAddressAndSentAgain(bool withExpiry)
         {
-            var expires = DateTime.UtcNow.AddDays(1).ToString("R");
-            server.Respond = r => (200, "ok", new[] { $"Set-Cookie: {tab}=abc; Path=/; Expires={expires}" });
+            var expires = withExpiry ? "; Expires=" + DateTime.UtcNow.AddDays(1).ToString("R") : "";
+            server.Respond = r => (200, "ok", new[] { $"Set-Cookie: {tab}=abc; Path=/{expires}" });
             var url = server.Url("/login");
             var first = Send("/login");
             RestBus.send(new DataMessage<ResponseInfo>("test") { Payload = new ResponseInfo { AppliesTo = tab, Url = url.AbsoluteUri, Response = first } });

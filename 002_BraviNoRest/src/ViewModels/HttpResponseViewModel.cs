@@ -149,7 +149,12 @@ namespace BraviNo.Rest.ViewModels
 					// leaves the text as received.
 					if (AppConfig.allSettings()["PrettyPrintXml"].ToLowerInvariant().Trim() == "true")
 					{
-						txt = FS.BraviNoHost.Common.Utils.xmlPrettyPrint(Encoding.UTF8, txt);
+						// A body that cannot be indented is shown as it came.
+						try
+						{
+							txt = FS.BraviNoHost.Common.Utils.xmlPrettyPrint(Encoding.UTF8, txt);
+						}
+						catch { }
 					}
 					this.HighlightingMode = ICSharpCode.AvalonEdit.Highlighting.HighlightingManager.Instance.GetDefinition("XML");
 					this.RespFoldingStrategy = new ICSharpCode.AvalonEdit.Folding.XmlFoldingStrategy();
@@ -159,7 +164,11 @@ namespace BraviNo.Rest.ViewModels
 					docType = "json";
 					if (AppConfig.allSettings()["PrettyPrintJson"].ToLowerInvariant().Trim() == "true")
 					{
-						txt = new CS.BraviNoHost.Common.JsonPrettyPrinter(new CS.BraviNoHost.Common.JsonPPStrategyContext()).PrettyPrint(txt);
+						try
+						{
+							txt = new CS.BraviNoHost.Common.JsonPrettyPrinter(new CS.BraviNoHost.Common.JsonPPStrategyContext()).PrettyPrint(txt);
+						}
+						catch { }
 					}
 					this.HighlightingMode = JsonHighlightingMode();
 					this.RespFoldingStrategy = new Editor.BraceFoldingStrategy { OpeningBrace = '{', ClosingBrace = '}' };

@@ -170,8 +170,8 @@ namespace Dependencies
 			{
 				string cookieValue = CookieParser.print(cookie);
 				// A cookie counts as inactive (None) when its expiry time has passed or it is
-				// flagged expired; otherwise the flag is Some(true).
-				FSharpOption<bool> isActive = (DateTime.Now > cookie.Expires || cookie.Expired) ? null : FSharpOption<bool>.Some(true);
+				// flagged expired; a session cookie (no expiry time) and any other is Some(true).
+				FSharpOption<bool> isActive = ((cookie.Expires != DateTime.MinValue && DateTime.Now > cookie.Expires) || cookie.Expired) ? null : FSharpOption<bool>.Some(true);
 				// RequestUrl must be an absolute URI, or the Uri constructor throws before
 				// anything is stored.
 				CookieMonster.upsertCookie(UriExtensions.GetBaseUrl(new Uri(RequestUrl)), cookie.Name, cookie.Path, cookieValue, isActive);

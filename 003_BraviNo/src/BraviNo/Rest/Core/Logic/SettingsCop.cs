@@ -14,9 +14,12 @@ namespace BraviNo.Rest.Core.Logic
     {
         internal static SettingsDAO settingsDao = new SettingsDAO(AppConfig.connectionString);
 
+        /// <summary>
+        /// The global rows, one per key: those the settings grid shows and saves back.
+        /// </summary>
         public static IEnumerable<SettingsDTO> getCurrentSettings()
         {
-            return settingsDao.FetchAll();
+            return settingsDao.FetchBy(d => d.AppliesTo == BraviNo.Rest.Constants.AppConstants.AppliesToGlobal);
         }
 
         public static SettingsDTO getSetting(string keyName, string appliesTo)
