@@ -857,16 +857,12 @@ namespace BraviNo.Rest
             bool shouldDelete = false;
             foreach (TabItem item in MainTestTab.Items.Cast<TabItem>().ToArray())
             {
-                if (item.Name == "QuickTestTab" || item.Tag.ToString() == "PlusTab")
-                    continue;
-
-                // Tabs are compared by Tag reference. Every closable tab after the first one whose
-                // tag matches is removed.
-                if (item.Tag == RightClickedTestTab.Tag)
+                // The right-clicked tab itself is found; every closable tab after it is removed.
+                if (item == RightClickedTestTab)
                 {
                     shouldDelete = true;
                 }
-                else if (shouldDelete)
+                else if (shouldDelete && item.Name != "QuickTestTab" && item.Tag.ToString() != "PlusTab")
                 {
                     MainTestTab.Items.Remove(item);
                 }

@@ -442,8 +442,17 @@ namespace BraviNo.Rest.ViewModels {
         }
         
         /// <summary>
-        /// The getter throws when no test file is set; callers that read it must run after a test
-        /// file is assigned.
+        /// False for a test from the start screen, which has no file.
+        /// </summary>
+        public bool HasTestFile {
+            get {
+                return (this._TestFile != null);
+            }
+        }
+        
+        /// <summary>
+        /// The getter throws when no test file is set; callers that read it must check
+        /// HasTestFile first.
         /// </summary>
         public TestFileViewModel TestFileViewModel {
             get {

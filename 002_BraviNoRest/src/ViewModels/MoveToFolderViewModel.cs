@@ -38,7 +38,7 @@ namespace BraviNo.Rest.ViewModels
             var moved = new TestFileViewModel(FileToMove.TestFile, TargetFolderModel, true);
             File.Move(FileToMove.TreePath, moved.TreePath);
             // An open tab of the moved test is closed as for a deleted one, so nothing saves to the old path.
-            Entities.ActiveViewModels.Instance.OpenFunctionalTests.RemoveAll(t => t.TestFileViewModel?.TreePath == FileToMove.TreePath);
+            Entities.ActiveViewModels.Instance.OpenFunctionalTests.RemoveAll(t => t.HasTestFile && t.TestFileViewModel.TreePath == FileToMove.TreePath);
             RestBus.send(new ProjectItemDeletedMessage(src) { IsFile = true, Model = FileToMove });
             oldFolder.Children.Remove(FileToMove);
             oldFolder.TestFolder.TestItems.Remove(FileToMove.TestFile);

@@ -183,7 +183,7 @@ namespace BraviNo.Rest.Views {
                     // Saves the project after deleting so it no longer lists the removed file.
                     file.DeleteFile();
                     // Its open tab closes only on the message below, so its test leaves the saved ones first.
-                    Entities.ActiveViewModels.Instance.OpenFunctionalTests.RemoveAll(t => t.TestFileViewModel?.TreePath == file.TreePath);
+                    Entities.ActiveViewModels.Instance.OpenFunctionalTests.RemoveAll(t => t.HasTestFile && t.TestFileViewModel.TreePath == file.TreePath);
                     ViewModel.SaveProject();
                     // Notify the entire application that the node has been deleted so that if it is open in a tab that tab can be closed.
                     RestBus.send(new ProjectItemDeletedMessage(src) {
@@ -198,8 +198,9 @@ namespace BraviNo.Rest.Views {
             if (ProjectTree.SelectedItem is TestFolderViewModel) {
                 var folder = ProjectTree.SelectedItem as TestFolderViewModel;
                 // Only empty folders can be removed. Nothing is deleted here except the tree node,
-                // and no confirmation is asked.
-                if (folder.Children.Count > 0) {
+                // and no confirmation is asked. The folder's model is counted, since a folder not
+                // yet expanded holds only a placeholder child.
+                if (folder.TestFolder.TestItems.Count > 0 || folder.TestFolder.FolderItems.Count > 0) {
                     // Cannot DELETE a folder that has children.
                     RestBus.send(new MessageBoxMessage(src) { Level = Level.Error, Message = "Folder is not empty. Please delete its contents first.", Title = "Unable to proceed" });
                     return;

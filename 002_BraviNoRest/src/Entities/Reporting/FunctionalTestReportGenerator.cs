@@ -37,7 +37,7 @@ namespace BraviNo.Rest.Entities.Reporting
         public FunctionalTestReportGenerator(FunctionalTestViewModel testModel)
         {
             // A test from the start screen has no file and goes by its AppliesTo.
-            _testCase = testModel.TestFileViewModel?.TestFile.FileName ?? testModel.AppliesTo;
+            _testCase = testModel.HasTestFile ? testModel.TestFileViewModel.TestFile.FileName : testModel.AppliesTo;
             FuncTestModel = testModel;
 
             var document = new Document();
