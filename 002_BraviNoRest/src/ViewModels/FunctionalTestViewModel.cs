@@ -877,7 +877,7 @@ namespace BraviNo.Rest.ViewModels {
         /// from the start screen).
         /// </summary>
         private void SaveTestFile() {
-            if (this._TestFile != null && this.IsValid()) {
+            if (this.HasTestFile && this.IsValid()) {
                 TestFile testFile = this.TestFileViewModel.TestFile;
                 FunctionalTestFile functionalTest = ((this.FunctionalTest == null) ? new FunctionalTestFile() : this.FunctionalTest);
                 functionalTest.Input = this.GetTestCaseRequestInput();
