@@ -110,6 +110,29 @@ namespace BraviNo.Rest.Core.Tests
         }
 
         [Fact]
+        public void RulesReadHeadersLongHeaderListsXmlDeclarationsAndRootArrays()
+        {
+            var headers = Enumerable.Range(1, 19).ToDictionary(i => "X-H" + i, i => "v" + i);
+            headers["Server"] = "Microsoft-NetCore/2.0";
+            string Raw(string type, string body) => "HTTP/1.1 200 OK\r\n" + string.Join("\r\n", headers.Select(h => h.Key + ": " + h.Value))
+                + "\r\nContent-Type: " + type + "\r\n\r\n" + body;
+            List<string> Validate(string type, string actualBody, string expectedBody, params TestValidation[] rules)
+            {
+                var actual = TestCaseResponse.create(type, actualBody, headers, 200, "OK");
+                new TestValidator(Xml(actual.Raw), Xml(TestCaseResponse.parseRaw(Raw(type, expectedBody))), rules.ToList()).Validate();
+                return rules.Select(r => r.Status).ToList();
+            }
+
+            var server = new TestValidation { NodePath = "/Response/Headers/Header[starts-with(.,'Server')]", MatchType = MatchType.MatchWithExpected };
+            Assert.Equal(new[] { "Pass", "Pass", "Actual value \"closed\" does not match expected value \"open\"" },
+                Validate("application/json", "[{\"id\":1,\"state\":\"open\"},{\"id\":2,\"state\":\"closed\"}]", "[{\"id\":1,\"state\":\"open\"},{\"id\":2,\"state\":\"open\"}]",
+                    server, new TestValidation { NodePath = "//JsonBody/item[1]/state", MatchType = MatchType.MatchWithExpected },
+                    new TestValidation { NodePath = "//JsonBody/item[2]/state", MatchType = MatchType.MatchWithExpected }));
+            var order = "<?xml version='1.0' encoding='UTF-8'?><order><id>5</id></order>";
+            Assert.Equal(new[] { "Pass" }, Validate("text/xml", order, order, new TestValidation { NodePath = "/Response/Body/order/id", MatchType = MatchType.MatchWithExpected }));
+        }
+
+        [Fact]
         public void DiffMarksChangedLinesAndKeepsTheOthers()
         {
             var expected = "HTTP/1.1 200 OK\r\nDate: a\r\n\r\n\r\n{\r\n  \"id\": 7\r\n}";

@@ -18,10 +18,15 @@ namespace BraviNo.Core.Extensions
     public static class StringExtensions
     {
         /// <summary>
-        /// Converts a JSON object to XML under a JsonBody root.
+        /// Converts a JSON object to XML under a JsonBody root. A root array becomes one item
+        /// element per entry, e.g. //JsonBody/item[2]/state is the second entry's state.
         /// </summary>
         public static XmlDocument JsonToXml(this string json)
         {
+            if (json.TrimStart().StartsWith("["))
+            {
+                json = "{\"item\":" + json + "}";
+            }
             return JsonConvert.DeserializeXmlNode(json, "JsonBody");
         }
     }

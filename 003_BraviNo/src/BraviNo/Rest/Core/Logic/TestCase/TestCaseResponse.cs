@@ -24,9 +24,8 @@ namespace BraviNo.Rest.Core.Logic.TestCase
 
         public static string parseRaw(string httpRawData)
         {
-            // Splits into at most 20 parts; everything after the 19th newline stays in the last
-            // part and is treated as body.
-            string[] lines = httpRawData.Replace("\r\n", "\n").Split(new[] { '\n' }, 20);
+            // Every line is split off, however many headers come before the body.
+            string[] lines = httpRawData.Replace("\r\n", "\n").Split('\n');
             // The first line starting with "HTTP" is the status line, e.g. "HTTP/1.1 404 Not
             // Found" gives code 404 and phrase "Not Found". First throws if none exists.
             string[] statusLine = lines

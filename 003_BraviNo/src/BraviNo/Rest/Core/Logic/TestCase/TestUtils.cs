@@ -14,8 +14,9 @@ namespace BraviNo.Rest.Core.Logic.TestCase
             StringBuilder stringBuilder = new StringBuilder("<Headers>");
             foreach (KeyValuePair<string, string> p in headers)
             {
-                // Key and value are escaped so header text cannot break the surrounding XML.
-                stringBuilder.AppendLine(string.Format("<Header>{0}: {1}</Header>", Utils.EscapeXmlSpecialChars(p.Key), Utils.EscapeXmlSpecialChars(p.Value)));
+                // Key and value are escaped so header text cannot break the surrounding XML. The
+                // value is trimmed, so a parsed "Server: a" and a received "a" both give "Server: a".
+                stringBuilder.AppendLine(string.Format("<Header>{0}: {1}</Header>", Utils.EscapeXmlSpecialChars(p.Key), Utils.EscapeXmlSpecialChars(p.Value.Trim())));
             }
             return stringBuilder.AppendLine("</Headers>").ToString();
         }
@@ -37,9 +38,9 @@ namespace BraviNo.Rest.Core.Logic.TestCase
                     // If the first child is an xml declaration then we don't want it - just return the body
                     if (xmlDocument.FirstChild.GetType() == typeof(XmlDeclaration))
                     {
-                        // Every occurrence of the declaration text is removed from the body, not
-                        // only the first.
-                        return body.Replace(xmlDocument.FirstChild.OuterXml, "");
+                        // Everything up to the end of the declaration is removed, whatever quotes
+                        // it uses.
+                        return body.Substring(body.IndexOf("?>") + 2);
                     }
                     return body;
                 }
