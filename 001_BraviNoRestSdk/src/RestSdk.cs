@@ -1,6 +1,7 @@
 using RestSharp;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using BraviNo.Rest.Core;
 using BraviNo.Rest.Entities;
 using BraviNo.Rest.Run;
@@ -39,9 +40,16 @@ namespace BraviNo.Rest.Sdk
                     break;
             }
 
-            // The two trailing arguments are passed as an empty list and an empty string on every
-            // call.
-            var call = new RestCop.RestCall(req.Uri, req.HttpHeaders, req.RequestBody, req.IsSendingNameValuePairs, method, req.Config, new List<Tuple<string, string>>(), "");
+            // The body parameter's value is sent, typed by its Name unless a Content-Type header
+            // was added. The two trailing arguments are passed as an empty list and an empty
+            // string on every call.
+            var body = req.Request.Parameters.FirstOrDefault(p => p.Type == ParameterType.RequestBody);
+            var headers = req.HttpHeaders;
+            if (body != null && !headers.Keys.Any(k => k.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)))
+            {
+                headers["Content-Type"] = body.Name;
+            }
+            var call = new RestCop.RestCall(req.Uri, headers, body == null ? "" : body.Value.ToString(), req.IsSendingNameValuePairs, method, req.Config, new List<Tuple<string, string>>(), "");
             // The call runs to completion here, before its Response is wrapped and returned.
             call.Run();
 

@@ -50,6 +50,28 @@ namespace BraviNo.Rest.Core.Tests
         }
 
         [Fact]
+        public void ScriptMovesTheRequestWithItsQueryAndSubRequestsSendTheirOwnBody()
+        {
+            Initialization.exec();
+            using (var server = new LocalServer())
+            using (var other = new LocalServer())
+            {
+                var script = "import clr\nclr.AddReference('BraviNo.Rest.Core')\nclr.AddReference('RestSharp')\nfrom System import Uri\n"
+                    + "from BraviNo.Rest.Sdk import HttpReq, RestSdk, Verb, ContentType\nfrom RestSharp import RestRequest\n"
+                    + "def sub(body):\n    r = HttpReq(RestRequest(), httpReq.Config)\n    r.Uri = Uri('" + other.Url("/sub") + "')\n    r.Method = Verb.POST\n"
+                    + "    if body: r.AddRequestBody(ContentType.Json, body)\n    RestSdk.Call(r)\n"
+                    + "sub(None)\nsub('{\"a\":1}')\nhttpReq.Uri = Uri('" + other.Url("/moved?x=1") + "')\n";
+                new RestCop.RestCall(server.Url("/main?a=1"), new Dictionary<string, string>(), "k=v", false, Method.POST,
+                    new ClientConfig { AppliesTo = Wait.Unique("moved") }, new List<Tuple<string, string>>(), script).Run();
+
+                var seen = other.Requests.ToList();
+                Assert.Equal(new[] { ("/sub", ""), ("/sub", "{\"a\":1}"), ("/moved?x=1", "k=v") }, seen.Select(r => (r.Target, r.Body)));
+                Assert.Equal((false, "application/json"), (seen[0].Headers.ContainsKey("Content-Type"), seen[1].Headers["Content-Type"]));
+                Assert.Empty(server.Requests);
+            }
+        }
+
+        [Fact]
         public void InsertedSnippetComesBackByTypeAndName()
         {
             var name = Wait.Unique("snip");

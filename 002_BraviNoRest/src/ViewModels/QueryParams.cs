@@ -34,7 +34,8 @@ namespace BraviNo.Rest.ViewModels
 
         public QueryParams() : base()
         {
-            // Encode URL-encodes the row's value and marks the row encoded.
+            // Encode URL-encodes the row's value for the grid and marks the row encoded;
+            // AsKeyValueString decodes it again, so the server reads the value as typed.
             EncodeCommand = new ReactiveAsyncCommand();
             EncodeCommand.Subscribe(_ =>
             {

@@ -48,14 +48,15 @@ namespace BraviNo.Rest.ViewModels
 
         /// <summary>
         /// Joins named rows as "name=value" separated by CRLF; rows whose name is blank are
-        /// skipped, e.g. rows (a,1), ("",2) give "a=1".
+        /// skipped, e.g. rows (a,1), ("",2) give "a=1". An encoded row's value is decoded once,
+        /// since the name=value parameters are encoded when they are sent.
         /// </summary>
         public string AsKeyValueString()
         {
             var pts =
                 from q in QueryParameters
                 where !string.IsNullOrWhiteSpace(q.Name)
-                select string.Format("{0}={1}", q.Name, q.Value);
+                select string.Format("{0}={1}", q.Name, q.IsEncoded ? System.Net.WebUtility.UrlDecode(q.Value) : q.Value);
 
             return string.Join("\r\n", pts.ToArray());
         }

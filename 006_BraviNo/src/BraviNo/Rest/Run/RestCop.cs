@@ -82,8 +82,8 @@ namespace BraviNo.Rest.Run
                         baseUrl = String.Format("{0}://{1}:{2}", uri.Scheme, uri.Host, uri.Port);
                         break;
                 }
-                // The query string stays inside the resource, so request parameters added later go
-                // alongside it.
+                // RestSharp moves the query string out of the resource into query-string
+                // parameters, so request parameters added later go alongside it.
                 var resource = String.Concat(uri.AbsolutePath, uri.Query);
                 var client = new RestClient(baseUrl);
                 var req = new RestRequest(resource, method2);
@@ -390,6 +390,9 @@ namespace BraviNo.Rest.Run
                         var r = inf.Item2;
                         var c = inf.Item1;
                         req1.Resource = r.Resource;
+                        // The new address's query parameters replace the old address's.
+                        req1.Parameters.RemoveAll(p => p.Type == ParameterType.QueryString);
+                        req1.Parameters.AddRange(r.Parameters);
                         client1 = c;
                     }
                     else
@@ -417,6 +420,9 @@ namespace BraviNo.Rest.Run
                         var r = inf.Item2;
                         var c = inf.Item1;
                         req2.Resource = r.Resource;
+                        // The new address's query parameters replace the old address's.
+                        req2.Parameters.RemoveAll(p => p.Type == ParameterType.QueryString);
+                        req2.Parameters.AddRange(r.Parameters);
                         client1 = c;
                     }
                     else

@@ -179,7 +179,8 @@ namespace BraviNo.Rest.Run.Perf {
     }
 
     internal void createUser(BraviNo.Rest.Run.RestCop.RestCall req) {
-      Task task = Task.Factory.StartNew(new Action(new StrategyHelpers.VirtualUserRunner(this, req).Invoke));
+      // Each user is a blocking loop, so it gets its own thread rather than waiting for the pool.
+      Task task = Task.Factory.StartNew(new Action(new StrategyHelpers.VirtualUserRunner(this, req).Invoke), TaskCreationOptions.LongRunning);
       logSubject.OnNext("Creating virtual user");
       tasks.Add(task);
     }
