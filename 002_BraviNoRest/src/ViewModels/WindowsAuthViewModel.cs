@@ -315,9 +315,9 @@ namespace BraviNo.Rest.ViewModels
                 });
 
             // Saves the chosen authentication mode for the scope, and the account on the form when
-            // Windows authentication is chosen.
+            // Windows authentication is chosen; a stored account refreshes the list as Add does.
             SaveAccountCommand = new ReactiveAsyncCommand();
-            SaveAccountCommand.RegisterAsyncAction(_ =>
+            SaveAccountCommand.RegisterAsyncFunction(_ =>
                 {
                     var scope = string.Format("{0}:{1}", ScopeHost, ScopePort);
                     var mode = IsUsingWindowsAuthentication ? AuthMode.Windows : IsUsingBasicAuthentication ? AuthMode.Basic : AuthMode.Anonymous;
@@ -325,7 +325,15 @@ namespace BraviNo.Rest.ViewModels
                     if (IsUsingWindowsAuthentication && !string.IsNullOrWhiteSpace(Username))
                     {
                         WindowsAuthCop.upsertAccount(Domain, Username, Password, IsUsingDefaultCredentials, AccountScopeIsChecked, scope, _AppliesTo);
+                        return true;
                     }
+                    return false;
+                })
+                .Where(stored => stored)
+                .Subscribe(_ =>
+                {
+                    GetAllAccountsOfScope();
+                    this.raisePropertyChanged("AllAccounts");
                 });
             SaveAccountCommand.ThrownExceptions.Subscribe(exc => RestBus.send<Exception>(exc));
 

@@ -41,6 +41,7 @@ INSERT INTO [MimeTypes] ([ContentType], [Extension], [Encoding], [CompressionTyp
   ('image/png', '.png', '', '', 1),
   ('image/jpeg', '.jpg', '', '', 1),
   ('image/gif', '.gif', '', '', 1);
+INSERT INTO [Snippet] ([Name], [SnippetType]) VALUES ('Default', 'script');
 INSERT INTO [Settings] ([ItemKey], [ItemValue], [AppliesTo]) VALUES
   ('ShowStartScreen', 'true', 'Global'),
   ('PrettyPrintXml', 'true', 'Global'),
