@@ -58,11 +58,11 @@ namespace BraviNo.Rest.Core.Tests
         [Fact]
         public void PostSendsNameValuePairsAsFormFields()
         {
-            Call("/form", Method.POST, "name=bob\r\ncity = Oslo\r\nbroken", nameValue: true);
+            Call("/form", Method.POST, "name=bob\r\ncity = Oslo\r\nbroken\r\ntoken=abc==\r\nfilter=state=open", nameValue: true);
 
             Assert.Equal("POST", server.Last.Method);
             Assert.StartsWith("application/x-www-form-urlencoded", server.Last.Headers["Content-Type"]);
-            Assert.Equal("name=bob&city=Oslo", server.Last.Body);
+            Assert.Equal("name=bob&city=Oslo&token=abc%3D%3D&filter=state%3Dopen", server.Last.Body);
         }
 
         [Fact]

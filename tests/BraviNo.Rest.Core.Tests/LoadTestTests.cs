@@ -38,7 +38,14 @@ namespace BraviNo.Rest.Core.Tests
             ITestStrategy test = strategy;
             var log = new List<string>();
             var calls = 0;
-            strategy.Log.Subscribe(log.Add);
+            var endedEarly = -1;
+            // A slow log reader holds Execute until each user's first call is back; at completion no user may have ended.
+            strategy.Log.Subscribe(m =>
+            {
+                log.Add(m);
+                if (m == "Executing test") { Wait.For(() => calls >= 2); Thread.Sleep(100); }
+                if (m == "Test completed") endedEarly = strategy.tasks.Count(t => t.IsCompleted);
+            });
             strategy.CallState.Subscribe(c => Interlocked.Increment(ref calls));
 
             test.Init(Call());
@@ -46,6 +53,7 @@ namespace BraviNo.Rest.Core.Tests
             Assert.True(Wait.For(() => log.Contains("Test completed")));
             test.Stop();
 
+            Assert.Equal(0, endedEarly);
             Assert.True(calls >= 2);
             Assert.Equal(calls, Rows(strategy, "COUNT(*)"));
             Assert.Equal(calls, strategy.CurrentResponseCount);
@@ -69,6 +77,8 @@ namespace BraviNo.Rest.Core.Tests
             var strategy = SimpleTestStrategy.Create(tab, 3, 5000, 100, 400);
             ITestStrategy test = strategy;
 
+            // Earlier tests' buffer flushes can hold the few pool threads the ramp-up timer ticks on.
+            ThreadPool.SetMinThreads(16, 16);
             test.Init(Call());
             test.Execute();
             Assert.Empty(strategy.tasks);

@@ -199,13 +199,13 @@ namespace BraviNo.Rest.Run
                 case Method.GET:
                 case Method.POST:
                 case Method.PATCH:
-                    // Each non-empty line must be exactly "key=value". A line with no "=", or with
-                    // more than one, is skipped, as is "key=" because empty parts are dropped. A
-                    // trailing "\r" from CRLF text is stripped from the value.
+                    // Each non-empty line is "key=value"; only the first "=" splits, so values may
+                    // contain "=". A line with no "=" is skipped, as is "key=" because empty parts are
+                    // dropped. A trailing "\r" from CRLF text is stripped from the value.
                     var parameters = reqBody.Split("\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                     foreach (var s in parameters)
                     {
-                        var keyVal = s.Split("=".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                        var keyVal = s.Split("=".ToCharArray(), 2, StringSplitOptions.RemoveEmptyEntries);
                         if (keyVal.Length == 2)
                         {
                             req.AddParameter(keyVal[0].Trim(), keyVal[1].TrimStart().TrimEnd("\r".ToCharArray()));

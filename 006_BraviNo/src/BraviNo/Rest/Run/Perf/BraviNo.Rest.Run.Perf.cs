@@ -102,19 +102,20 @@ namespace BraviNo.Rest.Run.Perf {
     }
 
     /// <summary>
-    /// Order matters: init clears stored rows and starts users or ramp-up before the rates and
-    /// computed stats are reset.
+    /// Order matters: canContinue is set before init starts users or ramp-up, so a user whose first
+    /// call is back early keeps calling; the rates and computed stats are reset afterwards.
     /// </summary>
     void ITestStrategy.Init(BraviNo.Rest.Run.RestCop.RestCall req) {
       logSubject.OnNext("Initializing test strategy");
+      canContinue = true;
       init(req);
       respPerSec = 0;
       dao.ResetComputedStats();
     }
 
     /// <summary>
-    /// Users created in Init are already calling; canContinue set here only matters for loops that
-    /// check it later.
+    /// Users created in Init are already calling, with canContinue already set; this starts the
+    /// test's duration.
     /// </summary>
     void ITestStrategy.Execute() {
       logSubject.OnNext("Executing test");
