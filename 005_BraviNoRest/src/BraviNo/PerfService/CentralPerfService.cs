@@ -107,7 +107,7 @@ namespace BraviNo.PerfService
 			lock (this)
 			{
 				// A repeated check-in with a known ID sends no "Ready" status and adds no second
-				// entry. The first callback channel is kept.
+				// entry. Its new callback channel replaces the old one.
 				if( _clients.FirstOrDefault( c => c.Item1.ID == client.ID ) == null )
 				{
 					RestBus.send( new PerfDataViewModel { 
@@ -120,12 +120,10 @@ namespace BraviNo.PerfService
 					} );
 				}
 
-				// Registers a new client
+				// Registers a new client, or a known client again with its new callback channel
 				//
-				if ( _clients.FirstOrDefault( c => c.Item1.ID == client.ID )  == null )
-				{
-					_clients.Add( Tuple.Create( client, callback ) );
-				}
+				_clients.RemoveAll( c => c.Item1.ID == client.ID );
+				_clients.Add( Tuple.Create( client, callback ) );
 			}
 		}
 
@@ -191,11 +189,18 @@ namespace BraviNo.PerfService
 
 		public void StartAll()
 		{
-			// An exception from Start propagates out of the loop, so agents after it are not
-			// started.
+			// A failing Start does not end the loop. That agent is reported as Disconnected and the
+			// rest are still started.
 			foreach( var t in _clients )
 			{
-				t.Item2.Start();
+				try
+				{
+					t.Item2.Start();
+				}
+				catch
+				{
+					Disconnect( t.Item1 );
+				}
 			}
 		}
 
