@@ -112,9 +112,10 @@ namespace BraviNo.Rest
 
                         if (res == MessageBoxResult.Yes)
                         {
-                            // Only the first project view model is saved. Its full file path is
-                            // then recorded through ProjectCop.insert.
-                            ProjectExplorerControl.ViewModel.ProjectViewModels.First().SaveProject();
+                            // The open tests and then the project file are saved, as Save Project
+                            // does. The project's full file path is then recorded through
+                            // ProjectCop.insert.
+                            ProjectExplorerControl.ViewModel.SaveProject();
                             var path = ProjectExplorerControl.ViewModel.ProjectViewModels.First().ProjectPath;
                             var file = ProjectExplorerControl.ViewModel.ProjectViewModels.First().ProjectFileName;
 
@@ -498,7 +499,8 @@ namespace BraviNo.Rest
             (PlusTab.DataContext as TabItemDataContext).ResetCloseButton();
 
             // Expander events that fire before this point are ignored, so the initial collapsed
-            // state does not overwrite the remembered row height.
+            // state does not overwrite the remembered row height, which starts as the row's own.
+            _rememberWidth = MainContentGrid.RowDefinitions[2].Height;
             canResizeExapander = true;
 
             TryShowInstallRelease();

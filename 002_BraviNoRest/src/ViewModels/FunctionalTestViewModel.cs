@@ -630,7 +630,7 @@ namespace BraviNo.Rest.ViewModels {
         
         /// <summary>
         /// Builds the expected response string used for the diff, so that headers listed under
-        /// "HeadersNotValidated" do not count as differences. For one such header found both in the
+        /// "HeadersNotValidated" do not count as differences. For each such header found both in the
         /// actual response and in the expected header text, the expected value is replaced by the
         /// actual value. Returns "" when the expected body is blank, which makes the caller judge
         /// the test by status code alone.
@@ -656,6 +656,7 @@ namespace BraviNo.Rest.ViewModels {
                         }
                     }
                 }
+                string expectedresponse = (this.ExpectedResponseHeader.Text.Trim() + (HttpRespSeparator + this.ExpectedResponseBody.Text));
                 foreach (string ignoredheader in expectedHeaders) {
                     // Header names are compared exactly, so the case in the setting must match the
                     // response header name.
@@ -663,7 +664,7 @@ namespace BraviNo.Rest.ViewModels {
                     bool iswithintheheader = false;
                     if ((matchingHeader != null)) {
                         string actualvalue = matchingHeader.Value.ToString();
-                        string modifiedexp = (this.ExpectedResponseHeader.Text.Trim() + (HttpRespSeparator + this.ExpectedResponseBody.Text));
+                        string modifiedexp = expectedresponse;
                         StringBuilder actualexpresp = new StringBuilder(modifiedexp);
                         StringBuilder headervalueactual = new StringBuilder();
                         // Rolling window of the last name+1 characters, compared with "Name:" to
@@ -692,18 +693,17 @@ namespace BraviNo.Rest.ViewModels {
                                 }
                             }
                         }
-                        // This returns as soon as the first listed header is found in the expected
-                        // text. Replace swaps every occurrence of that old value anywhere in the
+                        // Each listed header found in the expected text gets the actual value in
+                        // turn. Replace swaps every occurrence of that old value anywhere in the
                         // joined string, body included. For example, with expected "Date: Mon" and
                         // actual "Tue", each "Mon" becomes "Tue".
                         if (iswithintheheader) {
-                            return actualexpresp.Replace(headervalueactual.ToString().Trim(), actualvalue).ToString();
+                            expectedresponse = actualexpresp.Replace(headervalueactual.ToString().Trim(), actualvalue).ToString();
                         }
                     }
                 }
-                // Reached when no listed header was found in both the actual response and the
-                // expected text, so the expected text is compared unchanged.
-                string expectedresponse = (this.ExpectedResponseHeader.Text.Trim() + (HttpRespSeparator + this.ExpectedResponseBody.Text));
+                // When no listed header was found in both the actual response and the expected
+                // text, the expected text is compared unchanged.
                 return expectedresponse;
             }
         }

@@ -248,6 +248,17 @@ namespace BraviNo.Rest.ViewModels
             RequestBody.Text = testCaseRequest.RequestBody;
             Url = testCaseRequest.Uri;
             RequestHeader.Text = testCaseRequest.Headers;
+            RequestParamIsNameValue = testCaseRequest.IsNameValue;
+            if (testCaseRequest.IsNameValue)
+            {
+                // Name/value bodies are stored one "name=value" pair per line, read as the
+                // functional-test loader reads them: only the first "=" splits.
+                QueryParamsViewModel.QueryParameters.Clear();
+                foreach (var pair in testCaseRequest.RequestBody.Replace("\r", "").Split(new[] { "\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split("=".ToCharArray(), 2)))
+                {
+                    QueryParamsViewModel.QueryParameters.Add(new QueryParams { Name = pair[0], Value = pair[1] });
+                }
+            }
 
                 foreach (var cookie in testCaseRequest.Config.Cookies)
                 {

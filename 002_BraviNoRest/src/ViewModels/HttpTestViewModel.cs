@@ -92,8 +92,8 @@ namespace BraviNo.Rest.ViewModels
             RestBus.listen<NewUriDetectedMessage>()
                 .Subscribe(msg =>
                 {
-                    // Only plain http addresses not already listed are saved and added to history.
-                    if (msg.Uri.Scheme == "http" && !UriHistory.Contains(msg.Uri.AbsoluteUri))
+                    // Only http and https addresses not already listed are saved and added to history.
+                    if ((msg.Uri.Scheme == "http" || msg.Uri.Scheme == "https") && !UriHistory.Contains(msg.Uri.AbsoluteUri))
                     {
                         UriHistoryCop.save(msg.Uri);
                         UriHistory.Add(msg.Uri.AbsoluteUri);

@@ -44,11 +44,11 @@ namespace BraviNo.Rest.ViewModels
             SaveScriptCommand = new ReactiveCommand();
             SaveScriptCommand.Subscribe(s =>
                 {
-                    // The marker is hidden first, so if insert throws it stays hidden and the
+                    // The marker is hidden first, so if the save throws it stays hidden and the
                     // exception reaches ThrownExceptions.
                     DoneVisibility = Visibility.Hidden;
-                    // Name is not checked, so a null or duplicate name goes to the store as it is.
-                    SnippetCop.insert(new SnippetDTO
+                    // A name already saved as a script gets the new script; any other name is added.
+                    SnippetCop.upsert(SnippetCop.scriptType, new SnippetDTO
                             {
                                 Name = ScriptName, 
                                 SnippetType = SnippetCop.scriptType, 

@@ -250,10 +250,11 @@ namespace BraviNo.Rest.Views
 
             winValidations.Closing += (_, arg) =>
             {
-                // Saving the validations happens on every close, including Cancel; the ShowDialog
-                // result check below then saves them again only on OK.
+                // The close is cancelled and the window hidden, so it can be shown again. The rules
+                // are copied back only when OK set DialogResult to true; Cancel and the close
+                // button keep the old ones.
                 arg.Cancel = true;
-                if (winValidations.ContentGrid.Children.Count > 0)
+                if (winValidations.DialogResult == true && winValidations.ContentGrid.Children.Count > 0)
                 {
                     var fTUC = winValidations.ContentGrid.Children[0] as FunctionalTestValidationUserControl;
                     ViewModel.FunctionalTest.Validations = fTUC.ViewModel.TestValidations.ToList();

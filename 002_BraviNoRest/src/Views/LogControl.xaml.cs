@@ -45,9 +45,9 @@ namespace BraviNo.Rest.Views
             bool? result = dlg.ShowDialog();
             if (result == true)
             {
-                // AppendAllLines adds to an existing file rather than replacing it, so exporting
-                // twice to the same name keeps both sets of lines.
-                File.AppendAllLines(dlg.FileName, ViewModel.Logs.Select(s => 
+                // WriteAllLines replaces an existing file, so exporting twice to the same name
+                // keeps only the last export.
+                File.WriteAllLines(dlg.FileName, ViewModel.Logs.Select(s => 
                     $"{s.Level} :{s.LogStamp}:{s.Message}. {s.LogSource}({s.ProcessID})"), Encoding.UTF8);
             }
         }

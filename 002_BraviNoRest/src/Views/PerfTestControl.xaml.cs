@@ -8,12 +8,14 @@ using System.ServiceModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using BraviNo.CS.BraviNoHost.Common;
 using BraviNo.FS.BraviNoHost.Common;
 using BraviNo.Lib.Services;
 using BraviNo.Rest.CustomUI;
 using BraviNo.Rest.Entities.MessageBus;
 using BraviNo.Rest.Entities.Reporting;
 using BraviNo.Rest.Core;
+using BraviNo.Rest.Core.Config;
 using BraviNo.Rest.Messaging;
 using BraviNo.Rest.PerfService;
 using BraviNo.Rest.ViewModels;
@@ -275,6 +277,28 @@ namespace BraviNo.Rest.Views
                     {
                         ViewModel.Url = t.Payload.Uri;
                         ViewModel.HttpRequestViewModel.Load(t.Payload);
+                    }
+            });
+
+            RestBus.listen<ExportRequestMessage>()
+                .Subscribe(msg =>
+                {
+                    // Only the test whose AppliesTo matches writes its request, as the Quick Test
+                    // tab does, so one export message never prompts in every open tab.
+                    if (AppliesTo == msg.AppliesTo)
+                    {
+                        SaveFileDialog dlg = new SaveFileDialog();
+                        dlg.FileName = "RESTRequest";
+                        dlg.DefaultExt = ".rest";
+                        dlg.Filter = "Rest request (.rest)|*.rest";
+                        if (dlg.ShowDialog() == true)
+                        {
+                            var req = ViewModel.HttpRequestViewModel;
+                            var tcr = new TestCaseRequest(ViewModel.Url, req.HttpMethod, new ClientConfig(AppliesTo, ViewModel.Url),
+                                req.RequestBodyText, req.RequestParamIsNameValue, req.RequestHeaderText);
+                            var pp = new JsonPrettyPrinter(new JsonPPStrategyContext());
+                            File.WriteAllText(dlg.FileName, pp.PrettyPrint(Utils.jsonSerialize(tcr)), System.Text.Encoding.UTF8);
+                        }
                     }
             });
         }

@@ -115,7 +115,7 @@ namespace BraviNo.Rest.Views {
                 return;
             }
             else if (e.Key == Key.Escape) {
-                if (ViewModel.SelectedItem != null) {
+                if (ViewModel.SelectedItem != null && ViewModel.SelectedItem.IsEditable) {
                     // Marks Escape as handled only when there is an item whose rename is
                     // cancelled.
                     e.Handled = true;
