@@ -763,19 +763,7 @@ namespace BraviNo.Rest.ViewModels {
                         this.HttpReqViewModel.RequestHeaderText = tcrequest.Headers;
                         this.HttpReqViewModel.RequestParamIsNameValue = tcrequest.IsNameValue;
                         if (tcrequest.IsNameValue) {
-                            // Name/value bodies are stored one "name=value" pair per line. Blank
-                            // lines are dropped, and only the first "=" splits, so values may
-                            // contain "=".
-                            string[] namevaluepairs = tcrequest.RequestBody.Replace("\r", "").Split(new string[] {
-                                        "\n"}, System.StringSplitOptions.RemoveEmptyEntries);
-                            this.HttpReqViewModel.QueryParamsViewModel.QueryParameters.Clear();
-                            foreach (string line in namevaluepairs) {
-                                string[] keyValuePair = line.Split("=".ToCharArray(), 2);
-                                this.HttpReqViewModel.QueryParamsViewModel.QueryParameters.Add(new QueryParams {
-                                            Name = keyValuePair[0],
-                                            Value = keyValuePair[1]
-                                        });
-                            }
+                            this.HttpReqViewModel.LoadNameValuePairs(tcrequest.RequestBody);
                         }
                         Tuple<string, string> expected = testfileformat.SplitExpected();
                         this.ExpectedResponseHeader.Text = expected.Item1;

@@ -236,6 +236,19 @@ namespace BraviNo.Rest.ViewModels
         private string _HttpVersion;
         private ReactiveUI.ObservableAsPropertyHelper<string> _FileCount;
         /// <summary>
+        /// Name/value bodies are stored one "name=value" pair per line. Blank lines are dropped, and
+        /// only the first "=" splits, so values may contain "=".
+        /// </summary>
+        internal void LoadNameValuePairs(string requestBody)
+        {
+            QueryParamsViewModel.QueryParameters.Clear();
+            foreach (var pair in requestBody.Replace("\r", "").Split(new[] { "\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split("=".ToCharArray(), 2)))
+            {
+                QueryParamsViewModel.QueryParameters.Add(new QueryParams { Name = pair[0], Value = pair[1] });
+            }
+        }
+
+        /// <summary>
         /// Url is assigned before the cookies because each cookie is stored against its base URL. Any
         /// failure, including an Enum.Parse name that does not match exactly, is sent to the bus.
         /// Steps that ran before the failure stay applied.
@@ -251,13 +264,7 @@ namespace BraviNo.Rest.ViewModels
             RequestParamIsNameValue = testCaseRequest.IsNameValue;
             if (testCaseRequest.IsNameValue)
             {
-                // Name/value bodies are stored one "name=value" pair per line, read as the
-                // functional-test loader reads them: only the first "=" splits.
-                QueryParamsViewModel.QueryParameters.Clear();
-                foreach (var pair in testCaseRequest.RequestBody.Replace("\r", "").Split(new[] { "\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split("=".ToCharArray(), 2)))
-                {
-                    QueryParamsViewModel.QueryParameters.Add(new QueryParams { Name = pair[0], Value = pair[1] });
-                }
+                LoadNameValuePairs(testCaseRequest.RequestBody);
             }
 
                 foreach (var cookie in testCaseRequest.Config.Cookies)
