@@ -101,25 +101,7 @@ namespace BraviNo.Rest.Views
                     // export message never prompts in every open tab.
                     if (msg.AppliesTo == this.AppliesTo) 
                     { 
-                        SaveFileDialog dlg = new SaveFileDialog();
-                        dlg.FileName = "RESTRequest";
-                        dlg.DefaultExt = ".rest";
-                        dlg.Filter = "Rest request (.rest)|*.rest";
-                        bool? result = dlg.ShowDialog();
-                        // ShowDialog returns a nullable bool; cancel or close gives false or null
-                        // and nothing is written.
-                        if (result == true)
-                        {
-                            string filename = dlg.FileName;
-                            TestCaseRequest tcr = this.GetRequestDetails();
-                            var pp = new JsonPrettyPrinter(new JsonPPStrategyContext());
-
-                            string restString = Utils.jsonSerialize(tcr);
-                            // The request is serialised to JSON, pretty printed, then written as
-                            // UTF-8, replacing any file already at that path.
-                            var formattedRestString = pp.PrettyPrint(restString);
-                            System.IO.File.WriteAllText(filename, formattedRestString, System.Text.Encoding.UTF8);
-                        }
+                        ExportRequest(this.GetRequestDetails());
                     }
                 } 
             ));
@@ -135,6 +117,31 @@ namespace BraviNo.Rest.Views
                         this.ViewModel.HttpRequestViewModel.Load(t.Payload);
                     }
             }));
+        }
+
+        /// <summary>
+        /// Asks where to save the request as a .rest file; the load-test tab exports through it too.
+        /// </summary>
+        internal static void ExportRequest(TestCaseRequest tcr)
+        {
+            SaveFileDialog dlg = new SaveFileDialog();
+            dlg.FileName = "RESTRequest";
+            dlg.DefaultExt = ".rest";
+            dlg.Filter = "Rest request (.rest)|*.rest";
+            bool? result = dlg.ShowDialog();
+            // ShowDialog returns a nullable bool; cancel or close gives false or null
+            // and nothing is written.
+            if (result == true)
+            {
+                string filename = dlg.FileName;
+                var pp = new JsonPrettyPrinter(new JsonPPStrategyContext());
+
+                string restString = Utils.jsonSerialize(tcr);
+                // The request is serialised to JSON, pretty printed, then written as
+                // UTF-8, replacing any file already at that path.
+                var formattedRestString = pp.PrettyPrint(restString);
+                System.IO.File.WriteAllText(filename, formattedRestString, System.Text.Encoding.UTF8);
+            }
         }
 
         private TestCaseRequest GetRequestDetails()

@@ -8,7 +8,6 @@ using System.ServiceModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using BraviNo.CS.BraviNoHost.Common;
 using BraviNo.FS.BraviNoHost.Common;
 using BraviNo.Lib.Services;
 using BraviNo.Rest.CustomUI;
@@ -287,18 +286,9 @@ namespace BraviNo.Rest.Views
                     // tab does, so one export message never prompts in every open tab.
                     if (AppliesTo == msg.AppliesTo)
                     {
-                        SaveFileDialog dlg = new SaveFileDialog();
-                        dlg.FileName = "RESTRequest";
-                        dlg.DefaultExt = ".rest";
-                        dlg.Filter = "Rest request (.rest)|*.rest";
-                        if (dlg.ShowDialog() == true)
-                        {
-                            var req = ViewModel.HttpRequestViewModel;
-                            var tcr = new TestCaseRequest(ViewModel.Url, req.HttpMethod, new ClientConfig(AppliesTo, ViewModel.Url),
-                                req.RequestBodyText, req.RequestParamIsNameValue, req.RequestHeaderText);
-                            var pp = new JsonPrettyPrinter(new JsonPPStrategyContext());
-                            File.WriteAllText(dlg.FileName, pp.PrettyPrint(Utils.jsonSerialize(tcr)), System.Text.Encoding.UTF8);
-                        }
+                        var req = ViewModel.HttpRequestViewModel;
+                        HttpTestUserControl.ExportRequest(new TestCaseRequest(ViewModel.Url, req.HttpMethod, new ClientConfig(AppliesTo, ViewModel.Url),
+                            req.RequestBodyText, req.RequestParamIsNameValue, req.RequestHeaderText));
                     }
             });
         }
