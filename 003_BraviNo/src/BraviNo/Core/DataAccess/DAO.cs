@@ -35,7 +35,8 @@ namespace BraviNo.Core.DataAccess
 
         /// <summary>
         /// Accepts the program's "Version=3,uri=file://name.db3" form as well as a Microsoft.Data.Sqlite
-        /// connection string.
+        /// connection string. The program's form opens the file afresh each time (no pooling), so each
+        /// connection reads the current schema.
         /// </summary>
         public static string ToSqlite(string connectionString)
         {
@@ -51,7 +52,7 @@ namespace BraviNo.Core.DataAccess
             {
                 file = file.Substring(7);
             }
-            return new SqliteConnectionStringBuilder { DataSource = file }.ToString();
+            return new SqliteConnectionStringBuilder { DataSource = file, Pooling = false }.ToString();
         }
 
         internal IEnumerable<PropertyInfo> Columns =>
