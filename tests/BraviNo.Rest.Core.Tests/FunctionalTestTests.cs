@@ -64,7 +64,7 @@ namespace BraviNo.Rest.Core.Tests
             var request = TestCaseRequest2.create(cfg.Url, "POST", "application/json", "{\"a\":{\"b\":\"<c>\"}}", false,
                 new Dictionary<string, string> { { "Accept", "text/xml" } }, "scriptLog.Info('x < y')", cfg);
             var req = Xml(request.RequestBody);
-            Assert.Equal("http://127.0.0.1:9/a?x=1&amp;y=2", req.SelectSingleNode("/Request/Uri").InnerText);
+            Assert.Equal("http://127.0.0.1:9/a?x=1&y=2", req.SelectSingleNode("/Request/Uri").InnerText);
             Assert.Equal("POST", req.SelectSingleNode("/Request/Verb").InnerText);
             Assert.Equal("scriptLog.Info('x < y')", req.SelectSingleNode("/Request/Script").InnerText);
             Assert.Equal("Accept: text/xml", req.SelectSingleNode("/Request/Headers/Header").InnerText);

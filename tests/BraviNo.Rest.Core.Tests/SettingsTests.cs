@@ -8,6 +8,7 @@ using BraviNo.Core.Extensions;
 using BraviNo.Rest.Constants;
 using BraviNo.Rest.Core.Config;
 using BraviNo.Rest.Core.Logic;
+using BraviNo.Rest.DataAccess;
 using BraviNo.Rest.Messaging;
 using BraviNo.Rest.Run;
 using RestSharp;
@@ -179,8 +180,11 @@ namespace BraviNo.Rest.Core.Tests
             UriHistoryCop.save(a);
             UriHistoryCop.save(b);
             UriHistoryCop.save(a);
-
             Assert.Equal(new[] { a.AbsoluteUri, b.AbsoluteUri }, UriHistoryCop.getTop(2).Select(h => h.Uri));
+
+            // A URI that still has an older record ranks by its newest one.
+            UriHistoryCop.HistoryDao.Insert(new UriHistoryDTO { Uri = b.AbsoluteUri });
+            Assert.Equal(new[] { b.AbsoluteUri, a.AbsoluteUri }, UriHistoryCop.getTop(2).Select(h => h.Uri));
         }
     }
 }

@@ -114,13 +114,12 @@ namespace BraviNo.Rest.Core
 
         public void Stop()
         {
-            // Shutdown runs before the listeners are disposed, so a message arriving in between
-            // reaches a stopped worker.
-            this.worker.Shutdown(false);
-
+            // The listeners are disposed before Shutdown, so no message reaches a stopped worker.
             foreach (var listen in this.listeners)
                 listen.Dispose();
             this.listeners.Clear();
+
+            this.worker.Shutdown(false);
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace BraviNo.Rest.Core.Logic
         public static void upsertHeaders(Dictionary<string, string> headers)
         {
             // Upsert default header
-            var reqHeaders = defHeadersDao.FetchAll();
+            var reqHeaders = defHeadersDao.FetchAll().ToList();
             // Default headers are matched by header id, so each header keeps one default value.
             foreach (var header in headers)
             {
@@ -42,12 +42,13 @@ namespace BraviNo.Rest.Core.Logic
                     HttpHeaderID = allHeaders[header.Key.Trim()],
                     HttpHeaderValue = value
                 };
-                // Matches against the rows read before the loop, so a duplicate key in one call
-                // cannot occur since dictionary keys are unique.
+                // Matches against the rows read before the loop and those inserted in it, so two
+                // names of one header ("Accept", "accept ") keep one row.
                 var existing = reqHeaders.Where(d => d.HttpHeaderID == newDto.HttpHeaderID);
                 if (existing.Count() == 0)
                 {
                     defHeadersDao.Insert(newDto);
+                    reqHeaders.Add(newDto);
                 }
                 else
                 {

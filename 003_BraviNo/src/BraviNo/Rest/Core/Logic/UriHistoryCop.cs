@@ -40,13 +40,11 @@ namespace BraviNo.Rest.Core.Logic
         /// <returns>An enumerable of 'UriHistoryDTO' type of all target Uri requests in the system.</returns>
         public static IEnumerable<UriHistoryDTO> getTop(int limit)
         {
-            // Duplicates are dropped before sorting, so DistinctBy keeps whichever record for a
-            // URI the fetch returns first, not necessarily the newest. For example, with IDs 1
-            // "a", 2 "b", 3 "a" fetched in ID order, the kept "a" has ID 1, and a limit of 2 gives
-            // "b" then "a".
+            // Records are sorted newest first before duplicates are dropped, so DistinctBy keeps
+            // each URI's newest record. For example, with IDs 1 "a", 2 "b", 3 "a", the kept "a"
+            // has ID 3, and a limit of 2 gives "a" then "b".
             return SeqModule
-                .DistinctBy(FSharpFunc<UriHistoryDTO, string>.FromConverter(d => d.Uri), HistoryDao.FetchAll())
-                .OrderByDescending(d => ((IDataTransferObject)d).ID)
+                .DistinctBy(FSharpFunc<UriHistoryDTO, string>.FromConverter(d => d.Uri), HistoryDao.FetchAll().OrderByDescending(d => ((IDataTransferObject)d).ID))
                 .Take(limit);
         }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using BraviNo.Rest.Core.Config;
-using CoreUtils = BraviNo.Core.Utils;
 using HostUtils = BraviNo.FS.BraviNoHost.Common.Utils;
 
 namespace BraviNo.Rest.Core.Logic.TestCase
@@ -66,8 +65,8 @@ namespace BraviNo.Rest.Core.Logic.TestCase
             // exists, InsertBefore with null appends them at the end.
             XmlNode headerNode = xdoc.SelectSingleNode("//Headers");
             XmlElement uriNode = xdoc.CreateElement("Uri");
-            // The URI is escaped before being assigned; InnerText also escapes when serialised.
-            uriNode.InnerText = CoreUtils.EscapeXmlSpecialChars(uri);
+            // InnerText escapes the URI when serialised, so it reads back as given.
+            uriNode.InnerText = uri;
             xdoc.DocumentElement.InsertBefore(uriNode, headerNode);
 
             XmlElement verbNode = xdoc.CreateElement("Verb");

@@ -27,14 +27,15 @@ namespace BraviNo.Rest.Core.Logic.TestCase
             // Every line is split off, however many headers come before the body.
             string[] lines = httpRawData.Replace("\r\n", "\n").Split('\n');
             // The first line starting with "HTTP" is the status line, e.g. "HTTP/1.1 404 Not
-            // Found" gives code 404 and phrase "Not Found". First throws if none exists.
+            // Found" gives code 404 and phrase "Not Found"; with no phrase it is empty. First
+            // throws if none exists.
             string[] statusLine = lines
                 .Where(candidate => candidate.Trim().StartsWith("HTTP"))
                 .First()
                 .Split(new[] { ' ' }, 3);
 
             int statusCode = Convert.ToInt32(statusLine[1]);
-            string statusPhrase = statusLine[2];
+            string statusPhrase = statusLine.Length > 2 ? statusLine[2] : "";
 
             // "Content-Type: text/html; charset=utf-8" becomes "text/html". A response without the
             // header throws here.

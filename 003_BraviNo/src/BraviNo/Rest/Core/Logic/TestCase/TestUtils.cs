@@ -68,14 +68,14 @@ namespace BraviNo.Rest.Core.Logic.TestCase
                     return string.Format("<JsonBody>{0}</JsonBody>", Utils.EscapeXmlSpecialChars(body));
                 }
             }
-            // For other types the content type string itself is loaded, not the body; it is
-            // returned only if it parses as XML.
+            // For other types the body is kept as XML when it parses as XML, without any
+            // declaration.
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             try
             {
-                doc.LoadXml(text);
-                return text;
+                doc.LoadXml(body);
+                return doc.DocumentElement.OuterXml;
             }
             catch (Exception)
             {
