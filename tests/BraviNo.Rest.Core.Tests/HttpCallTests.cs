@@ -138,6 +138,16 @@ namespace BraviNo.Rest.Core.Tests
 
             Assert.Equal("/moved", server.Last.Target);
             Assert.Equal("yes", server.Last.Headers["X-Script"]);
+
+            // The moved call keeps the call's settings and its files.
+            cfg.AuthenticationMode = AuthMode.Basic;
+            cfg.BasicAuthentication = new BasicAuthDTO { Username = "ann", Password = StringEncryptionOps.encryptor.Encrypt("s3cret") };
+            var file = Path.Combine(Path.GetTempPath(), Wait.Unique("upload") + ".txt");
+            File.WriteAllText(file, "file-content");
+            Call("/original", Method.POST, files: new List<Tuple<string, string>> { Tuple.Create("attachment", file) }, script: script);
+            Assert.Equal("/moved", server.Last.Target);
+            Assert.StartsWith("Basic ", server.Last.Headers["Authorization"]);
+            Assert.Contains("file-content", server.Last.Body);
         }
 
         [Fact]

@@ -309,25 +309,27 @@ namespace BraviNo.Rest.Run
 
         internal static FSharpFunc<Tuple<TArg, string>, TResult> memoize<TArg, TResult>(FSharpFunc<Tuple<TArg, string>, TResult> f)
         {
-            // The cache lives as long as the returned function, is never emptied, and has no
-            // locking around its reads and writes.
+            // The cache lives as long as the returned function and is never emptied. Its reads
+            // and writes are locked, as a load test's users call it at once.
             var cache = new Dictionary<string, TResult>();
             return FSharpFunc<Tuple<TArg, string>, TResult>.FromConverter(tupledArg =>
             {
                 var x = tupledArg.Item1;
                 var arg = tupledArg.Item2;
-                // The key is the script's hash code alone, and the first tuple item plays no part
-                // in the lookup. A later call with the same script gets the pair built on the
-                // first call. Two different scripts with equal hash codes share one entry.
-                var key = arg.GetHashCode().ToString();
+                // The key is the script's text, and the first tuple item plays no part in the
+                // lookup. A later call with the same script gets the pair built on the first call.
+                var key = arg;
                 TResult v;
-                if (cache.TryGetValue(key, out v))
+                lock (cache)
                 {
-                    return v;
+                    if (cache.TryGetValue(key, out v))
+                    {
+                        return v;
+                    }
+                    var r = f.Invoke(new Tuple<TArg, string>(x, arg));
+                    cache[key] = r;
+                    return r;
                 }
-                var r = f.Invoke(new Tuple<TArg, string>(x, arg));
-                cache[key] = r;
-                return r;
             });
         }
 
@@ -382,8 +384,8 @@ namespace BraviNo.Rest.Run
                     var uri1 = scriptResult.Item3;
                     RestClient client1;
                     // When the script supplies a new address, only its path and query are copied
-                    // into the request. A fresh client is built for its host, and that client does
-                    // not get the proxy, certificates, cookies, timeout or redirect settings.
+                    // into the request, and the call's client is pointed at its host, keeping the
+                    // proxy, certificates, cookies, timeout and redirect settings.
                     if (uri1 != null)
                     {
                         var inf = setup(uri1, method2);
@@ -393,7 +395,8 @@ namespace BraviNo.Rest.Run
                         // The new address's query parameters replace the old address's.
                         req1.Parameters.RemoveAll(p => p.Type == ParameterType.QueryString);
                         req1.Parameters.AddRange(r.Parameters);
-                        client1 = c;
+                        client.BaseUrl = c.BaseUrl;
+                        client1 = client;
                     }
                     else
                     {
@@ -423,18 +426,19 @@ namespace BraviNo.Rest.Run
                         // The new address's query parameters replace the old address's.
                         req2.Parameters.RemoveAll(p => p.Type == ParameterType.QueryString);
                         req2.Parameters.AddRange(r.Parameters);
-                        client1 = c;
+                        client.BaseUrl = c.BaseUrl;
+                        client1 = client;
                     }
                     else
                     {
-                        // Files are attached only when the script leaves the address unchanged.
-                        foreach (var file in files)
-                        {
-                            var path = file.Item2;
-                            var paramName = file.Item1;
-                            req2.AddFile(paramName, path);
-                        }
                         client1 = client;
+                    }
+                    // Files are attached whether or not the script changed the address.
+                    foreach (var file in files)
+                    {
+                        var path = file.Item2;
+                        var paramName = file.Item1;
+                        req2.AddFile(paramName, path);
                     }
                     return execute(client1, cfg, req2);
                 }
