@@ -98,7 +98,7 @@ namespace BraviNo.Rest.Helpers
         /// Writes the queue in batches, recursing after each success until the queue is empty. An
         /// empty dequeue counts as a failure and loops, so a drained queue takes 10 passes to exit.
         /// Each busy error waits 50 ms and adds a failure. After 10 failures it stops, and rows
-        /// already dequeued in a failed batch are dropped.
+        /// already dequeued in a failed batch are dropped; any other error is logged.
         /// </summary>
         internal static void RetryFlush(BufferedModel model, int failedCount)
         {
@@ -120,12 +120,16 @@ namespace BraviNo.Rest.Helpers
                     }
                     catch (System.Exception ex)
                     {
-                        // Only an SQLite busy error is retried. Any other error drops the batch
-                        // silently and ends the flush.
+                        // Only an SQLite busy error is retried. Any other error is logged, drops the
+                        // batch and ends the flush.
                         if (ex.GetType().FullName.Contains("SqliteBusyException"))
                         {
                             System.Threading.Thread.Sleep(50);
                             RetryFlush(model, failedCount + 1);
+                        }
+                        else
+                        {
+                            BraviNo.Rest.Core.Logic.Log.sysLog.Error(ex);
                         }
                     }
                     
