@@ -167,12 +167,19 @@ namespace BraviNo.Rest.PerfServer
 
         internal void StartServer(CmdLineArgument cmd)
         {
-            // The port comes from the command line; if hosting fails, the constructor throws
-            // before the commands are set up, and TestStatus keeps its "not started" text.
+            // The port comes from the command line; if hosting fails, as with a port in use, the
+            // window still loads and TestStatus keeps its "not started" text.
             _port = cmd.PortNumber;
             _ip = Utils.getmachineIP();
-            _centralServerHost = new PerfHost(cmd.PortNumber, cmd.IsTcp);
-            _centralServerHost.HostService(typeof(CentralPerfService), typeof(ICentralPerfService), "resttestserver");
+            try
+            {
+                _centralServerHost = new PerfHost(cmd.PortNumber, cmd.IsTcp);
+                _centralServerHost.HostService(typeof(CentralPerfService), typeof(ICentralPerfService), "resttestserver");
+            }
+            catch (Exception)
+            {
+                return;
+            }
             TestStatus = string.Format("Server started at {0} : {1}", _ip, _port);
             InitialMessage = "Server is ready.  Waiting for client connections..";
         }
@@ -425,7 +432,7 @@ namespace BraviNo.Rest.PerfServer
                 {
                       Tuple.Create("Overall Average Response", AvePlotModel)
                     , Tuple.Create("Overall Response Rate Plot", RatePlotModel)
-                    , Tuple.Create("Overall HTTP Response Codes Plot", RateBytesPlotModel)
+                    , Tuple.Create("Overall Byte Rate Plot", RateBytesPlotModel)
                 };
 
                 List<Tuple<string, PlotModel>> plots = new List<Tuple<string, PlotModel>>(overallPlots);

@@ -67,8 +67,8 @@ namespace BraviNo.PerfService
 
 
 	/// <summary>
-	/// One service object serves every agent, and calls may run in parallel. CheckIn and Disconnect
-	/// lock on this around _clients.
+	/// One service object serves every agent, and calls may run in parallel. Every use of _clients
+	/// locks on this.
 	/// </summary>
 	[ServiceBehavior(InstanceContextMode=InstanceContextMode.Single, ConcurrencyMode=ConcurrencyMode.Multiple)]
 	public class CentralPerfService : ICentralPerfService
@@ -129,7 +129,10 @@ namespace BraviNo.PerfService
 
 		public List<PerfClient> GetClients()
 		{
-			return _clients.Select( i => i.Item1 ).ToList();
+			lock (this)
+			{
+				return _clients.Select( i => i.Item1 ).ToList();
+			}
 		}
 
 		public void SendPerfData( PerfData data )
@@ -173,8 +176,11 @@ namespace BraviNo.PerfService
 		public void StopAll()
 		{
 			// A failing Stop does not end the loop. That agent is reported as Disconnected and the
-			// rest are still stopped.
-			foreach( var t in _clients )
+			// rest are still stopped. The loop runs over a copy taken under the lock, as agents
+			// may check in meanwhile.
+			List<Tuple<PerfClient, IClientOps>> clients;
+			lock (this) clients = _clients.ToList();
+			foreach( var t in clients )
 			{
 				try
 				{
@@ -190,8 +196,10 @@ namespace BraviNo.PerfService
 		public void StartAll()
 		{
 			// A failing Start does not end the loop. That agent is reported as Disconnected and the
-			// rest are still started.
-			foreach( var t in _clients )
+			// rest are still started, over a copy taken under the lock.
+			List<Tuple<PerfClient, IClientOps>> clients;
+			lock (this) clients = _clients.ToList();
+			foreach( var t in clients )
 			{
 				try
 				{
