@@ -42,12 +42,21 @@ namespace BraviNo.Rest.Core.Tests
         {
             var location = Wait.Unique("v9-");
             var files = new[] { ("tool.dll", ".", "new tool"), ("extra.txt", "plugins", "extra"), ("notes.txt", ".", "notes") };
-            served["/Updates/Release.xml"] = $"<Release><CurrentReleaseVersion>9.0.0.0</CurrentReleaseVersion><ReleaseDate>2026-12-01T00:00:00</ReleaseDate><ReleaseLocation>{location}</ReleaseLocation><ReleaseName>Nine</ReleaseName></Release>";
+            served["/Updates/Release.xml"] = $"<Release><CurrentReleaseVersion>9.0.0.0</CurrentReleaseVersion><ReleaseDate>2026-12-01T00:00:00</ReleaseDate><ReleaseLocation>{location}</ReleaseLocation><RequiresRelease>8.0.0.0</RequiresRelease><ReleaseName>Nine</ReleaseName></Release>";
             served[$"/Updates/{location}/ReleaseManifest.xml"] = "<ReleaseManifest><ReleaseFiles>" + string.Concat(files.Select(f =>
                 $"<ReleaseFile><FileName>{f.Item1}</FileName><Version>9.0.0.0</Version><MD5Hash>{Md5(f.Item3)}</MD5Hash><IsNew>false</IsNew><InstallPath><Path>{f.Item2}</Path><IsRelative>true</IsRelative></InstallPath></ReleaseFile>")) + "</ReleaseFiles></ReleaseManifest>";
             foreach (var f in files) served[$"/Updates/{location}/{f.Item1}"] = f.Item3;
 
             var download = new UpdateManager();
+            // Release 9 requires 8, which requires 7; both wait in the updates folder.
+            foreach (var (version, requires) in new[] { ("8.0.0.0", "7.0.0.0"), ("7.0.0.0", "") })
+            {
+                var dir = Path.Combine(download.UpdatesLocalFolder, location + version);
+                Directory.CreateDirectory(dir);
+                File.WriteAllText(Path.Combine(dir, "v" + version + ".txt"), version);
+                File.WriteAllText(Path.Combine(dir, "ReleaseManifest.xml"), $"<ReleaseManifest><ReleaseFiles><ReleaseFile><FileName>v{version}.txt</FileName><InstallPath><Path>.</Path></InstallPath></ReleaseFile></ReleaseFiles></ReleaseManifest>");
+                File.WriteAllText(Path.Combine(download.UpdatesLocalFolder, $"Release.{version}.xml"), $"<Release><CurrentReleaseVersion>{version}</CurrentReleaseVersion><ReleaseLocation>{location + version}</ReleaseLocation><RequiresRelease>{requires}</RequiresRelease></Release>");
+            }
             download.SetupForDownload();
             download.DownloadThisRelease(s => { });
             var notes = Path.Combine(download.NewReleaseLocalFolder, "notes.txt");
@@ -80,6 +89,7 @@ namespace BraviNo.Rest.Core.Tests
                 Assert.Equal("old tool", File.ReadAllText(Path.Combine(program, "tool.dll.bak")));
                 Assert.Equal("extra", File.ReadAllText(Path.Combine(program, "plugins", "extra.txt")));
                 Assert.Equal("notes", File.ReadAllText(Path.Combine(program, "notes.txt")));
+                Assert.Equal(("8.0.0.0", "7.0.0.0"), (File.ReadAllText(Path.Combine(program, "v8.0.0.0.txt")), File.ReadAllText(Path.Combine(program, "v7.0.0.0.txt"))));
                 Assert.True(File.Exists(Path.Combine(install.UpdatesLocalFolder, "Release.9.0.0.0.xml")));
             }
             finally
@@ -87,6 +97,11 @@ namespace BraviNo.Rest.Core.Tests
                 AppContext.SetData("APP_CONTEXT_BASE_DIRECTORY", baseDir);
                 Utils.directoryDelete2(program, true);
                 Utils.directoryDelete2(download.NewReleaseLocalFolder, true);
+                foreach (var version in new[] { "8.0.0.0", "7.0.0.0" })
+                {
+                    Utils.directoryDelete2(Path.Combine(download.UpdatesLocalFolder, location + version), true);
+                    File.Delete(Path.Combine(download.UpdatesLocalFolder, $"Release.{version}.xml"));
+                }
             }
         }
     }

@@ -52,7 +52,7 @@ namespace BraviNo.Rest.Updater {
 
     internal class UpdateManager {
         // The "UpdatesUrl" global setting names another update server.
-        private string _updatesUrlBasePath    = SettingsCop.getSetting("UpdatesUrl", AppConstants.AppliesToGlobal)?.ItemValue ?? "http://updates.example/wcf/Data/Sites/1/BraviNoRest/Updates/";
+        private string _updatesUrlBasePath    = SettingsCop.getSetting("UpdatesUrl", AppConstants.AppliesToGlobal)?.ItemValue ?? "https://updates.example/wcf/Data/Sites/1/BraviNoRest/Updates/";
         private string _releaseNotesUrl       = "";
         private string _releaseXmlUrl         = "";
         private string _releaseXmlFileName    = "Release.xml";
@@ -136,7 +136,7 @@ namespace BraviNo.Rest.Updater {
 
         [System.Diagnostics.Conditional("DEBUG")]
         private void SetupDownloadPathForDebug() {
-            _updatesUrlBasePath       = "http://updates.example/wcf/Data/Sites/1/BraviNoRest/UpdatesBeta/";
+            _updatesUrlBasePath       = "https://updates.example/wcf/Data/Sites/1/BraviNoRest/UpdatesBeta/";
             _updatesLocalFolder     = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ZenriFen/UpdatesBeta");
             _backupBaseLocalFolder  = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ZenriFen/BackupBeta");
         }
@@ -216,12 +216,12 @@ namespace BraviNo.Rest.Updater {
 
                 this.SetupForDownload();
 
-                if (_newRelease.CurrentReleaseVersion.CompareTo(_currentAssemblyVersion) == 1) {
+                if (new Version(_newRelease.CurrentReleaseVersion).CompareTo(new Version(_currentAssemblyVersion)) == 1) {
                     return Tuple.Create(true, "Version " + _newRelease.CurrentReleaseVersion + " is available for download");
                 }
                 else {
                     Utils.fileDeleteForced(this._localReleaseXml);
-                    if (_newRelease.CurrentReleaseVersion.CompareTo(_currentAssemblyVersion) == 0) {
+                    if (new Version(_newRelease.CurrentReleaseVersion).CompareTo(new Version(_currentAssemblyVersion)) == 0) {
                         return Tuple.Create(false, "You have the latest version");
                     }
                     else {
@@ -281,35 +281,39 @@ namespace BraviNo.Rest.Updater {
             xdoc.Load(_localReleaseManifestXml);
             _newReleaseManifest = Utils.deserialize<ReleaseManifest>(xdoc.OuterXml);
             int cnt = 1;
-            foreach(ReleaseFile r in _newReleaseManifest.ReleaseFiles) {
-                int count = 0;
-                bool isFileValid = false;
-                do {
-                    count++;
-                    string server = _newReleaseServerFolder + r.FileName;
-                    string local  = EnsureWithin(this._newReleaseLocalFolder, Path.Combine(this._newReleaseLocalFolder, r.FileName));
+            // The web client is released whether the files download or one of them fails.
+            try {
+                foreach(ReleaseFile r in _newReleaseManifest.ReleaseFiles) {
+                    int count = 0;
+                    bool isFileValid = false;
+                    do {
+                        count++;
+                        string server = _newReleaseServerFolder + r.FileName;
+                        string local  = EnsureWithin(this._newReleaseLocalFolder, Path.Combine(this._newReleaseLocalFolder, r.FileName));
 
-                    log(string.Format("Downloading {0} out of {1} : {2}", cnt, _newReleaseManifest.ReleaseFiles.Count, r.FileName));
-                    this.DownloadWithWebClient(string.Format("{0} ({1})", r.FileName, _versionToProcess), server, local);
+                        log(string.Format("Downloading {0} out of {1} : {2}", cnt, _newReleaseManifest.ReleaseFiles.Count, r.FileName));
+                        this.DownloadWithWebClient(string.Format("{0} ({1})", r.FileName, _versionToProcess), server, local);
 
-                    log(string.Format("Validating {0}", r.FileName));
-                    isFileValid = Utils.isAssemblyValid(local, r.MD5Hash);
+                        log(string.Format("Validating {0}", r.FileName));
+                        isFileValid = Utils.isAssemblyValid(local, r.MD5Hash);
+                        if (!isFileValid) {
+                            Utils.fileDeleteForced(local);
+                            log(string.Format("Downloaded file \"{0}\" is invalid. Retrying...", r.FileName));
+                            System.Threading.Thread.Sleep(100);
+                        }
+                        cnt++;
+
+                    } while (!isFileValid && count < 3);
+
                     if (!isFileValid) {
-                        Utils.fileDeleteForced(local);
-                        log(string.Format("Downloaded file \"{0}\" is invalid. Retrying...", r.FileName));
-                        System.Threading.Thread.Sleep(100);
+                        log(string.Format("Download failed. file \"{0}\" is invalid.", r.FileName));
+                        throw new Exception(string.Format("Download failed. Retry exceeded. file \"{0}\" is invalid.", r.FileName));
                     }
-                    cnt++;
-
-                } while (!isFileValid && count < 3);
-
-                if (!isFileValid) {
-                    log(string.Format("Download failed. file \"{0}\" is invalid.", r.FileName));
-                    throw new Exception(string.Format("Download failed. Retry exceeded. file \"{0}\" is invalid.", r.FileName));
                 }
             }
-
-            this._client.Dispose();
+            finally {
+                this._client.Dispose();
+            }
         }
 
         private static string EnsureWithin(string baseDir, string path) {
@@ -327,7 +331,8 @@ namespace BraviNo.Rest.Updater {
                     System.Threading.Thread.Sleep(3000);
                     this._client.DownloadFile(server, local);
                     FileInfo fi = new FileInfo(local);
-                    if (fi.Length == 0 && i == 3) {
+                    // An empty file is tried again, like a failed download.
+                    if (fi.Length == 0) {
                         throw new Exception(string.Format("Downloading of {0} failed. File is empty", friendlyname));
                     }
                 }
@@ -340,14 +345,13 @@ namespace BraviNo.Rest.Updater {
         }
 
         private static void InstallRelease(string version, Action<string> log, bool backUpCreated) {
-            if (version.CompareTo(Utils.currentAssemblyVersion) == 1) {
+            if (new Version(version).CompareTo(new Version(Utils.currentAssemblyVersion)) == 1) {
                 UpdateManager updMgr = new UpdateManager(version);
+                // A required release is installed first, then this release's own files.
                 if (!string.IsNullOrEmpty(updMgr.NewRelease.RequiresRelease)) {
                     InstallRelease(updMgr.NewRelease.RequiresRelease, log, backUpCreated);
                 }
-                else {
-                    InstallFiles(log, updMgr, backUpCreated);
-                }
+                InstallFiles(log, updMgr, backUpCreated);
             }
         }
 
@@ -382,7 +386,7 @@ namespace BraviNo.Rest.Updater {
         }
 
         internal void InstallThisRelease(Action<string> log) {
-            if (_versionToProcess.CompareTo(Utils.currentAssemblyVersion) == 1) {
+            if (new Version(_versionToProcess).CompareTo(new Version(Utils.currentAssemblyVersion)) == 1) {
                 if (!string.IsNullOrEmpty(this.NewRelease.RequiresRelease)) {
                     InstallRelease(this.NewRelease.RequiresRelease, log, this.IsBackupCreated);
                 }

@@ -167,7 +167,7 @@ namespace BraviNo.Rest.ViewModels
 
         private void DownloadPrevRelease(string versionToDownload, Action<string> log)
         {
-            if (versionToDownload.CompareTo(Utils.currentAssemblyVersion) > 0)
+            if (new Version(versionToDownload).CompareTo(new Version(Utils.currentAssemblyVersion)) > 0)
             {
                 var updMg = new UpdateManager(versionToDownload);
                 updMg.SetupForDownload();
@@ -195,7 +195,7 @@ namespace BraviNo.Rest.ViewModels
                 {
                     var masterInstallerLocalPath = Path.Combine(downloadMaster.SelectedPath, "setup_" + _updateMgr.NewRelease.ReleaseName + ".exe");
 
-                    var masterInstallerUri = "http://www.vendor.example/downloads/client.aspx";
+                    var masterInstallerUri = "https://www.vendor.example/downloads/client.aspx";
 
                     var downloader = new WebClient();
                     await downloader.DownloadFileTaskAsync(new Uri(masterInstallerUri), masterInstallerLocalPath);
@@ -204,7 +204,7 @@ namespace BraviNo.Rest.ViewModels
             catch (Exception ex)
             {
                 log("Error:" + ex.ToString());
-                log("Please try download the release manually from http://www.vendor.example/downloads/client.aspx");
+                log("Please try download the release manually from https://www.vendor.example/downloads/client.aspx");
                 _updateMgr.DeleteDownloadedFiles();
             }
         }
@@ -264,7 +264,7 @@ namespace BraviNo.Rest.ViewModels
                             else
                             {
                                 inSuccess = false;
-                                log("Error:Unable to restore from backup. If BraviNo no longer runs, Please re-download the binaries from http://www.vendor.example");
+                                log("Error:Unable to restore from backup. If BraviNo no longer runs, Please re-download the binaries from https://www.vendor.example");
                             }
                         }
                     }

@@ -35,10 +35,8 @@ namespace BraviNo.Rest.ViewModels
 									ToProperty(this, x => x.CheckingUpdateVisibility, 0);
 			var whens = InstallCommand.RegisterAsyncFunction<string>(a =>
 			{
-				// The returned message is shown even when StartInstallation returns early or
-				// reports a failure through the log; only exceptions replace it.
-				this.StartInstallation(str => Msg.Add(str));
-				return "Install completed.";
+				// The message follows the install's result; the log tells why one failed.
+				return this.StartInstallation(str => Msg.Add(str)) ? "Install completed." : "Install failed.";
 			});
 			_CenterMessage = whens.
 				Merge(InstallCommand.ThrownExceptions.Select(exc => exc.Message)).
@@ -46,7 +44,7 @@ namespace BraviNo.Rest.ViewModels
 
 		}
 
-		private void StartInstallation(Action<string> log)
+		private bool StartInstallation(Action<string> log)
 		{
 			// Installing is refused while another instance of the executable is running, since
 			// more than one matching process means this one is not alone.
@@ -54,13 +52,14 @@ namespace BraviNo.Rest.ViewModels
 			{
 				string umsg = "Unable to install update.  Please close other instances of BraviNo.Rest";
 				RestBus.send(new MessageBoxMessage(typeof(CheckUpdatesViewModel).FullName) { Title = "Install Failed", Message = umsg, Level = Level.Error });
-				return;
+				return false;
 			}
 			string installpath = System.IO.Path.Combine(Utils.exePath, "Install.log");
 			// Any previous install log is removed first so each run starts a fresh file.
 			Utils.fileDeleteForced(installpath);
 			System.IO.FileInfo f = new System.IO.FileInfo(installpath);
 			var f2 = System.IO.File.CreateText(installpath);
+			f2.Dispose();
 			UpdateManager rm = new UpdateManager();
 			bool IsSuccessful = false;
 			log("Creating a backup...");
@@ -86,7 +85,7 @@ namespace BraviNo.Rest.ViewModels
 				finally
 				{
 					// On failure the backup is restored; a successful restore also removes the
-					// downloaded files and counts the run as successful.
+					// downloaded files, and the install still counts as failed.
 					if (!IsSuccessful)
 					{
 						log("Restoring from backup: " + rm.BackUpDir);
@@ -95,12 +94,11 @@ namespace BraviNo.Rest.ViewModels
 						{
 							log("Backup files successfully restored.");
 							rm.DeleteDownloadedFiles();
-							IsSuccessful = true;
 						}
 						else
 						{
 							IsSuccessful = false;
-							log("Error:Unable to restore from backup. If BraviNo no longer runs, Please re-download the binaries from http://www.vendor.example");
+							log("Error:Unable to restore from backup. If BraviNo no longer runs, Please re-download the binaries from https://www.vendor.example");
 						}
 					}
 				}
@@ -110,6 +108,7 @@ namespace BraviNo.Rest.ViewModels
 				IsSuccessful = false;
 				log("Error: Installation failed. Unable to create a backup.");
 			}
+			return IsSuccessful;
 		}
 
 		/// <summary>
