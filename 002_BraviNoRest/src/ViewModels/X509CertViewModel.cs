@@ -13,6 +13,7 @@ using BraviNo.Core.DataAccess;
 using BraviNo.Rest.Core;
 using BraviNo.Rest.Core.Logic;
 using BraviNo.Rest.DataAccess;
+using BraviNo.Rest.Run;
 
 namespace BraviNo.Rest.ViewModels
 {
@@ -191,16 +192,18 @@ namespace BraviNo.Rest.ViewModels
 			_AppliesTo = appliesTo;
 		}
 		
+		// The callback goes to each request that RestCop sends, not to every secure connection of
+		// the process.
 		private RemoteCertificateValidationCallback _IgnoreCertErrorsCallback;
 
 		private void IgnoreCertErrors()
 		{
-			if (System.Net.ServicePointManager.ServerCertificateValidationCallback == null || System.Net.ServicePointManager.ServerCertificateValidationCallback.GetInvocationList().Count() == 0)
+			if (RestCop.serverCertificateValidation == null || RestCop.serverCertificateValidation.GetInvocationList().Count() == 0)
 			{
 				_IgnoreCertErrorsCallback =
 					(RemoteCertificateValidationCallback)
 					((sender, certificate, chain, sslPolicyErrors) => true);
-				System.Net.ServicePointManager.ServerCertificateValidationCallback += _IgnoreCertErrorsCallback;
+				RestCop.serverCertificateValidation += _IgnoreCertErrorsCallback;
 			}
 		}
 
@@ -208,7 +211,7 @@ namespace BraviNo.Rest.ViewModels
 		{
 			if (_IgnoreCertErrorsCallback != null)
 			{
-				System.Net.ServicePointManager.ServerCertificateValidationCallback -= _IgnoreCertErrorsCallback;
+				RestCop.serverCertificateValidation -= _IgnoreCertErrorsCallback;
 				_IgnoreCertErrorsCallback = null;
 			}
 		}

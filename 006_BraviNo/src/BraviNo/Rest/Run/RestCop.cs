@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.FSharp.Core;
 using RestSharp;
@@ -36,6 +37,12 @@ namespace BraviNo.Rest.Run
         private static readonly FSharpFunc<Tuple<HttpReq, string>, Tuple<PythonCore, HttpReq>> cachedEngine =
             memoize(FSharpFunc<Tuple<HttpReq, string>, Tuple<PythonCore, HttpReq>>.FromConverter(
                 tupledArg => scriptContainer(tupledArg.Item1, tupledArg.Item2)));
+
+        /// <summary>
+        /// Set while certificate errors are to be ignored. Each call's client checks its own
+        /// requests with it; null keeps the default validation.
+        /// </summary>
+        public static RemoteCertificateValidationCallback serverCertificateValidation;
 
         public static IRestRequest addPostParameter<T>(IRestRequest request, string key, T value)
         {
@@ -251,6 +258,7 @@ namespace BraviNo.Rest.Run
             client3.Timeout = cfg.Timeout;
             client3.FollowRedirects = cfg.FollowRedirects;
             client3.MaxRedirects = cfg.MaxRedirects;
+            client3.RemoteCertificateValidationCallback = serverCertificateValidation;
             // Headers are added before the name/value parameters, and authentication has already
             // been applied to the request.
             var req1 = setupHeaders(headers, req);
