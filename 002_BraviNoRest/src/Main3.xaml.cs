@@ -830,11 +830,12 @@ namespace BraviNo.Rest
         }
 
         /// <summary>
-        /// Quick Test and plus tabs are never closed from the menu.
+        /// Quick Test and plus tabs are never closed from the menu, and nothing is closed when the
+        /// right-click missed the tabs.
         /// </summary>
         void CloseMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            if (RightClickedTestTab.Name == "QuickTestTab" || RightClickedTestTab.Tag.ToString() == "PlusTab")
+            if (RightClickedTestTab == null || RightClickedTestTab.Name == "QuickTestTab" || RightClickedTestTab.Tag.ToString() == "PlusTab")
             {
                 return;
             }

@@ -19,6 +19,8 @@ namespace BraviNo.Rest.ViewModels {
 
 		private String instanceId = Guid.NewGuid().ToString();
 
+		internal IDisposable testStatusListener;
+
 		public AllFunctionalTestsViewModel(ProjectViewModel projectModel) {
 			this.FunctionalTestModels = projectModel.GetProjectFiles()
 				.Where(fileModel => fileModel.TestFile.Type == TestFileType.FunctionalTest)
@@ -74,11 +76,14 @@ namespace BraviNo.Rest.ViewModels {
 				this.OpenSelectedTest();
 			});
 
-			// Throttle keeps only the last message of each burst in a 500 ms window, so running
-			// all tests recomputes the tally once per quiet period, on the UI thread.
-			var listenForBookingStatus = RestBus.listen<HttpCallMessage>().Throttle(TimeSpan.FromMilliseconds(500)).ObserveOnDispatcher();
+			// Only completed calls of this list's tests pass on to Throttle, which keeps the last
+			// of each burst in a 500 ms window, so running all tests recomputes the tally once per
+			// quiet period, on the UI thread.
+			var listenForBookingStatus = RestBus.listen<HttpCallMessage>()
+				.Where(msg => msg.CallStatus == HttpCallStatus.Completed && FunctionalTestModels.Any(s => s.AppliesTo == msg.AppliesTo))
+				.Throttle(TimeSpan.FromMilliseconds(500)).ObserveOnDispatcher();
 
-			listenForBookingStatus.Subscribe(msg => {
+			testStatusListener = listenForBookingStatus.Subscribe(msg => {
 				this.UpdateTestStatus(msg);
 			});
 

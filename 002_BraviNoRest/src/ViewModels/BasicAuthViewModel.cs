@@ -77,9 +77,9 @@ namespace BraviNo.Rest.ViewModels {
 			AllAccounts = new ReactiveCollection<BasicAuthDTO>(allAccts.Where(d => {
 				if (d.Scope != null) {
 					// The default localhost:80 scope shows every account; otherwise only accounts
-					// whose scope starts with the host. The host is lowercased for the default
-					// check but not for the prefix match. Accounts with no scope always show.
-					return (String.Format("{0}:{1}", ScopeHost.ToLowerInvariant(), this.ScopePort) == "localhost:80") ? true : d.Scope.StartsWith(ScopeHost);
+					// whose scope is this host and port. The host is lowercased for the default
+					// check but not for the scope match. Accounts with no scope always show.
+					return (String.Format("{0}:{1}", ScopeHost.ToLowerInvariant(), this.ScopePort) == "localhost:80") ? true : d.Scope == String.Format("{0}:{1}", ScopeHost, this.ScopePort);
 				} else {
 					return true;
 				}

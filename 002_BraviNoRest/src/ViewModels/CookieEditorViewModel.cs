@@ -75,14 +75,15 @@ namespace BraviNo.Rest.ViewModels
 			Cookies = new ReactiveCollection<CookieDTO>();
 
 			NewCookieCommand = new ReactiveAsyncCommand();
-			NewCookieCommand.RegisterAsyncAction(_ =>
+			// The list is imported again once the upsert has finished, so it holds the new cookie.
+			NewCookieCommand.RegisterAsyncFunction(_ =>
 			{
 				if (
 					String.IsNullOrWhiteSpace(CurrentCookie.Name) ||
 					String.IsNullOrWhiteSpace(CurrentCookie.Value)
 				)
 				{
-					return;
+					return "";
 				}
 
 				var c = new RestResponseCookie()
@@ -104,7 +105,8 @@ namespace BraviNo.Rest.ViewModels
 				};
 
 				CookieMonster.upsertCookie2(Url, CurrentCookie.Name, CurrentCookie.Path, CookieParser.print(c), CurrentCookieIsChecked);
-			});
+				return "";
+			}).Subscribe(_ => ImportCookiesCommand.Execute(null));
 
 			SaveCookiesCommand = new ReactiveAsyncCommand();
 			SaveCookiesCommand.RegisterAsyncAction(_ =>
@@ -126,8 +128,6 @@ namespace BraviNo.Rest.ViewModels
 			                            Cookies.Add(cookie);
 			                        }
 			                    });
-
-			NewCookieCommand.Subscribe(_ => ImportCookiesCommand.Execute(null));
 
 			CurrentCookie = new Cookie()
 			{

@@ -144,6 +144,8 @@ namespace BraviNo.Rest.ViewModels
             _DefaultHeaders = new Dictionary<string, string>();
 
             TimeoutMsec = GetStoredTimeoutValue();
+            FollowRedirects = GetStoredFollowRedirectValue();
+            MaxRedirects = GetStoredMaxRedirectValue();
 
             #region Default Req Parameters Tab
 

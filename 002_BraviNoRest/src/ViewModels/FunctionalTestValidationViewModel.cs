@@ -161,7 +161,7 @@ namespace BraviNo.Rest.ViewModels
                 else s.Push(k.LocalName);
             }
             else
-                s.Push(string.Format("{0}[{1}]", k.LocalName, position + 1));
+                s.Push(string.Format("{0}[{1}]", k.LocalName == "#text" ? "text()" : k.LocalName, position + 1));
 
             return GetXpath(k.ParentNode, s);
         }

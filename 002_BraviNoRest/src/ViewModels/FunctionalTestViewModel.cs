@@ -154,10 +154,9 @@ namespace BraviNo.Rest.ViewModels {
             this.ViewDiffCommand.ThrownExceptions.Subscribe(exc => RestBus.send(exc));
             this.StartTestCommand = new ReactiveCommand();
             this.StartTestCommand.Subscribe(_ => {
-                // Status is set before the URI check, so an invalid URI leaves the test showing
-                // "in progress".
-                this.TestCaseStatus = TestCaseStatus.InProgress;
+                // Only a test whose call goes out shows "in progress".
                 if (this.IsUriValid) {
+                    this.TestCaseStatus = TestCaseStatus.InProgress;
                     this.HttpTestViewModel.SendHttpRequestCommand.Execute(null);
                 } else {
                     RestBus.send(new MessageBoxMessage(typeof(FunctionalTestViewModel).FullName) {
@@ -610,8 +609,9 @@ namespace BraviNo.Rest.ViewModels {
                     return tempxml;
                 } else {
                     // Only the media type before the first ";" is passed on. For example,
-                    // "application/json; charset=utf-8" becomes "application/json".
-                    ITestCaseResponse tcserespobj = TestCaseResponse.create(this.ActualRestResponse.ContentType.Split(new string[] {
+                    // "application/json; charset=utf-8" becomes "application/json", and no
+                    // content type becomes "".
+                    ITestCaseResponse tcserespobj = TestCaseResponse.create((this.ActualRestResponse.ContentType ?? "").Split(new string[] {
                                 ";"}, 2, System.StringSplitOptions.None).First(), this.ActualRestResponse.Content, headers, ((int)(this.ActualRestResponse.StatusCode)), Enum.GetName(typeof(HttpStatusCode), this.ActualRestResponse.StatusCode));
                     XmlDocument testcaseresp = new XmlDocument();
                     testcaseresp.LoadXml(tcserespobj.Raw);
@@ -694,11 +694,11 @@ namespace BraviNo.Rest.ViewModels {
                             }
                         }
                         // Each listed header found in the expected text gets the actual value in
-                        // turn. Replace swaps every occurrence of that old value anywhere in the
-                        // joined string, body included. For example, with expected "Date: Mon" and
-                        // actual "Tue", each "Mon" becomes "Tue".
+                        // turn. Only that header's line is changed, which ends where the loop
+                        // stopped. For example, with expected "Date: Mon" and actual "Tue", that
+                        // "Mon" becomes "Tue" and any "Mon" in the body stays.
                         if (iswithintheheader) {
-                            expectedresponse = actualexpresp.Replace(headervalueactual.ToString().Trim(), actualvalue).ToString();
+                            expectedresponse = actualexpresp.Replace(headervalueactual.ToString().Trim(), actualvalue, loop - headervalueactual.Length, headervalueactual.Length).ToString();
                         }
                     }
                 }
@@ -807,6 +807,8 @@ namespace BraviNo.Rest.ViewModels {
                         if (diff.HasDifferences) {
                             this.ResponseDiff = diff;
                             this.TestCaseStatus = TestCaseStatus.Failed;
+                            this.IsViewDiffEnabled = true;
+                            this.ViewDiffButtonOpacity = 1;
                         } else {
                             this.TestCaseStatus = TestCaseStatus.Passed;
                         }
@@ -843,11 +845,10 @@ namespace BraviNo.Rest.ViewModels {
                     }
                     TestValidator validationforresp = new TestValidator(actresponse, expeResponse, this.FunctionalTest.Validations);
                     this.ValidationResult = validationforresp.Validate();
-                    // The diff button is enabled only when a rule fails; a passing rule set
-                    // disables it even if a text diff exists.
+                    // The diff button is enabled when a rule fails or the text differs.
                     if (this.ValidationResult.IsPass) {
-                        this.IsViewDiffEnabled = false;
-                        this.ViewDiffButtonOpacity = 0.5;
+                        this.IsViewDiffEnabled = this.ResponseDiff != null;
+                        this.ViewDiffButtonOpacity = this.ResponseDiff != null ? 1 : 0.5;
                     } else {
                         this.IsViewDiffEnabled = true;
                         this.ViewDiffButtonOpacity = 1;

@@ -92,12 +92,11 @@ namespace BraviNo.Rest.ViewModels
 
                             if (ct != null)
                             {
-                                var contentType = ct.Value.Trim();
+                                var contentType = ct.Value.Split(';')[0].Trim();
 
-                                // The match is on the end of the whole value, so "application/xml"
-                                // and "application/soap+xml" match. A value with parameters, such
-                                // as "application/json; charset=utf-8", matches neither test and
-                                // takes the XML default below.
+                                // The match is on the end of the media type, so "application/xml"
+                                // and "application/soap+xml" match. Parameters are dropped first, so
+                                // "application/json; charset=utf-8" matches JSON.
                                 if (contentType.ToLowerInvariant().EndsWith("xml"))
                                 {
                                     return new

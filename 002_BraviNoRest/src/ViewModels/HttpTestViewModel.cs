@@ -172,6 +172,8 @@ namespace BraviNo.Rest.ViewModels
                 // Placeholder of one day, replaced by the measured duration only when the call
                 // returns.
                 TimeSpan callDuration = TimeSpan.FromDays(1);
+                // The address as sent, which the data point keeps even if the box is edited meanwhile.
+                Uri uri = null;
 
                 try
                 {
@@ -183,7 +185,7 @@ namespace BraviNo.Rest.ViewModels
                         AppliesTo = AppliesTo
                     });
 
-                    var uri = new Uri(Url);
+                    uri = new Uri(Url);
                     
                     // Authentication mode is looked up per host and port, e.g. "example.com:80".
                     String hostAndPort = $"{uri.Host}:{uri.Port}";
@@ -194,7 +196,7 @@ namespace BraviNo.Rest.ViewModels
                     };
 
                     var res = RestCop.run(
-                        new Uri(this.Url),
+                        uri,
                         headers,
                         requestBody,
                         HttpRequestViewModel.RequestParamIsNameValue,
@@ -263,8 +265,8 @@ namespace BraviNo.Rest.ViewModels
                     {
                         var addDataPointMessage = new AddDataPointMessage(typeof (HttpTestViewModel).FullName)
                         {
-                            Uri = CurrentUri,
-                            X = UriInvokeTracker.Value.Increment(CurrentUri.GetBaseUrl()),
+                            Uri = uri,
+                            X = UriInvokeTracker.Value.Increment(uri.GetBaseUrl()),
                             Y = callDuration.TotalMilliseconds,
                             Source = typeof (HttpTestViewModel).FullName
                         };

@@ -215,12 +215,17 @@ namespace BraviNo.Rest.ViewModels
 
         /// <summary>
         /// Also creates the directory on disk. Existing names starting with the default are
-        /// counted: none gives "New Test Group", and two give "New Test Group (3)".
+        /// counted: none gives "New Test Group", and two give "New Test Group (3)", or the next
+        /// free number when that one is taken.
         /// </summary>
         private string GetFolderName(string dir)
         {
             string def = "New Test Group";
             var num = Directory.GetDirectories(dir).Select(d => Path.GetFileName(d)).Count(d => d.StartsWith(def));
+            while (num > 0 && Directory.Exists(Path.Combine(dir, string.Format("{0} ({1})", def, num + 1))))
+            {
+                num++;
+            }
             string ret = (num == 0) ? def : string.Format("{0} ({1})",def,num+1);
             Directory.CreateDirectory(Path.Combine(dir, ret));
             return ret;                      
@@ -229,8 +234,8 @@ namespace BraviNo.Rest.ViewModels
         #region Project Files
 
         /// <summary>
-        /// Writes the new project file first, then shows it in the tree. Any project already open
-        /// stays in the collection, ahead of the new one.
+        /// Writes the new project file first, then shows it in the tree in place of any project
+        /// already open.
         /// </summary>
         internal void CreateProjectFile(string projPath, string projName)
         {

@@ -25,12 +25,15 @@ namespace BraviNo.Rest.ViewModels
             this.Dto = dto;
 
             // WhenAny fires once at once with the current value. Comparing with Dto skips that
-            // initial save. Dto is never updated, so toggling back to the original value is not
-            // saved.
+            // initial save; Dto keeps the saved flag, so toggling back is saved too. The stored
+            // password is decrypted, as upsertAccount encrypts it again.
             this.WhenAny(x => x.UseAsDefault, i2 => i2.Value).Subscribe((useAsDefault) =>
                 {
                     if (useAsDefault != Dto.UseAsDefault)
-                        WindowsAuthCop.upsertAccount(this.Domain, this.Username, this.Password, this.UseDefaultCredentials, useAsDefault, this.Scope, this.AppliesTo);
+                    {
+                        WindowsAuthCop.upsertAccount(this.Domain, this.Username, BraviNo.FS.BraviNoHost.Common.StringEncryptionOps.encryptor.Decrypt(this.Password), this.UseDefaultCredentials, useAsDefault, this.Scope, this.AppliesTo);
+                        Dto.UseAsDefault = useAsDefault;
+                    }
                 });
         }
 

@@ -410,13 +410,13 @@ namespace BraviNo.Rest.ViewModels
         {
             AllAccounts.Clear();
             var dbResults = WindowsAuthCop.getAllUsersRaw();
-            // For localhost:80 every stored account is listed. Otherwise it is a prefix match on
-            // host only, so host "api" also matches scope "api2:80". A new collection is assigned,
+            // For localhost:80 every stored account is listed. Otherwise the account's scope must be
+            // this host and port, so "api:80" lists neither "api2:80" nor "api:81". A new collection is assigned,
             // so the Clear() above empties the old instance that bindings may still hold, and
             // callers raise AllAccounts afterwards.
             AllAccounts = new ReactiveCollection<WindowsAccountViewModel>(
                 from d in dbResults
-                where (string.Format("{0}:{1}", ScopeHost.ToLowerInvariant(), ScopePort) == "localhost:80" || d.Scope.StartsWith(ScopeHost))
+                where (string.Format("{0}:{1}", ScopeHost.ToLowerInvariant(), ScopePort) == "localhost:80" || d.Scope == string.Format("{0}:{1}", ScopeHost, ScopePort))
                 select new WindowsAccountViewModel(d)
                 );
 

@@ -16,6 +16,7 @@ namespace BraviNo.Rest.Views
     public partial class AllFunctionalTestsControl : UserControl
     {
         public AllFunctionalTestsViewModel ViewModel { get; private set; }
+        private IDisposable viewResultListener;
         public AllFunctionalTestsControl(ProjectViewModel projModel)
         {
             // Setup ViewModel
@@ -27,16 +28,23 @@ namespace BraviNo.Rest.Views
 
             // Setup Listeners
             SetupListeners();
+            // The control lives in a window of its own, so once that window closes both
+            // subscriptions are released.
+            Unloaded += (_, __) =>
+            {
+                viewResultListener.Dispose();
+                ViewModel.testStatusListener.Dispose();
+            };
         }
 
         /// <summary>
-        /// Each instance subscribes to the bus. A message is ignored unless its test case matches a
-        /// test listed here.
+        /// Each instance subscribes to the bus until it is unloaded. A message is ignored unless its
+        /// test case matches a test listed here.
         /// </summary>
         private void SetupListeners()
         {
             // Listen for messages to view the validation results
-            RestBus.listen<ViewTestResultMessage>().Subscribe(msg =>
+            viewResultListener = RestBus.listen<ViewTestResultMessage>().Subscribe(msg =>
             {
                 if (this.ViewModel.FunctionalTestModels.Count(s => s.AppliesTo == msg.TestCase) < 1)
                     return;

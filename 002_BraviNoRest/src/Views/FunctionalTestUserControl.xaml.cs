@@ -43,7 +43,7 @@ namespace BraviNo.Rest.Views
             foldingManagerExpected = FoldingManager.Install(editorExpectedResult2.TextArea);
 
             // Foldings are refreshed by polling every 2 seconds rather than on each text change;
-            // the timer is never stopped, so it keeps ticking after the control is unloaded.
+            // the timer stops while the control is unloaded and starts again when it is loaded.
             var dispatcherTimer = new DispatcherTimer();
             dispatcherTimer.Tick += (_, __) =>
             {
@@ -80,6 +80,8 @@ namespace BraviNo.Rest.Views
             };
             dispatcherTimer.Interval = TimeSpan.FromSeconds(2d);
             dispatcherTimer.Start();
+            Loaded += (_, __) => dispatcherTimer.Start();
+            Unloaded += (_, __) => dispatcherTimer.Stop();
 
             // The view model is given the request control's own view model, so the two share
             // state; this must run after InitializeComponent has created httpReqControl.
@@ -252,12 +254,13 @@ namespace BraviNo.Rest.Views
             {
                 // The close is cancelled and the window hidden, so it can be shown again. The rules
                 // are copied back only when OK set DialogResult to true; Cancel and the close
-                // button keep the old ones.
+                // button keep the old ones. The list is refilled in place, so its holders see them.
                 arg.Cancel = true;
                 if (winValidations.DialogResult == true && winValidations.ContentGrid.Children.Count > 0)
                 {
                     var fTUC = winValidations.ContentGrid.Children[0] as FunctionalTestValidationUserControl;
-                    ViewModel.FunctionalTest.Validations = fTUC.ViewModel.TestValidations.ToList();
+                    ViewModel.FunctionalTest.Validations.Clear();
+                    ViewModel.FunctionalTest.Validations.AddRange(fTUC.ViewModel.TestValidations);
                 }
                 winValidations.Hide();
             };

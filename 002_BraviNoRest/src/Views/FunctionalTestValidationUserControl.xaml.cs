@@ -23,8 +23,8 @@ namespace BraviNo.Rest.Views
         {
             get
             {
-                // Only the left Ctrl key enables multi-select.
-                return Keyboard.IsKeyDown(Key.LeftCtrl);
+                // Either Ctrl key enables multi-select.
+                return Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl);
             }
         }
 

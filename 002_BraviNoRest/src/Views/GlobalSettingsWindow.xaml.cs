@@ -44,9 +44,10 @@ namespace BraviNo.Rest.Views
             AppliesTo = appliesTo;
             SetupControls();
 
-            // The title is always "Request Settings", whatever scope AppliesTo names.
-            WindowTitle.Content = "Request Settings";
-            WindowSubTitle.Content = "Overrides the default settings";
+            // The global scope edits the defaults; any other scope overrides them.
+            var isGlobal = AppliesTo == AppConstants.AppliesToGlobal;
+            WindowTitle.Content = isGlobal ? "Global Settings" : "Request Settings";
+            WindowSubTitle.Content = isGlobal ? "The default settings of every request" : "Overrides the default settings";
 
             // Start off with Default Req
             CfgItemsList.SelectedIndex = 0;

@@ -68,10 +68,12 @@ namespace BraviNo.Rest.Views {
 
             foldingManager = ICSharpCode.AvalonEdit.Folding.FoldingManager.Install(this.reqBody.TextArea);
             // Foldings are recomputed on a two-second tick rather than on every keystroke; the
-            // timer is never stopped, so it runs for the life of the control.
+            // timer stops while the control is unloaded and starts again when it is loaded.
             DispatcherTimer foldingUpdateTimer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(2) };
             foldingUpdateTimer.Tick += foldingUpdateTimer_Tick;
             foldingUpdateTimer.Start();
+            Loaded += (_, __) => foldingUpdateTimer.Start();
+            Unloaded += (_, __) => foldingUpdateTimer.Stop();
 
             popOutEditor = new ICSharpCode.AvalonEdit.TextEditor() {
                 FontFamily = this.reqBody.FontFamily,
@@ -286,9 +288,13 @@ namespace BraviNo.Rest.Views {
                 return;
             }
 
-            // Cookies are scoped to the base URL of the current request; Uri throws if
-            // ViewModel.Url is empty or not an absolute URI.
-            var cookieControl = new CookieEditorControl(new Uri(this.ViewModel.Url).GetBaseUrl());
+            // Cookies are scoped to the base URL of the current request, so an empty or relative
+            // address opens no editor.
+            if (!Uri.TryCreate(this.ViewModel.Url, UriKind.Absolute, out var url)) {
+                PrettyBox.Show("Info", "Cookies are kept per address: enter an absolute address first", PrettyBox.MsgState.Info);
+                return;
+            }
+            var cookieControl = new CookieEditorControl(url.GetBaseUrl());
 
             var cookieWindow = new BlankWindow("Request Cookies", "Choose cookies that will be included in the request", cookieControl);
             cookieWindow.Owner = Owner;

@@ -90,11 +90,13 @@ namespace BraviNo.Rest.Views
             foldingManager = FoldingManager.Install(respBody.TextArea);
 
             // Foldings are refreshed by polling every two seconds rather than on each text change.
-            // The timer is never stopped, so it keeps ticking for the life of the dispatcher.
+            // The timer stops while the control is unloaded and starts again when it is loaded.
             System.Windows.Threading.DispatcherTimer foldingUpdateTimer = new System.Windows.Threading.DispatcherTimer();
             foldingUpdateTimer.Interval = TimeSpan.FromSeconds(2);
             foldingUpdateTimer.Tick += foldingUpdateTimer_Tick;
             foldingUpdateTimer.Start();
+            Loaded += (_, __) => foldingUpdateTimer.Start();
+            Unloaded += (_, __) => foldingUpdateTimer.Stop();
 
             Loaded += HttpResponseControl_Loaded;
 

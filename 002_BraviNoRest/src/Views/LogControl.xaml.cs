@@ -63,8 +63,9 @@ namespace BraviNo.Rest.Views
                     // double-click does nothing.
                     if (dataGrid.SelectedItems != null && dataGrid.SelectedItems.Count == 1)
                     {
-                        var dataGridRow = dataGrid.ItemContainerGenerator.ContainerFromItem(dataGrid.SelectedItem) as DataGridRow;
-                        var item = dataGridRow.Item as LogDisplay;
+                        // The row of a selected item may be virtualized, so the item is read from
+                        // the selection itself.
+                        var item = dataGrid.SelectedItem as LogDisplay;
                         if (item != null)
                         {
                             // The full message is shown in a read-only editor so long text can be

@@ -52,13 +52,14 @@ namespace BraviNo.Rest.Views {
         }
 
         /// <summary>
-        /// Asks before replacing an open project. When it does replace one, no ShowProjectMessage
-        /// is sent; only the first load announces the path and name.
+        /// Asks before replacing an open project. Each load announces the path and name in a
+        /// ShowProjectMessage.
         /// </summary>
         private void LoadProjectFile(string projectFileFullPath) {
             if (ViewModel.IsProjectOpen) {
                 if (MessageBox.Show("The current project will be closed and a new one will be opened. Continue?", "Really open a new project", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes) {
                     ViewModel.LoadProjectFile(projectFileFullPath);
+                    RestBus.send(new ShowProjectMessage("ProjectExplorerControl") { Path = Path.GetDirectoryName(projectFileFullPath), ProjectName = Path.GetFileName(projectFileFullPath) });
                 }
             }
             else {

@@ -5,14 +5,14 @@ namespace BraviNo.Rest.Entities.MessageBus
     class StopDistributedTestMessage
     {
         /// <summary>
-        /// Returns the time of each read, not the time the message was created.
+        /// The time the message was created.
         /// </summary>
-        public DateTime EndTime { get { return DateTime.Now; } }    
+        public DateTime EndTime { get; } = DateTime.Now;
     }
 
     public class StartDistributedTestMessage
     {
-        public DateTime StartTime { get { return DateTime.Now; } }
+        public DateTime StartTime { get; } = DateTime.Now;
     }
 
 }

@@ -129,13 +129,19 @@ namespace BraviNo.Rest.ViewModels.ProjectExplorerViewModels
 			var ext = Path.GetExtension(fileName);
 			var noExt = Path.GetFileNameWithoutExtension(fileName);
 			var dups = Directory.GetFiles(TreePath, $"{noExt}*{ext}");
+			// The number goes up past any name still taken, as a lower-numbered file may be gone.
+			var num = dups.Length;
+			while (num > 0 && File.Exists(Path.Combine(TreePath, $"{noExt}({num}){ext}")))
+			{
+				num++;
+			}
 			if (dups.Length == 0)
 			{
 				return Path.Combine(TreePath, fileName);
 			}
 			else
 			{
-				return Path.Combine(TreePath, $"{noExt}({dups.Length}){ext}");
+				return Path.Combine(TreePath, $"{noExt}({num}){ext}");
 			}
 		}
 
@@ -143,6 +149,11 @@ namespace BraviNo.Rest.ViewModels.ProjectExplorerViewModels
 		{
 			var def = "New Folder";
 			var subFolders = Directory.GetDirectories(dir).Select(d => Path.GetFileName(d)).Count(d => d.StartsWith(def));
+			// The number goes up past any name still taken, as a lower-numbered folder may be gone.
+			while (subFolders > 0 && Directory.Exists(Path.Combine(dir, $"{def} ({subFolders + 1})")))
+			{
+				subFolders++;
+			}
 			if (subFolders > 0)
 			{
 				return $"{def} ({subFolders + 1})";

@@ -91,7 +91,9 @@ namespace BraviNo.Rest.ViewModels.ProjectExplorerViewModels {
                         try {
                             string ext = Path.GetExtension(this.PreviousName);
                             if (!this.Name.EndsWith(ext)) {
+                                // Setting Name runs this handler again, and that run renames.
                                 this.Name = this.Name + ext;
+                                return;
                             }
                             this.OnRename();
                         }
