@@ -69,8 +69,8 @@ namespace BraviNo.Rest.Core.Tests
             Assert.Contains("Accept", AppConfig.allHttpRequestHeaders.Keys);
             Assert.NotEmpty(AppConfig.allUserAgents);
             Assert.Contains("application/json", AppConfig.allContentTypes.Keys);
-            Assert.Contains(AppConfig.ParsedHeaderPairs, p => p[0] == "image/png");
-            Assert.DoesNotContain(AppConfig.HeaderValueSplits, p => p[0] == "image/png");
+            Assert.Contains(AppConfig.BinaryMimeTypes, p => p[0] == "image/png");
+            Assert.DoesNotContain(AppConfig.TextMimeTypes, p => p[0] == "image/png");
         }
     }
 }

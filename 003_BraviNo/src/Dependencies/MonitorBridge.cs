@@ -23,10 +23,8 @@ namespace Dependencies
 		/// </summary>
 		internal static void SaveLogMessage(LogMessage log, Unit unitVar0)
 		{
-			// The insert goes through the base DAO<LogDTO> type; only the four copied fields reach
-			// the stored row.
-			LogDAO dao = LogCop.LogDao;
-			((DAO<LogDTO>)dao).Insert(new LogDTO
+			// Only the four copied fields reach the stored row.
+			LogCop.LogDao.Insert(new LogDTO
 			{
 				Level = log.Level,
 				LogSource = log.LogSource,
@@ -41,18 +39,18 @@ namespace Dependencies
 		/// </summary>
 		internal sealed class RequestMonitorJob : FSharpFunc<Unit, Unit>
 		{
-			public DataMonitor x;
-			public DataMessage<RequestBundle> r;
+			public DataMonitor monitor;
+			public DataMessage<RequestBundle> msg;
 
-			internal RequestMonitorJob(DataMonitor x, DataMessage<RequestBundle> r)
+			internal RequestMonitorJob(DataMonitor monitor, DataMessage<RequestBundle> msg)
 			{
-				this.x = x;
-				this.r = r;
+				this.monitor = monitor;
+				this.msg = msg;
 			}
 
 			public override Unit Invoke(Unit unitVar0)
 			{
-				x.monitorRequests<DataMessage<RequestBundle>>(r);
+				monitor.monitorRequests<DataMessage<RequestBundle>>(msg);
 				// Unit has no value in F#, so null is the only result returned.
 				return null;
 			}
@@ -60,97 +58,97 @@ namespace Dependencies
 
 		internal sealed class RequestMonitorEnqueuer
 		{
-			public DataMonitor x;
+			public DataMonitor monitor;
 
-			public RequestMonitorEnqueuer(DataMonitor x)
+			public RequestMonitorEnqueuer(DataMonitor monitor)
 			{
-				this.x = x;
+				this.monitor = monitor;
 			}
 
 			/// <summary>
 			/// Monitor request.
 			/// </summary>
-			internal void Invoke(DataMessage<RequestBundle> r)
+			internal void Invoke(DataMessage<RequestBundle> msg)
 			{
 				// Only enqueues; the request is monitored when the worker runs the job, so callers
 				// return at once and see no monitoring errors.
-				x.worker.AddTask(FSharpOption<FSharpFunc<Unit, Unit>>.Some(new RequestMonitorJob(x, r)));
+				monitor.worker.AddTask(FSharpOption<FSharpFunc<Unit, Unit>>.Some(new RequestMonitorJob(monitor, msg)));
 			}
 		}
 
 		internal sealed class ResponseMonitorJob : FSharpFunc<Unit, Unit>
 		{
-			public DataMonitor x;
-			public DataMessage<ResponseInfo> r;
+			public DataMonitor monitor;
+			public DataMessage<ResponseInfo> msg;
 
-			internal ResponseMonitorJob(DataMonitor x, DataMessage<ResponseInfo> r)
+			internal ResponseMonitorJob(DataMonitor monitor, DataMessage<ResponseInfo> msg)
 			{
-				this.x = x;
-				this.r = r;
+				this.monitor = monitor;
+				this.msg = msg;
 			}
 
 			public override Unit Invoke(Unit unitVar0)
 			{
-				x.monitorResponse(r);
+				monitor.monitorResponse(msg);
 				return null;
 			}
 		}
 
 		internal sealed class ResponseMonitorEnqueuer
 		{
-			public DataMonitor x;
+			public DataMonitor monitor;
 
-			public ResponseMonitorEnqueuer(DataMonitor x)
+			public ResponseMonitorEnqueuer(DataMonitor monitor)
 			{
-				this.x = x;
+				this.monitor = monitor;
 			}
 
 			/// <summary>
 			/// Monitor response.
 			/// </summary>
-			internal void Invoke(DataMessage<ResponseInfo> r)
+			internal void Invoke(DataMessage<ResponseInfo> msg)
 			{
 				// Same deferred pattern as for requests; the response is processed when the worker
 				// reaches this job.
-				x.worker.AddTask(FSharpOption<FSharpFunc<Unit, Unit>>.Some(new ResponseMonitorJob(x, r)));
+				monitor.worker.AddTask(FSharpOption<FSharpFunc<Unit, Unit>>.Some(new ResponseMonitorJob(monitor, msg)));
 			}
 		}
 
 		internal sealed class LogMonitorJob : FSharpFunc<Unit, Unit>
 		{
-			public DataMonitor x;
-			public LogMessage r;
+			public DataMonitor monitor;
+			public LogMessage msg;
 
-			internal LogMonitorJob(DataMonitor x, LogMessage r)
+			internal LogMonitorJob(DataMonitor monitor, LogMessage msg)
 			{
-				this.x = x;
-				this.r = r;
+				this.monitor = monitor;
+				this.msg = msg;
 			}
 
 			public override Unit Invoke(Unit unitVar0)
 			{
-				x.monitorLogMsg(r);
+				monitor.monitorLogMsg(msg);
 				return null;
 			}
 		}
 
 		internal sealed class LogMonitorEnqueuer
 		{
-			public DataMonitor x;
+			public DataMonitor monitor;
 
-			public LogMonitorEnqueuer(DataMonitor x)
+			public LogMonitorEnqueuer(DataMonitor monitor)
 			{
-				this.x = x;
+				this.monitor = monitor;
 			}
 
 			/// <summary>
 			/// Monitor logs.
 			/// </summary>
-			internal void Invoke(LogMessage r)
+			internal void Invoke(LogMessage msg)
 			{
 				// Log messages share the same worker queue, so they are handled in the order they
 				// were added alongside requests and responses.
-				x.worker.AddTask(FSharpOption<FSharpFunc<Unit, Unit>>.Some(new LogMonitorJob(x, r)));
+				monitor.worker.AddTask(FSharpOption<FSharpFunc<Unit, Unit>>.Some(new LogMonitorJob(monitor, msg)));
 			}
 		}
 

@@ -23,96 +23,94 @@ namespace BraviNo.Rest.Core
             // Each line is "Label: value", and parse reads the label back up to the first colon.
             // Labels must stay the same as the keys in ApplyCookieFields for the round trip to
             // work.
-            var builder = new StringBuilder();
-            return builder
-                .AppendLine($"Name: {(cookie.Name)}")
-                .AppendLine($"Value: {(cookie.Value)}")
-                .AppendLine($"Comment: {((cookie.Comment) ?? ("null"))}")
-                .AppendLine($"CommentUri: {(!(cookie.CommentUri == null) ? (cookie.CommentUri).AbsoluteUri : "null")}")
-                .AppendLine($"Discard: {(cookie.Discard)}")
-                .AppendLine($"Domain: {((cookie.Domain) ?? ("null"))}")
-                .AppendLine($"Expired: {(cookie.Expired)}")
-                .AppendLine($"Expires: {(cookie.Expires.ToString("F"))}")
-                .AppendLine($"HttpOnly: {(cookie.HttpOnly)}")
-                .AppendLine($"Path: {((cookie.Path) ?? ("null"))}")
-                .AppendLine($"Port: {((cookie.Port) ?? ("null"))}")
-                .AppendLine($"Secure: {(cookie.Secure)}")
-                .AppendLine($"TimeStamp: {(cookie.TimeStamp.ToString("F"))}")
-                .AppendLine($"Version: {(cookie.Version)}").ToString();
+            return new StringBuilder()
+                .AppendLine($"Name: {cookie.Name}")
+                .AppendLine($"Value: {cookie.Value}")
+                .AppendLine($"Comment: {cookie.Comment ?? "null"}")
+                .AppendLine($"CommentUri: {(cookie.CommentUri != null ? cookie.CommentUri.AbsoluteUri : "null")}")
+                .AppendLine($"Discard: {cookie.Discard}")
+                .AppendLine($"Domain: {cookie.Domain ?? "null"}")
+                .AppendLine($"Expired: {cookie.Expired}")
+                .AppendLine($"Expires: {cookie.Expires.ToString("F")}")
+                .AppendLine($"HttpOnly: {cookie.HttpOnly}")
+                .AppendLine($"Path: {cookie.Path ?? "null"}")
+                .AppendLine($"Port: {cookie.Port ?? "null"}")
+                .AppendLine($"Secure: {cookie.Secure}")
+                .AppendLine($"TimeStamp: {cookie.TimeStamp.ToString("F")}")
+                .AppendLine($"Version: {cookie.Version}").ToString();
         }
 
         /// <summary>
         /// Fields are applied in list order, one setter per label. Each setter gets the trimmed
         /// value, or "null" when the label is absent.
         /// </summary>
-        internal static void ApplyCookieFields(Dictionary<string, string> dict, RestResponseCookie temp, Unit unit)
+        internal static void ApplyCookieFields(Dictionary<string, string> dict, RestResponseCookie cookie, Unit unit)
         {
             ListModule.Iterate(FuncConvert.FromAction((Tuple<string, FSharpFunc<string, Unit>> tupledArg) => 
             {
-                var matchValue = tupledArg.Item1;
-                var f = tupledArg.Item2;
+                var label = tupledArg.Item1;
+                var setter = tupledArg.Item2;
                 string value;
-                var check = dict.TryGetValue(matchValue, out value);
-                if ( check )
+                if ( dict.TryGetValue(label, out value) )
                 {
                     // TrimStart with an empty array strips leading whitespace, such as the space
                     // after the colon. Trim("\r") then removes the carriage return left by the
                     // split.
-                    f.Invoke(value.TrimStart(new char[0]).Trim("\r".ToCharArray()));
+                    setter.Invoke(value.TrimStart(new char[0]).Trim("\r".ToCharArray()));
                     return;
                 }
                 else
                 {
-                    f.Invoke("null");
+                    setter.Invoke("null");
                     return;
                 }
             }), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Cons(new Tuple<string, FSharpFunc<string, Unit>>("Name", FuncConvert.FromAction((string v) => 
             {
                 if ( string.Equals(v, "null") )
                 {
-                    temp.Name = null;
+                    cookie.Name = null;
                     return;
                 }
                 else
                 {
-                    temp.Name = v;
+                    cookie.Name = v;
                     return;
                 }
             })), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Cons(new Tuple<string, FSharpFunc<string, Unit>>("Value", FuncConvert.FromAction((string v) => 
             {
                 if ( string.Equals(v, "null") )
                 {
-                    temp.Value = null;
+                    cookie.Value = null;
                     return;
                 }
                 else
                 {
-                    temp.Value = v;
+                    cookie.Value = v;
                     return;
                 }
             })), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Cons(new Tuple<string, FSharpFunc<string, Unit>>("Comment", FuncConvert.FromAction((string v) => 
             {
                 if ( string.Equals(v, "null") )
                 {
-                    temp.Comment = null;
+                    cookie.Comment = null;
                     return;
                 }
                 else
                 {
-                    temp.Comment = v;
+                    cookie.Comment = v;
                     return;
                 }
             })), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Cons(new Tuple<string, FSharpFunc<string, Unit>>("CommentUri", FuncConvert.FromAction((string v) => 
             {
                 if ( string.Equals(v, "null") )
                 {
-                    temp.CommentUri = null;
+                    cookie.CommentUri = null;
                     return;
                 }
                 else
                 {
                     // This throws UriFormatException when the text is not an absolute URI.
-                    temp.CommentUri = new Uri(v);
+                    cookie.CommentUri = new Uri(v);
                     return;
                 }
             })), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Cons(new Tuple<string, FSharpFunc<string, Unit>>("Discard", FuncConvert.FromAction((string v) => 
@@ -120,96 +118,96 @@ namespace BraviNo.Rest.Core
                 bool result;
                 // A failed parse, including "null", leaves result false, so the flag becomes
                 // false.
-                var check = Boolean.TryParse(v, out result);
-                temp.Discard = result;
+                Boolean.TryParse(v, out result);
+                cookie.Discard = result;
                 return;
             })), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Cons(new Tuple<string, FSharpFunc<string, Unit>>("Domain", FuncConvert.FromAction((string v) => 
             {
                 if ( string.Equals(v, "null") )
                 {
-                    temp.Domain = null;
+                    cookie.Domain = null;
                     return;
                 }
                 else
                 {
-                    temp.Domain = v;
+                    cookie.Domain = v;
                     return;
                 }
             })), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Cons(new Tuple<string, FSharpFunc<string, Unit>>("Expired", FuncConvert.FromAction((string v) => 
             {
                 bool result;
-                var check = Boolean.TryParse(v, out result);
-                temp.Expired = result;
+                Boolean.TryParse(v, out result);
+                cookie.Expired = result;
                 return;
             })), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Cons(new Tuple<string, FSharpFunc<string, Unit>>("Expires", FuncConvert.FromAction((string v) => 
             {
                 if ( string.Equals(v, "null") )
                 {
                     // A missing Expires becomes DateTime.MinValue, not null.
-                    temp.Expires = DateTime.MinValue;
+                    cookie.Expires = DateTime.MinValue;
                     return;
                 }
                 else
                 {
                     // The null provider means the current culture, matching print's "F" output.
                     // Text in any other format throws FormatException.
-                    temp.Expires = DateTime.ParseExact(v, "F", null);
+                    cookie.Expires = DateTime.ParseExact(v, "F", null);
                     return;
                 }
             })), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Cons(new Tuple<string, FSharpFunc<string, Unit>>("HttpOnly", FuncConvert.FromAction((string v) => 
             {
                 bool result;
-                var check = Boolean.TryParse(v, out result);
-                temp.HttpOnly = result;
+                Boolean.TryParse(v, out result);
+                cookie.HttpOnly = result;
                 return;
             })), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Cons(new Tuple<string, FSharpFunc<string, Unit>>("Path", FuncConvert.FromAction((string v) => 
             {
                 if ( string.Equals(v, "null") )
                 {
-                    temp.Path = null;
+                    cookie.Path = null;
                     return;
                 }
                 else
                 {
-                    temp.Path = v;
+                    cookie.Path = v;
                     return;
                 }
             })), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Cons(new Tuple<string, FSharpFunc<string, Unit>>("Port", FuncConvert.FromAction((string v) => 
             {
                 if ( string.Equals(v, "null") )
                 {
-                    temp.Port = null;
+                    cookie.Port = null;
                     return;
                 }
                 else
                 {
-                    temp.Port = v;
+                    cookie.Port = v;
                     return;
                 }
             })), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Cons(new Tuple<string, FSharpFunc<string, Unit>>("Secure", FuncConvert.FromAction((string v) => 
             {
                 bool result;
-                var check = Boolean.TryParse(v, out result);
-                temp.Secure = result;
+                Boolean.TryParse(v, out result);
+                cookie.Secure = result;
                 return;
             })), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Cons(new Tuple<string, FSharpFunc<string, Unit>>("TimeStamp", FuncConvert.FromAction((string v) => 
             {
                 if ( string.Equals(v, "null") )
                 {
-                    temp.TimeStamp = DateTime.MinValue;
+                    cookie.TimeStamp = DateTime.MinValue;
                     return;
                 }
                 else
                 {
-                    temp.TimeStamp = DateTime.ParseExact(v, "F", null);
+                    cookie.TimeStamp = DateTime.ParseExact(v, "F", null);
                     return;
                 }
             })), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Cons(new Tuple<string, FSharpFunc<string, Unit>>("Version", FuncConvert.FromAction((string v) => 
             {
                 Int32 result;
                 // A failed parse, including "null", gives Version 0.
-                var check = Int32.TryParse(v, out result);
-                temp.Version = result;
+                Int32.TryParse(v, out result);
+                cookie.Version = result;
                 return;
             })), FSharpList<Tuple<String, FSharpFunc<string, Unit>>>.Empty)))))))))))))));
         }
@@ -244,7 +242,7 @@ namespace BraviNo.Rest.Core
             // from each value.
             var lines = cookieString.Split("\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
             var dict = new Dictionary<string, string>();
-            var temp = new RestResponseCookie();
+            var cookie = new RestResponseCookie();
             for ( int i = 0; i < lines.Length; i++ )
             {
                 var line = lines[i];
@@ -257,8 +255,8 @@ namespace BraviNo.Rest.Core
                 }
             }
             // Any field whose label is missing from the text is treated as the literal "null".
-            ApplyCookieFields(dict, temp, null);
-            return temp;
+            ApplyCookieFields(dict, cookie, null);
+            return cookie;
         }
     }
 }

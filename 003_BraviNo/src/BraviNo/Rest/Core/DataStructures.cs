@@ -41,17 +41,17 @@ namespace BraviNo.Rest.Core
     {
         internal string caseUri;
         internal Config.ClientConfig caseConfig;
-        internal string reqBody2;
-        internal string headers2;
-        internal string httpMethod2;
-        internal bool isNameValue2;
+        internal string reqBody;
+        internal string headers;
+        internal string httpMethod;
+        internal bool isNameValue;
 
         public string Uri { get { return this.caseUri; } set { this.caseUri = value; } }
         public Config.ClientConfig Config { get { return this.caseConfig; } set { this.caseConfig = value; } }
-        public string RequestBody { get { return this.reqBody2; } set { this.reqBody2 = value; } }
-        public bool IsNameValue { get { return this.isNameValue2; } set { this.isNameValue2 = value; } }
-        public string Headers { get { return this.headers2; } set { this.headers2 = value; } }
-        public string HttpMethod { get { return this.httpMethod2; } set { this.httpMethod2 = value; } }
+        public string RequestBody { get { return this.reqBody; } set { this.reqBody = value; } }
+        public bool IsNameValue { get { return this.isNameValue; } set { this.isNameValue = value; } }
+        public string Headers { get { return this.headers; } set { this.headers = value; } }
+        public string HttpMethod { get { return this.httpMethod; } set { this.httpMethod = value; } }
 
         public TestCaseRequest()
         {
@@ -60,11 +60,11 @@ namespace BraviNo.Rest.Core
         public TestCaseRequest(string uri, string httpMethod, Config.ClientConfig cfg, string body, bool isNameValue, string headers)
         {
             this.caseUri = uri;
-            this.httpMethod2 = httpMethod;
+            this.httpMethod = httpMethod;
             this.caseConfig = cfg;
-            this.reqBody2 = body;
-            this.isNameValue2 = isNameValue;
-            this.headers2 = headers;
+            this.reqBody = body;
+            this.isNameValue = isNameValue;
+            this.headers = headers;
         }
     }
 

@@ -13,8 +13,7 @@ namespace BraviNo.Rest.Core
     {
         internal static void preloadSettings()
         {
-            TaskFactory preloadFactory = new TaskFactory();
-            Task<object> preloadTask = preloadFactory.StartNew<object>(() => null);
+            new TaskFactory().StartNew<object>(() => null);
         }
 
         internal static DataMonitor Monitor => DataMonitorHolder.Monitor;
@@ -64,9 +63,8 @@ namespace BraviNo.Rest.Core
             // background task never runs against a missing table.
             LogDAO d = new LogDAO("Version=3,uri=file://log.db3");
             d.CreateTable();
-            TaskFactory compactFactory = new TaskFactory();
             // The task is not awaited; setupLog returns before purging and compaction finish.
-            Task compactTask = compactFactory.StartNew(new Initialization.LogDbInitializer(d).Invoke);
+            new TaskFactory().StartNew(new Initialization.LogDbInitializer(d).Invoke);
         }
 
         public static void compressMainDB()

@@ -15,10 +15,9 @@ namespace Dependencies
         {
             if (x.traces.ContainsKey(baseuri))
             {
-                var i = x.traces[baseuri];
-                var ni = System.Threading.Interlocked.Increment(ref i);
-                x.traces[baseuri] = ni;
-                return ni;
+                var count = x.traces[baseuri] + 1;
+                x.traces[baseuri] = count;
+                return count;
             }
             else
             {
@@ -35,10 +34,7 @@ namespace Dependencies
             if (x.traces.ContainsKey(baseuri))
             {
                 x.traces[baseuri] = 0;
-                return;
             }
-            else
-                return;
         }
     }
 }

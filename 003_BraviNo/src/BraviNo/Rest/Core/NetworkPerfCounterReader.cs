@@ -14,7 +14,7 @@ namespace BraviNo.Rest.Core
         /// <summary>
         /// Counter instance names; each is expected to include the process id as "_p&lt;id&gt;_".
         /// </summary>
-        internal string[] tresiInstances;
+        internal string[] instanceNames;
         /// <summary>
         /// Each counter is an option, None when it could not be created on this machine.
         /// </summary>
@@ -36,11 +36,11 @@ namespace BraviNo.Rest.Core
         {
             try
             {
-                this.tresiInstances = new PerformanceCounterCategory(category).GetInstanceNames();
+                this.instanceNames = new PerformanceCounterCategory(category).GetInstanceNames();
             }
             catch (Exception)
             {
-                this.tresiInstances = new string[0];
+                this.instanceNames = new string[0];
             }
             getInstanceName(Process.GetCurrentProcess().Id);
             this.abortedPerSecCounter = counter("HttpWebRequests Aborted/Sec");
@@ -82,8 +82,7 @@ namespace BraviNo.Rest.Core
         internal string getInstanceName(int procId)
         {
             // Underscores on both sides stop id 12 from matching an instance for id 123.
-            var inst = this.tresiInstances.Where(d => d.Contains("_p" + procId.ToString() + "_")).First();
-            return inst;
+            return this.instanceNames.Where(d => d.Contains("_p" + procId.ToString() + "_")).First();
         }
     }
 }

@@ -100,7 +100,7 @@ namespace BraviNo.Rest.Core.Config
         {
             get
             {
-                return ConfigValues.UserAgentIndex;
+                return ConfigValues.UserAgents;
             }
         }
         internal static UserAgentsDAO UserAgentsStore
@@ -114,7 +114,7 @@ namespace BraviNo.Rest.Core.Config
         {
             get
             {
-                return ConfigValues.UserAgentLookup;
+                return ConfigValues.UserAgentIndex;
             }
         }
         internal static IOrderedEnumerable<UserAgentsDTO> OrderedUserAgents
@@ -138,7 +138,7 @@ namespace BraviNo.Rest.Core.Config
         {
             get
             {
-                return ConfigValues.ContentTypeIndex;
+                return ConfigValues.ContentTypes;
             }
         }
         internal static MimeTypesDAO MimeTypesStore
@@ -175,21 +175,21 @@ namespace BraviNo.Rest.Core.Config
                 return ConfigValues.MimeTypeCount;
             }
         }
-        internal static string[] TextContentTypes
+        internal static string[] MimeContentTypes
         {
             get
             {
-                return ConfigValues.TextContentTypes;
+                return ConfigValues.MimeContentTypes;
             }
         }
         /// <summary>
         /// Holds each entry's Extension at the same index as MimeTypeEntries.
         /// </summary>
-        internal static string[] BinaryContentTypes
+        internal static string[] MimeExtensions
         {
             get
             {
-                return ConfigValues.BinaryContentTypes;
+                return ConfigValues.MimeExtensions;
             }
         }
         internal static string[] IgnoredHeaders
@@ -209,39 +209,39 @@ namespace BraviNo.Rest.Core.Config
         /// <summary>
         /// Rows with Binary == 0, each as [ContentType, Encoding, CompressionType].
         /// </summary>
-        internal static string[][] HeaderValueSplits
+        internal static string[][] TextMimeTypes
         {
             get
             {
-                return ConfigValues.HeaderValueSplits;
+                return ConfigValues.TextMimeTypes;
             }
         }
         /// <summary>
         /// Counts only the Binary == 0 rows, not all mime types.
         /// </summary>
-        internal static int HeaderCount
+        internal static int TextMimeTypeCount
         {
             get
             {
-                return ConfigValues.HeaderCount;
+                return ConfigValues.TextMimeTypeCount;
             }
         }
         /// <summary>
         /// Rows with Binary == 1, in the same shape. Rows with any other Binary value appear in
         /// neither array.
         /// </summary>
-        internal static string[][] ParsedHeaderPairs
+        internal static string[][] BinaryMimeTypes
         {
             get
             {
-                return ConfigValues.ParsedHeaderPairs;
+                return ConfigValues.BinaryMimeTypes;
             }
         }
-        internal static Dictionary<string, string> ContentTypeLookup
+        internal static Dictionary<string, string> ContentTypeIndex
         {
             get
             {
-                return ConfigValues.ContentTypeLookup;
+                return ConfigValues.ContentTypeIndex;
             }
         }
         internal static IOrderedEnumerable<string> OrderedContentTypeNames
@@ -273,24 +273,24 @@ namespace Dependencies
         internal static readonly IEnumerator<HttpHeadersDTO> HttpHeaderCursor;
         internal static readonly IOrderedEnumerable<UriHistoryDTO> OrderedUriHistory;
         internal static readonly UriHistoryDAO UriHistoryStore;
-        internal static readonly Dictionary<string, string> UserAgentIndex;
+        internal static readonly Dictionary<string, string> UserAgents;
         internal static readonly UserAgentsDAO UserAgentsStore;
-        internal static readonly Dictionary<string, string> UserAgentLookup;
+        internal static readonly Dictionary<string, string> UserAgentIndex;
         internal static readonly IOrderedEnumerable<UserAgentsDTO> OrderedUserAgents;
         internal static readonly IEnumerator<UserAgentsDTO> UserAgentCursor;
-        internal static readonly Dictionary<string, string> ContentTypeIndex;
+        internal static readonly Dictionary<string, string> ContentTypes;
         internal static readonly MimeTypesDAO MimeTypesStore;
         internal static readonly Tuple<string[], string[]> MimeTypePair;
         internal static readonly MimeTypesDTO[] MimeTypeEntries;
         internal static readonly int MimeTypeCount;
-        internal static readonly string[] TextContentTypes;
-        internal static readonly string[] BinaryContentTypes;
+        internal static readonly string[] MimeContentTypes;
+        internal static readonly string[] MimeExtensions;
         internal static readonly string[] IgnoredHeaders;
         internal static readonly string[] HopByHopHeaders;
-        internal static readonly string[][] HeaderValueSplits;
-        internal static readonly int HeaderCount;
-        internal static readonly string[][] ParsedHeaderPairs;
-        internal static readonly Dictionary<string, string> ContentTypeLookup;
+        internal static readonly string[][] TextMimeTypes;
+        internal static readonly int TextMimeTypeCount;
+        internal static readonly string[][] BinaryMimeTypes;
+        internal static readonly Dictionary<string, string> ContentTypeIndex;
         internal static readonly IOrderedEnumerable<string> OrderedContentTypeNames;
         internal static readonly IEnumerator<string> ContentTypeCursor;
 
@@ -313,39 +313,38 @@ namespace Dependencies
                 HttpRequestHeaders[header.Name] = header.Name;
             }
             HttpHeadersStore = new HttpHeadersDAO(ConnectionString);
-            var a1 = new Dictionary<string, string>();
+            var headerIndex = new Dictionary<string, string>();
             HttpRequestHeaders.Select((v, i) => new { v.Key, i })
                 .ToList()
-                .ForEach(a => a1[a.i.ToString()] = a.Key);
-            HeaderIndex = a1;
+                .ForEach(a => headerIndex[a.i.ToString()] = a.Key);
+            HeaderIndex = headerIndex;
             // A second query, separate from the one used for the dictionary above.
             OrderedHttpHeaders = HttpHeadersStore.FetchAll().OrderBy(c => c.Name);
             HttpHeaderCursor = OrderedHttpHeaders.GetEnumerator();
 
-            var rst = new UriHistoryDAO(ConnectionString).FetchAll();
-            // The cast reaches ID through the interface.
-            OrderedUriHistory = rst.OrderByDescending(f => ((IDataTransferObject)f).ID);
+            var history = new UriHistoryDAO(ConnectionString).FetchAll();
+            OrderedUriHistory = history.OrderByDescending(f => f.ID);
             UriHistoryStore = new UriHistoryDAO(ConnectionString);
 
-            var ua = new UserAgentsDAO(ConnectionString).FetchAll();
+            var agentRows = new UserAgentsDAO(ConnectionString).FetchAll();
             var agents = new Dictionary<string, string>();
-            ua.ToList().ForEach(c => agents[c.Name] = c.Name);
-            UserAgentIndex = agents;
+            agentRows.ToList().ForEach(c => agents[c.Name] = c.Name);
+            UserAgents = agents;
             UserAgentsStore = new UserAgentsDAO(ConnectionString);
-            var a2 = new Dictionary<string, string>();
-            UserAgentIndex.Select((v, i) => new { v.Key, i })
+            var agentIndex = new Dictionary<string, string>();
+            UserAgents.Select((v, i) => new { v.Key, i })
                 .ToList()
-                .ForEach(a => a2[a.i.ToString()] = a.Key);
-            UserAgentLookup = a2;
+                .ForEach(a => agentIndex[a.i.ToString()] = a.Key);
+            UserAgentIndex = agentIndex;
             OrderedUserAgents = UserAgentsStore.FetchAll().OrderBy(c => c.Name);
             UserAgentCursor = OrderedUserAgents.GetEnumerator();
 
             // Entries without a slash are left out of the typing aid but still appear in
             // MimeTypeEntries below.
-            var mt = new MimeTypesDAO(ConnectionString).FetchAll().Where(l => l.ContentType.Contains("/"));
-            var cts = new Dictionary<string, string>();
-            mt.ToList().ForEach(l => cts[l.ContentType] = l.ContentType);
-            ContentTypeIndex = cts;
+            var mimeTypes = new MimeTypesDAO(ConnectionString).FetchAll().Where(l => l.ContentType.Contains("/"));
+            var contentTypes = new Dictionary<string, string>();
+            mimeTypes.ToList().ForEach(l => contentTypes[l.ContentType] = l.ContentType);
+            ContentTypes = contentTypes;
             MimeTypesStore = new MimeTypesDAO(ConnectionString);
 
             // Materialised once, so the count and the derived arrays share indexes.
@@ -354,13 +353,13 @@ namespace Dependencies
                 .OrderBy(item => item.ContentType)
                 .ToArray();
             MimeTypeCount = MimeTypeEntries.Length;
-            TextContentTypes = MimeTypeEntries.Select(item => item.ContentType).ToArray();
-            BinaryContentTypes = MimeTypeEntries.Select(item => item.Extension).ToArray();
-            HeaderValueSplits = MimeTypeEntries
+            MimeContentTypes = MimeTypeEntries.Select(item => item.ContentType).ToArray();
+            MimeExtensions = MimeTypeEntries.Select(item => item.Extension).ToArray();
+            TextMimeTypes = MimeTypeEntries
                 .Where(item => item.Binary == 0)
                 .Select(item => new[] { item.ContentType, item.Encoding, item.CompressionType }).ToArray();
-            HeaderCount = HeaderValueSplits.Length;
-            ParsedHeaderPairs = MimeTypeEntries
+            TextMimeTypeCount = TextMimeTypes.Length;
+            BinaryMimeTypes = MimeTypeEntries
                 .Where(item => item.Binary == 1)
                 .Select(item => new[] { item.ContentType, item.Encoding, item.CompressionType }).ToArray();
         }

@@ -65,10 +65,9 @@ namespace BraviNo.Rest.Core.Logic
         /// </summary>
         public static void deleteAll()
         {
-            var rst = ClientAuthModeCop.Dao.FetchAll();
-            foreach (var dto in rst)
+            foreach (var dto in ClientAuthModeCop.Dao.FetchAll())
             {
-                var rtn = ClientAuthModeCop.Dao.Delete(dto);
+                ClientAuthModeCop.Dao.Delete(dto);
             }
         }
     }

@@ -9,7 +9,7 @@ namespace BraviNo.Rest.Core.Logic
             internal ParsedContentType(string httpContentType, string type, string subtype, Dictionary<string, string> optionalparams)
             {
                 this.httpContentType = httpContentType;
-                this.type2 = type;
+                this.type = type;
                 this.subtype = subtype;
                 this.optionalparams = optionalparams;
             }

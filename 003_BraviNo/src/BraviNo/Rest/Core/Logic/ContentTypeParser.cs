@@ -49,10 +49,7 @@ namespace BraviNo.Rest.Core.Logic
         public static IContentTypeParser create(string httpContentType)
         {
             Tuple<string, string, Dictionary<string, string>> tuple = ContentTypeParser.ParseContentType(httpContentType, default(Unit));
-            string item = tuple.Item1;
-            string item2 = tuple.Item2;
-            Dictionary<string, string> item3 = tuple.Item3;
-            return new ContentTypeParser.ParsedContentType(httpContentType, item, item2, item3);
+            return new ContentTypeParser.ParsedContentType(httpContentType, tuple.Item1, tuple.Item2, tuple.Item3);
         }
         [Serializable]
         internal sealed partial class ParsedContentType : IContentTypeParser
@@ -60,7 +57,7 @@ namespace BraviNo.Rest.Core.Logic
 #pragma warning disable 0649
             public string httpContentType;
 
-            public string type2;
+            public string type;
             public string subtype;
             public Dictionary<string, string> optionalparams;
 
@@ -68,7 +65,7 @@ namespace BraviNo.Rest.Core.Logic
             {
                 get
                 {
-                    return this.type2;
+                    return this.type;
                 }
             }
 

@@ -28,14 +28,14 @@ namespace BraviNo.Rest.Core.Logic
         {
             // A missing option means false for a new cookie.
             var fIncludeInRequest = includeInRequest != null ? includeInRequest.Value : false;
-            var t = cookieDao.FetchBy(d =>
+            var matches = cookieDao.FetchBy(d =>
                 string.Equals(d.Name, name) &&
                 string.Equals(d.Path, path) &&
                 string.Equals(d.Url, url));
 
             // No match inserts a row; otherwise only the first match is updated, so duplicate rows
             // for one key are left as they are.
-            if (t.Count() == 0)
+            if (matches.Count() == 0)
             {
                 return cookieDao.Insert(new CookieDTO
                 {
@@ -48,7 +48,7 @@ namespace BraviNo.Rest.Core.Logic
             }
             else
             {
-                var ent = t.First();
+                var ent = matches.First();
                 ent.Cookie = cookie;
                 // A missing option leaves the stored flag unchanged on update instead of resetting
                 // it to false.
@@ -72,9 +72,9 @@ namespace BraviNo.Rest.Core.Logic
             // Only cookies saved under the site's base address match, so rows stored under a
             // longer address survive this delete.
             var baseUrl = new Uri(url).GetBaseUrl();
-            foreach (var d2 in cookieDao.FetchBy(d => string.Equals(d.Url, baseUrl)).Select(d => (IDataTransferObject) d))
+            foreach (var stored in cookieDao.FetchBy(d => string.Equals(d.Url, baseUrl)))
             {
-                cookieDao.DeleteByID(d2.ID);
+                cookieDao.DeleteByID(stored.ID);
             }
         }
     }

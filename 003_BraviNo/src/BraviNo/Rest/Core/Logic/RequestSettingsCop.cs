@@ -92,11 +92,11 @@ namespace BraviNo.Rest.Core.Logic
         public static int upsertReqSetting(string keyName, string value, string appliesTo)
         {
             var internalKey = $"Req.{keyName}";
-            var t = setupDao.FetchBy(d =>
+            var matches = setupDao.FetchBy(d =>
                 string.Equals(d.ItemKey, internalKey) &&
                 string.Equals(d.AppliesTo, appliesTo));
 
-            if (t.Count() == 0)
+            if (matches.Count() == 0)
             {
                 return setupDao.Insert(new RequestSetupDTO
                 {
@@ -107,33 +107,32 @@ namespace BraviNo.Rest.Core.Logic
             }
             else
             {
-                var ent = t.First();
+                var ent = matches.First();
                 ent.ItemValue = value;
                 return setupDao.Update(ent);
             }
         }
 
         /// <summary>
-        /// Writes every proxy option under the "Global" scope; the summed count is not returned.
+        /// Writes every proxy option under the "Global" scope.
         /// </summary>
         public static void saveProxySetting(ProxyConfig cfg)
         {
-            var updateCount = 0;
-            updateCount += upsertReqSetting("Proxy.AutoDetect", cfg.autoDetectProxy.ToString(), "Global");
+            upsertReqSetting("Proxy.AutoDetect", cfg.autoDetectProxy.ToString(), "Global");
             // ManuallySpecify is always the inverse of AutoDetect, so both rows stay consistent.
-            updateCount += upsertReqSetting("Proxy.ManuallySpecify", (!cfg.autoDetectProxy).ToString(), "Global");
-            updateCount += upsertReqSetting("Proxy.Credentials.Username", new UserAccount(cfg.proxyUser, cfg.proxyPassword, cfg.proxyDomain).user, "Global");
+            upsertReqSetting("Proxy.ManuallySpecify", (!cfg.autoDetectProxy).ToString(), "Global");
+            upsertReqSetting("Proxy.Credentials.Username", cfg.UserAccount.user, "Global");
             // Only the password is stored encrypted; user name and domain are stored as given.
-            updateCount += upsertReqSetting("Proxy.Credentials.Password", StringEncryptionOps.encryptor.Encrypt(new UserAccount(cfg.proxyUser, cfg.proxyPassword, cfg.proxyDomain).password), "Global");
-            updateCount += upsertReqSetting("Proxy.Credentials.Domain", new UserAccount(cfg.proxyUser, cfg.proxyPassword, cfg.proxyDomain).domain, "Global");
+            upsertReqSetting("Proxy.Credentials.Password", StringEncryptionOps.encryptor.Encrypt(cfg.UserAccount.password), "Global");
+            upsertReqSetting("Proxy.Credentials.Domain", cfg.UserAccount.domain, "Global");
             // No proxy address is saved as an empty one.
-            updateCount += upsertReqSetting("Proxy.Url", cfg.proxyUrl?.AbsoluteUri ?? "", "Global");
-            updateCount += upsertReqSetting("Proxy.EnableProxy", cfg.useProxy.ToString(), "Global");
+            upsertReqSetting("Proxy.Url", cfg.proxyUrl?.AbsoluteUri ?? "", "Global");
+            upsertReqSetting("Proxy.EnableProxy", cfg.useProxy.ToString(), "Global");
             // A blank or whitespace user name turns on default credentials, and the two credential
             // flags are saved as opposites.
-            var useDefaultCreds = new UserAccount(cfg.proxyUser, cfg.proxyPassword, cfg.proxyDomain) == default(UserAccount) || String.IsNullOrWhiteSpace(new UserAccount(cfg.proxyUser, cfg.proxyPassword, cfg.proxyDomain).user);
-            updateCount += upsertReqSetting("Proxy.Credentials.UseDefault", useDefaultCreds.ToString(), "Global");
-            updateCount += upsertReqSetting("Proxy.Credentials.ManuallySpecify", (!useDefaultCreds).ToString(), "Global");
+            var useDefaultCreds = String.IsNullOrWhiteSpace(cfg.UserAccount.user);
+            upsertReqSetting("Proxy.Credentials.UseDefault", useDefaultCreds.ToString(), "Global");
+            upsertReqSetting("Proxy.Credentials.ManuallySpecify", (!useDefaultCreds).ToString(), "Global");
         }
     }
 

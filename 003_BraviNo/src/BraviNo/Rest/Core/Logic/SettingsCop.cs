@@ -35,11 +35,11 @@ namespace BraviNo.Rest.Core.Logic
         /// </summary>
         public static int upsertReqSetting(string keyName, string value, string appliesTo)
         {
-            var t = settingsDao.FetchBy(d =>
+            var matches = settingsDao.FetchBy(d =>
                 string.Equals(d.ItemKey, keyName) &&
                 string.Equals(d.AppliesTo, appliesTo));
 
-            if (t.Count() == 0)
+            if (matches.Count() == 0)
             {
                 return settingsDao.Insert(new SettingsDTO
                 {
@@ -50,7 +50,7 @@ namespace BraviNo.Rest.Core.Logic
             }
             else
             {
-                var ent = t.First();
+                var ent = matches.First();
                 ent.ItemValue = value;
                 return settingsDao.Update(ent);
             }

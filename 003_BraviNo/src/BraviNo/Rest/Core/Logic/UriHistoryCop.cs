@@ -44,7 +44,7 @@ namespace BraviNo.Rest.Core.Logic
             // each URI's newest record. For example, with IDs 1 "a", 2 "b", 3 "a", the kept "a"
             // has ID 3, and a limit of 2 gives "a" then "b".
             return SeqModule
-                .DistinctBy(FSharpFunc<UriHistoryDTO, string>.FromConverter(d => d.Uri), HistoryDao.FetchAll().OrderByDescending(d => ((IDataTransferObject)d).ID))
+                .DistinctBy(FSharpFunc<UriHistoryDTO, string>.FromConverter(d => d.Uri), HistoryDao.FetchAll().OrderByDescending(d => d.ID))
                 .Take(limit);
         }
     }

@@ -67,7 +67,7 @@ namespace BraviNo.Rest.Core.Logic
         {
             // A record is identified by find type, find value, store name and store location,
             // compared as enum names; the flags play no part in the match.
-            var mod = CertDao.FetchBy(d => (
+            var matches = CertDao.FetchBy(d => (
                 string.Equals(d.FindType, findType.ToString()) &&
                 string.Equals(d.FindValue, findValue) &&
                 string.Equals(d.StoreName, storeName.ToString()) &&
@@ -75,7 +75,7 @@ namespace BraviNo.Rest.Core.Logic
             ));
             // No match means a new criteria record is inserted, and the method returns whatever
             // the DAO's Insert returns.
-            if (mod.Count() == 0)
+            if (matches.Count() == 0)
             {
                 return CertDao.Insert(new X509CertDTO()
                 {
@@ -94,19 +94,19 @@ namespace BraviNo.Rest.Core.Logic
             {
                 // If several records share the same four keys, only the first is updated and the
                 // rest stay as they were.
-                var val = mod.First();
+                var existing = matches.First();
 
                 // The key fields are rewritten with values equal to those just matched, so only
                 // the three flags actually change.
-                val.FindType = findType.ToString();
-                val.FindValue = findValue;
-                val.IgnoreCertificateErrors = ignoreCertError;
-                val.UseAsDefault = isDefault;
-                val.OnlyValidCertificates = onlyValidCertificates;
-                val.StoreLocation = storeLocation.ToString();
-                val.StoreName = storeName.ToString();
+                existing.FindType = findType.ToString();
+                existing.FindValue = findValue;
+                existing.IgnoreCertificateErrors = ignoreCertError;
+                existing.UseAsDefault = isDefault;
+                existing.OnlyValidCertificates = onlyValidCertificates;
+                existing.StoreLocation = storeLocation.ToString();
+                existing.StoreName = storeName.ToString();
 
-                return CertDao.Update(val);
+                return CertDao.Update(existing);
             }
         }
 

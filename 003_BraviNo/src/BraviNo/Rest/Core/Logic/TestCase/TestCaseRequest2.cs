@@ -78,9 +78,9 @@ namespace BraviNo.Rest.Core.Logic.TestCase
                 XmlElement scriptNode = xdoc.CreateElement("Script");
                 // The script goes into CDATA so its text is kept as written rather than
                 // entity-escaped.
-                XmlCDataSection cdateNode = xdoc.CreateCDataSection(script);
+                XmlCDataSection cdataNode = xdoc.CreateCDataSection(script);
                 xdoc.DocumentElement.InsertBefore(scriptNode, headerNode);
-                scriptNode.AppendChild(cdateNode);
+                scriptNode.AppendChild(cdataNode);
             }
 
             string rawxml = xdoc.OuterXml;
