@@ -63,10 +63,7 @@ namespace BraviNo.Rest.Helpers
             // Relative paths, resolved against the process working directory.
             ReportsDirectory = System.IO.Path.Combine("Reporting", "Reports");
             TemplateDirectory = System.IO.Path.Combine("Reporting", "Template");
-            // Depends on TemplateDirectory, which is assigned on the line before.
-            // AppConstants.templateSubPath reads it back from this class during its static
-            // constructor, so swapping these lines would combine with null.
-            ReportLogoPath = System.IO.Path.Combine(BraviNo.Rest.Constants.AppConstants.templateSubPath, "companylogo.png");
+            ReportLogoPath = System.IO.Path.Combine(TemplateDirectory, "companylogo.png");
         }
     }
 }

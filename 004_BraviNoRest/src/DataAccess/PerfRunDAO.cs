@@ -93,17 +93,17 @@ namespace BraviNo.Rest.DataAccess
         /// <summary>
         /// appliesTo is ignored. The value covers every row accumulated since the last reset.
         /// </summary>
-        public int GetMinRespTime<f>(f appliesTo)
+        public int GetMinRespTime<T>(T appliesTo)
         {
             return this.min;
         }
         
-        public int GetMaxRespTime<e>(e appliesTo)
+        public int GetMaxRespTime<T>(T appliesTo)
         {
             return this.max;
         }
         
-        public double GetAveRespTime<d>(d appliesTo)
+        public double GetAveRespTime<T>(T appliesTo)
         {
             // With respCount 0 this divides by zero in double arithmetic and returns NaN (or 0/0),
             // not an exception. Example: sum 900 over 3 responses gives 300.0.
@@ -114,7 +114,7 @@ namespace BraviNo.Rest.DataAccess
         /// Only this statistic is filtered by AppliesTo and procID in the database. Rows still
         /// waiting in the insert buffer are not counted.
         /// </summary>
-        public double GetMedianRespTime<c>(c appliesTo)
+        public double GetMedianRespTime<T>(T appliesTo)
         {
             String cmd = String.Format("SELECT COUNT(*) FROM {0} WHERE AppliesTo=@0 AND ProcessID={1}", this.TableName, this.procID);
             int count = Convert.ToInt32(this.Table.Scalar(cmd, new object[] { appliesTo }));
@@ -131,12 +131,12 @@ namespace BraviNo.Rest.DataAccess
                 // propagates to the caller.
                 try
                 {
-                    res = (Convert.ToDouble(this.Table.Scalar(cmd1, new object[] { appliesTo })) + Convert.ToDouble(this.Table.Scalar(cmd2, new object[] { appliesTo }))) / Convert.ToDouble(2);
+                    res = (Convert.ToDouble(this.Table.Scalar(cmd1, new object[] { appliesTo })) + Convert.ToDouble(this.Table.Scalar(cmd2, new object[] { appliesTo }))) / 2.0;
                 }
                 catch (Exception ex)
                 {
                     System.Threading.Thread.Sleep(100);
-                    res = (Convert.ToDouble(this.Table.Scalar(cmd1, new object[] { appliesTo })) + Convert.ToDouble(this.Table.Scalar(cmd2, new object[] { appliesTo }))) / Convert.ToDouble(2);
+                    res = (Convert.ToDouble(this.Table.Scalar(cmd1, new object[] { appliesTo })) + Convert.ToDouble(this.Table.Scalar(cmd2, new object[] { appliesTo }))) / 2.0;
                 }
                 return res;
             }
@@ -169,17 +169,17 @@ namespace BraviNo.Rest.DataAccess
         /// Deletes only the rows for this AppliesTo/ProcessID pair. The in-memory totals are not
         /// reset.
         /// </summary>
-        public void ClearPerfTable<a, b>(a appliesTo, b procID)
+        public void ClearPerfTable<TAppliesTo, TProcID>(TAppliesTo appliesTo, TProcID procID)
         {
             var cmd = String.Format("DELETE FROM {0} WHERE AppliesTo=@0 AND ProcessID = @1", this.TableName);
-            int ret = this.Table.Execute(cmd, new object[] { appliesTo, procID });
+            this.Table.Execute(cmd, new object[] { appliesTo, procID });
         }
         
         public void CreateTable()
         {
             // IF NOT EXISTS makes this safe to repeat. An existing table keeps its current schema.
             var sql = "\r\n              CREATE TABLE IF NOT EXISTS [PerfRun] (\r\n                  [ID] INTEGER PRIMARY KEY ON CONFLICT FAIL AUTOINCREMENT, \r\n                  [ThreadName] VARCHAR, \r\n                  [AppliesTo] VARCHAR, \r\n                  [ProcessID] INTEGER, \r\n                  [Elapsed] INTEGER, \r\n                  [RequestLength] INTEGER, \r\n                  [ResponseLength] INTEGER, \r\n                  [ResponseCode] VARCHAR, \r\n                  [CreatedBy] VARCHAR, \r\n                  [CreatedDate] TIMESTAMP, \r\n                  [UpdatedBy] VARCHAR, \r\n                  [UpdatedDate] TIMESTAMP);\r\n            ";
-            int createres = this.Table.Execute(sql);
+            this.Table.Execute(sql);
         }
     }
 }

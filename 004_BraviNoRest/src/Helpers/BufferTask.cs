@@ -115,7 +115,7 @@ namespace BraviNo.Rest.Helpers
                     var commands = Microsoft.FSharp.Collections.SeqModule.Map<object, System.Data.Common.DbCommand>(new InsertCommandFactory(model), batch);
                     try
                     {
-                        int res = model.model.Execute(commands);
+                        model.model.Execute(commands);
                         RetryFlush(model, failedCount);
                     }
                     catch (System.Exception ex)
