@@ -50,7 +50,7 @@ namespace BraviNo.Rest.Run
             switch (request.Method)
             {
                 case Method.POST:
-                    return request.AddParameter(key, (object)value);
+                    return request.AddParameter(key, value);
                 default:
                     throw new Exception("Method should be POST");
             }
@@ -68,14 +68,13 @@ namespace BraviNo.Rest.Run
                     {
                         return request.AddFile(paramName, file);
                     }
-                    var errMsg = String.Concat("File does not exist: ", file);
-                    throw new Exception(errMsg);
+                    throw new Exception(String.Concat("File does not exist: ", file));
                 default:
                     throw new Exception("Only PUT and POST methods can send files.");
             }
         }
 
-        public static Tuple<RestClient, RestRequest> setup(Uri uri, Method method2)
+        public static Tuple<RestClient, RestRequest> setup(Uri uri, Method method)
         {
             if (uri.IsAbsoluteUri)
             {
@@ -93,7 +92,7 @@ namespace BraviNo.Rest.Run
                 // parameters, so request parameters added later go alongside it.
                 var resource = String.Concat(uri.AbsolutePath, uri.Query);
                 var client = new RestClient(baseUrl);
-                var req = new RestRequest(resource, method2);
+                var req = new RestRequest(resource, method);
                 return new Tuple<RestClient, RestRequest>(client, req);
             }
             throw new Exception("Uri must be Absolute!");
@@ -191,8 +190,7 @@ namespace BraviNo.Rest.Run
                         (X509FindType)Enum.Parse(typeof(X509FindType), c.FindType),
                         c.FindValue,
                         c.OnlyValidCertificates));
-                var cArray = new X509Certificate2Collection(certList.ToArray());
-                client.ClientCertificates = cArray;
+                client.ClientCertificates = new X509Certificate2Collection(certList.ToArray());
             }
             return client;
         }
@@ -225,17 +223,17 @@ namespace BraviNo.Rest.Run
 
         public static RestClient setupCookies(CookieDTO[] cookies, RestClient client)
         {
-            var nencookie = Array.ConvertAll(cookies, c => CookieParser.parse(c.Cookie));
-            var ncookie = Array.ConvertAll(nencookie, c => CookieParser.toNetCookie(c));
+            var parsed = Array.ConvertAll(cookies, c => CookieParser.parse(c.Cookie));
+            var netCookies = Array.ConvertAll(parsed, c => CookieParser.toNetCookie(c));
             // The container is created only when there is at least one cookie, so an empty array
             // leaves the client as it was.
-            if (ncookie.Length > 0)
+            if (netCookies.Length > 0)
             {
                 if (client.CookieContainer == null)
                 {
                     client.CookieContainer = new CookieContainer();
                 }
-                foreach (var c in ncookie)
+                foreach (var c in netCookies)
                 {
                     client.CookieContainer.Add(c);
                 }
@@ -243,36 +241,36 @@ namespace BraviNo.Rest.Run
             return client;
         }
 
-        public static Tuple<RestClient, IRestRequest> setupHttpCall(Uri uri, Dictionary<string, string> headers, string reqBody, bool reqIsNameValue, Method method2, ClientConfig cfg)
+        public static Tuple<RestClient, IRestRequest> setupHttpCall(Uri uri, Dictionary<string, string> headers, string reqBody, bool reqIsNameValue, Method method, ClientConfig cfg)
         {
-            var clientReq = setup(uri, method2);
-            var req = clientReq.Item2;
+            var clientReq = setup(uri, method);
+            IRestRequest req = clientReq.Item2;
             var client = clientReq.Item1;
             if (cfg.EnableProxy)
             {
                 client.Proxy = setupProxy(cfg);
             }
-            var client1 = setupX509Cert(cfg, client);
-            var client2 = setupAuthentication(cfg, req, client1);
-            var client3 = setupCookies(cfg.Cookies ?? new CookieDTO[0], client2);
-            client3.Timeout = cfg.Timeout;
-            client3.FollowRedirects = cfg.FollowRedirects;
-            client3.MaxRedirects = cfg.MaxRedirects;
-            client3.RemoteCertificateValidationCallback = serverCertificateValidation;
+            client = setupX509Cert(cfg, client);
+            client = setupAuthentication(cfg, req, client);
+            client = setupCookies(cfg.Cookies ?? new CookieDTO[0], client);
+            client.Timeout = cfg.Timeout;
+            client.FollowRedirects = cfg.FollowRedirects;
+            client.MaxRedirects = cfg.MaxRedirects;
+            client.RemoteCertificateValidationCallback = serverCertificateValidation;
             // Headers are added before the name/value parameters, and authentication has already
             // been applied to the request.
-            var req1 = setupHeaders(headers, req);
-            var req2 = reqIsNameValue ? convertNameValue(reqBody, req1) : req1;
+            req = setupHeaders(headers, req);
+            req = reqIsNameValue ? convertNameValue(reqBody, req) : req;
             // A User-Agent header, matched case-insensitively and after trimming, is also set on
             // the client. When it appears more than once, the last one wins.
             foreach (var header in headers)
             {
                 if (String.Equals(header.Key.ToLowerInvariant().Trim(), "user-agent"))
                 {
-                    client3.UserAgent = header.Value;
+                    client.UserAgent = header.Value;
                 }
             }
-            return new Tuple<RestClient, IRestRequest>(client3, req2);
+            return new Tuple<RestClient, IRestRequest>(client, req);
         }
 
         internal static Tuple<IRestResponse, IRestRequest, TimeSpan> execute(RestClient client, ClientConfig cfg, IRestRequest req)
@@ -289,30 +287,23 @@ namespace BraviNo.Rest.Run
             var startTime = DateTime.UtcNow;
             var response = client.Execute(req);
 
-            IRestResponse fixedResp;
             // A negative length means the response did not report one. The header value is
             // preferred, and otherwise the length of the raw bytes is used. For example, no header
             // and 512 bytes received gives 512.
             if (response.ContentLength < 0L)
             {
-                var headerFind = response.Headers.FirstOrDefault(t => String.Equals(t.Name, "Content-Length"));
-                if (headerFind == null)
+                var lengthHeader = response.Headers.FirstOrDefault(t => String.Equals(t.Name, "Content-Length"));
+                if (lengthHeader == null)
                 {
                     response.ContentLength = response.RawBytes.LongLength;
-                    fixedResp = response;
                 }
                 else
                 {
-                    response.ContentLength = Convert.ToInt64(headerFind.Value);
-                    fixedResp = response;
+                    response.ContentLength = Convert.ToInt64(lengthHeader.Value);
                 }
             }
-            else
-            {
-                fixedResp = response;
-            }
 
-            return new Tuple<IRestResponse, IRestRequest, TimeSpan>(fixedResp, req, DateTime.UtcNow - startTime);
+            return new Tuple<IRestResponse, IRestRequest, TimeSpan>(response, req, DateTime.UtcNow - startTime);
         }
 
         internal static FSharpFunc<Tuple<TArg, string>, TResult> memoize<TArg, TResult>(FSharpFunc<Tuple<TArg, string>, TResult> f)
@@ -322,11 +313,9 @@ namespace BraviNo.Rest.Run
             var cache = new Dictionary<string, TResult>();
             return FSharpFunc<Tuple<TArg, string>, TResult>.FromConverter(tupledArg =>
             {
-                var x = tupledArg.Item1;
-                var arg = tupledArg.Item2;
                 // The key is the script's text, and the first tuple item plays no part in the
                 // lookup. A later call with the same script gets the pair built on the first call.
-                var key = arg;
+                var key = tupledArg.Item2;
                 TResult v;
                 lock (cache)
                 {
@@ -334,9 +323,9 @@ namespace BraviNo.Rest.Run
                     {
                         return v;
                     }
-                    var r = f.Invoke(new Tuple<TArg, string>(x, arg));
-                    cache[key] = r;
-                    return r;
+                    v = f.Invoke(tupledArg);
+                    cache[key] = v;
+                    return v;
                 }
             });
         }
@@ -375,80 +364,59 @@ namespace BraviNo.Rest.Run
             return new Tuple<bool, IRestRequest, Uri>(false, req, null);
         }
 
-        public static Tuple<IRestResponse, IRestRequest, TimeSpan> run(Uri uri, Dictionary<string, string> headers, string reqBody, bool reqIsNameValue, Method method2, ClientConfig cfg, List<Tuple<string, string>> files, string script)
+        public static Tuple<IRestResponse, IRestRequest, TimeSpan> run(Uri uri, Dictionary<string, string> headers, string reqBody, bool reqIsNameValue, Method method, ClientConfig cfg, List<Tuple<string, string>> files, string script)
         {
-            switch (method2)
+            switch (method)
             {
                 case Method.GET:
                 case Method.DELETE:
                 case Method.HEAD:
                 case Method.OPTIONS:
                 {
-                    var clientReq = setupHttpCall(uri, headers, reqBody, reqIsNameValue, method2, cfg);
+                    var clientReq = setupHttpCall(uri, headers, reqBody, reqIsNameValue, method, cfg);
                     var client = clientReq.Item1;
-                    var req = clientReq.Item2;
-                    var scriptResult = processScript(req, cfg, script);
-                    var req1 = scriptResult.Item2;
-                    var uri1 = scriptResult.Item3;
-                    RestClient client1;
+                    var scriptResult = processScript(clientReq.Item2, cfg, script);
+                    var req = scriptResult.Item2;
+                    var scriptUri = scriptResult.Item3;
                     // When the script supplies a new address, only its path and query are copied
                     // into the request, and the call's client is pointed at its host, keeping the
                     // proxy, certificates, cookies, timeout and redirect settings.
-                    if (uri1 != null)
+                    if (scriptUri != null)
                     {
-                        var inf = setup(uri1, method2);
-                        var r = inf.Item2;
-                        var c = inf.Item1;
-                        req1.Resource = r.Resource;
+                        var target = setup(scriptUri, method);
+                        req.Resource = target.Item2.Resource;
                         // The new address's query parameters replace the old address's.
-                        req1.Parameters.RemoveAll(p => p.Type == ParameterType.QueryString);
-                        req1.Parameters.AddRange(r.Parameters);
-                        client.BaseUrl = c.BaseUrl;
-                        client1 = client;
+                        req.Parameters.RemoveAll(p => p.Type == ParameterType.QueryString);
+                        req.Parameters.AddRange(target.Item2.Parameters);
+                        client.BaseUrl = target.Item1.BaseUrl;
                     }
-                    else
-                    {
-                        client1 = client;
-                    }
-                    return execute(client1, cfg, req1);
+                    return execute(client, cfg, req);
                 }
                 case Method.POST:
                 case Method.PUT:
                 case Method.PATCH:
                 {
-                    var clientReq = setupHttpCall(uri, headers, reqBody, reqIsNameValue, method2, cfg);
+                    var clientReq = setupHttpCall(uri, headers, reqBody, reqIsNameValue, method, cfg);
                     var client = clientReq.Item1;
-                    var req = clientReq.Item2;
                     // The body is set before the script runs, so the script sees it.
-                    var req1 = setupBody(reqBody, req);
-                    var scriptResult = processScript(req1, cfg, script);
-                    var req2 = scriptResult.Item2;
-                    var uri1 = scriptResult.Item3;
-                    RestClient client1;
-                    if (uri1 != null)
+                    var scriptResult = processScript(setupBody(reqBody, clientReq.Item2), cfg, script);
+                    var req = scriptResult.Item2;
+                    var scriptUri = scriptResult.Item3;
+                    if (scriptUri != null)
                     {
-                        var inf = setup(uri1, method2);
-                        var r = inf.Item2;
-                        var c = inf.Item1;
-                        req2.Resource = r.Resource;
+                        var target = setup(scriptUri, method);
+                        req.Resource = target.Item2.Resource;
                         // The new address's query parameters replace the old address's.
-                        req2.Parameters.RemoveAll(p => p.Type == ParameterType.QueryString);
-                        req2.Parameters.AddRange(r.Parameters);
-                        client.BaseUrl = c.BaseUrl;
-                        client1 = client;
-                    }
-                    else
-                    {
-                        client1 = client;
+                        req.Parameters.RemoveAll(p => p.Type == ParameterType.QueryString);
+                        req.Parameters.AddRange(target.Item2.Parameters);
+                        client.BaseUrl = target.Item1.BaseUrl;
                     }
                     // Files are attached whether or not the script changed the address.
                     foreach (var file in files)
                     {
-                        var path = file.Item2;
-                        var paramName = file.Item1;
-                        req2.AddFile(paramName, path);
+                        req.AddFile(file.Item1, file.Item2);
                     }
-                    return execute(client1, cfg, req2);
+                    return execute(client, cfg, req);
                 }
                 default:
                     throw new NotSupportedException("Unsupported HTTP method.");
@@ -461,7 +429,7 @@ namespace BraviNo.Rest.Run
             internal Uri uri;
             internal string script;
             internal bool reqIsNameValue;
-            internal Method method2;
+            internal Method method;
             internal Dictionary<string, string> headers;
             internal List<Tuple<string, string>> files;
             internal ClientConfig cfg;
@@ -471,13 +439,13 @@ namespace BraviNo.Rest.Run
             internal DateTime startTime;
             internal int userCount;
 
-            public RestCall(Uri uri, Dictionary<string, string> headers, string body, bool isNameValue, Method method2, ClientConfig cfg, List<Tuple<string, string>> files, string script)
+            public RestCall(Uri uri, Dictionary<string, string> headers, string body, bool isNameValue, Method method, ClientConfig cfg, List<Tuple<string, string>> files, string script)
             {
                 this.uri = uri;
                 this.headers = headers;
                 this.body = body;
                 this.reqIsNameValue = isNameValue;
-                this.method2 = method2;
+                this.method = method;
                 this.cfg = cfg;
                 this.files = files;
                 this.script = script;
@@ -495,7 +463,7 @@ namespace BraviNo.Rest.Run
                 {
                     startTime = DateTime.UtcNow;
                 }
-                var result = RestCop.run(uri, headers, body, reqIsNameValue, method2, cfg, files, script);
+                var result = RestCop.run(uri, headers, body, reqIsNameValue, method, cfg, files, script);
                 resp = result.Item1;
                 elapsed = result.Item3;
             }
