@@ -1,4 +1,4 @@
-namespace EngineCache {
+namespace BraviNo.Rest.Run.Perf {
   using System;
   using System.Linq;
   using System.Diagnostics;
@@ -44,8 +44,8 @@ namespace EngineCache {
           break;
         }
         // A zero or negative delay sends calls back to back.
-        if (strategy.delayPerCallMsec2 > 0) {
-          System.Threading.Thread.Sleep(strategy.delayPerCallMsec2);
+        if (strategy.delayPerCallMsec > 0) {
+          System.Threading.Thread.Sleep(strategy.delayPerCallMsec);
         }
       }
     }

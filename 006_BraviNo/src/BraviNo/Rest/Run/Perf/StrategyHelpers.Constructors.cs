@@ -1,4 +1,4 @@
-namespace EngineCache {
+namespace BraviNo.Rest.Run.Perf {
   internal static partial class StrategyHelpers {
     internal sealed partial class VirtualUserRunner {
       internal VirtualUserRunner(BraviNo.Rest.Run.Perf.SimpleTestStrategy strategy, BraviNo.Rest.Run.RestCop.RestCall req) {
