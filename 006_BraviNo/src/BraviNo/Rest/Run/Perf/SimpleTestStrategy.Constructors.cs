@@ -39,7 +39,7 @@ namespace BraviNo.Rest.Run.Perf {
           new StrategyHelpers.TimerUnsubscriber(testTimer),
           new StrategyHelpers.ElapsedHandlerFactory());
       Microsoft.FSharp.Control.CommonExtensions.AddToObservable<System.Timers.ElapsedEventArgs>(elapsed,
-          new StrategyHelpers.TestCompletedHandler { strategy = this, temp = testTimer });
+          new StrategyHelpers.TestCompletedHandler { strategy = this, timer = testTimer });
       this.rampupTimer = new System.Timers.Timer();
     }
 

@@ -8,10 +8,10 @@ namespace BraviNo.Rest.Run.Perf {
     }
 
     internal sealed partial class RampupTickHandler {
-      internal RampupTickHandler(BraviNo.Rest.Run.Perf.SimpleTestStrategy strategy, BraviNo.Rest.Run.RestCop.RestCall req, System.Timers.Timer temp) {
+      internal RampupTickHandler(BraviNo.Rest.Run.Perf.SimpleTestStrategy strategy, BraviNo.Rest.Run.RestCop.RestCall req, System.Timers.Timer timer) {
         this.strategy = strategy;
         this.req = req;
-        this.temp = temp;
+        this.timer = timer;
       }
     }
   }

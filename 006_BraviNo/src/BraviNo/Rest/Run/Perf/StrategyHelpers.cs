@@ -52,29 +52,29 @@ namespace BraviNo.Rest.Run.Perf {
 
     [Serializable()]
     internal sealed class TimerSubscriber : FSharpFunc<System.Timers.ElapsedEventHandler, Unit> {
-      public System.Timers.Timer temp;
+      public System.Timers.Timer timer;
       [DebuggerNonUserCode()]
-      internal TimerSubscriber(System.Timers.Timer temp) {
-        this.temp = temp;
+      internal TimerSubscriber(System.Timers.Timer timer) {
+        this.timer = timer;
       }
       /// <summary>
       /// Adds and removes handlers on the given timer so the F# event wrapper can attach to
       /// Elapsed.
       /// </summary>
       public override Unit Invoke(System.Timers.ElapsedEventHandler eventDelegate) {
-        temp.Elapsed += eventDelegate; return null;
+        timer.Elapsed += eventDelegate; return null;
       }
     }
 
     [Serializable()]
     internal sealed class TimerUnsubscriber : FSharpFunc<System.Timers.ElapsedEventHandler, Unit> {
-      public System.Timers.Timer temp;
+      public System.Timers.Timer timer;
       [DebuggerNonUserCode()]
-      internal TimerUnsubscriber(System.Timers.Timer temp) {
-        this.temp = temp;
+      internal TimerUnsubscriber(System.Timers.Timer timer) {
+        this.timer = timer;
       }
       public override Unit Invoke(System.Timers.ElapsedEventHandler eventDelegate) {
-        temp.Elapsed -= eventDelegate; return null;
+        timer.Elapsed -= eventDelegate; return null;
       }
     }
 
@@ -90,8 +90,8 @@ namespace BraviNo.Rest.Run.Perf {
       /// <summary>
       /// Adapts the .NET Elapsed (sender, args) signature to the curried F# callback.
       /// </summary>
-      internal void Invoke(Object delegateArg0, System.Timers.ElapsedEventArgs delegateArg1) {
-        FSharpFunc<object, System.Timers.ElapsedEventArgs>.InvokeFast<Unit>(callback, delegateArg0, delegateArg1);
+      internal void Invoke(Object sender, System.Timers.ElapsedEventArgs args) {
+        FSharpFunc<object, System.Timers.ElapsedEventArgs>.InvokeFast<Unit>(callback, sender, args);
       }
     }
 
@@ -108,13 +108,13 @@ namespace BraviNo.Rest.Run.Perf {
     internal sealed class TestCompletedHandler : FSharpFunc<System.Timers.ElapsedEventArgs, Unit> {
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
       public BraviNo.Rest.Run.Perf.SimpleTestStrategy strategy;
-      public System.Timers.Timer temp;
+      public System.Timers.Timer timer;
       /// <summary>
       /// Only stops the loops via canContinue; users end after their current call, and tasks are
       /// not awaited here.
       /// </summary>
       public override Unit Invoke(System.Timers.ElapsedEventArgs args) {
-        temp.Stop(); strategy.logSubject.OnNext("Test completed"); strategy.canContinue = false; return null;
+        timer.Stop(); strategy.logSubject.OnNext("Test completed"); strategy.canContinue = false; return null;
       }
     }
 
@@ -145,25 +145,25 @@ namespace BraviNo.Rest.Run.Perf {
 
     [Serializable()]
     internal sealed class RampupTimerSubscriber : FSharpFunc<System.Timers.ElapsedEventHandler, Unit> {
-      public System.Timers.Timer temp;
+      public System.Timers.Timer timer;
       [DebuggerNonUserCode()]
-      internal RampupTimerSubscriber(System.Timers.Timer temp) {
-        this.temp = temp;
+      internal RampupTimerSubscriber(System.Timers.Timer timer) {
+        this.timer = timer;
       }
       public override Unit Invoke(System.Timers.ElapsedEventHandler eventDelegate) {
-        temp.Elapsed += eventDelegate; return null;
+        timer.Elapsed += eventDelegate; return null;
       }
     }
 
     [Serializable()]
     internal sealed class RampupTimerUnsubscriber : FSharpFunc<System.Timers.ElapsedEventHandler, Unit> {
-      public System.Timers.Timer temp;
+      public System.Timers.Timer timer;
       [DebuggerNonUserCode()]
-      internal RampupTimerUnsubscriber(System.Timers.Timer temp) {
-        this.temp = temp;
+      internal RampupTimerUnsubscriber(System.Timers.Timer timer) {
+        this.timer = timer;
       }
       public override Unit Invoke(System.Timers.ElapsedEventHandler eventDelegate) {
-        temp.Elapsed -= eventDelegate; return null;
+        timer.Elapsed -= eventDelegate; return null;
       }
     }
 
@@ -176,8 +176,8 @@ namespace BraviNo.Rest.Run.Perf {
       public RampupCallbackWrapper(FSharpFunc<object, FSharpFunc<System.Timers.ElapsedEventArgs, Unit>> callback) {
         this.callback = callback;
       }
-      internal void Invoke(Object delegateArg0, System.Timers.ElapsedEventArgs delegateArg1) {
-        FSharpFunc<object, System.Timers.ElapsedEventArgs>.InvokeFast<Unit>(callback, delegateArg0, delegateArg1);
+      internal void Invoke(Object sender, System.Timers.ElapsedEventArgs args) {
+        FSharpFunc<object, System.Timers.ElapsedEventArgs>.InvokeFast<Unit>(callback, sender, args);
       }
     }
 
@@ -195,14 +195,14 @@ namespace BraviNo.Rest.Run.Perf {
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
       public BraviNo.Rest.Run.Perf.SimpleTestStrategy strategy;
       public BraviNo.Rest.Run.RestCop.RestCall req;
-      public System.Timers.Timer temp;
+      public System.Timers.Timer timer;
       /// <summary>
       /// Adds one user per tick and keeps the timer enabled only while fewer than vUserCount users
       /// exist, so the last tick turns it off. With vUserCount 0 one user is still created on the
       /// first tick.
       /// </summary>
       public override Unit Invoke(System.Timers.ElapsedEventArgs args) {
-        strategy.createUser(req); temp.Enabled = strategy.tasks.Count < strategy.vUserCount; return null;
+        strategy.createUser(req); timer.Enabled = strategy.tasks.Count < strategy.vUserCount; return null;
       }
     }
   }
