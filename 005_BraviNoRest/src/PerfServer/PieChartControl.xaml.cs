@@ -31,9 +31,7 @@ namespace BraviNo.Rest.PerfServer
 
 				bool exists = false;
 
-				var httpStatusLabel = httpStatusCode;
-
-				// We must lock in order to prevent recieved results from colliding with each other
+				// We must lock in order to prevent received results from colliding with each other
 				//
 				lock( this )
 				{
@@ -41,7 +39,7 @@ namespace BraviNo.Rest.PerfServer
 					for( var i = 0; i < pieSeries.Slices.Count; i++ )
 					{
 						var slice = pieSeries.Slices[i];
-						if( slice.Label == httpStatusLabel )
+						if( slice.Label == httpStatusCode )
 						{
 							exists = true;
 
@@ -52,7 +50,7 @@ namespace BraviNo.Rest.PerfServer
 
 					if( !exists )
 					{
-						HttpStatusPieSeries.Slices.Add( new PieSlice( httpStatusLabel, value ) { IsExploded = true } );
+						HttpStatusPieSeries.Slices.Add( new PieSlice( httpStatusCode, value ) { IsExploded = true } );
 					}
 				}
 			}

@@ -28,10 +28,7 @@ namespace BraviNo.PerfService
 				{
 					if (_sig == null)
 					{
-						lock(key)
-						{
-							_sig = new Signal();
-						}
+						_sig = new Signal();
 					}
 				}
 
@@ -137,13 +134,13 @@ namespace BraviNo.PerfService
 
 		public void SendPerfData( PerfData data )
 		{
-			var aClient = data.Client; 
+			var client = data.Client; 
 			var vm = new PerfDataViewModel { 
 
 				PerfClient = new PerfClientViewModel { 
-					ID = aClient.ID, 
-					MachineName = aClient.MachineName,
-					ProcessID = aClient.ProcessID.ToString(),
+					ID = client.ID, 
+					MachineName = client.MachineName,
+					ProcessID = client.ProcessID.ToString(),
 					Color = "Blue",
 					Status = "Ready"
 				},
