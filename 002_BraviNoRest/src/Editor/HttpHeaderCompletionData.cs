@@ -19,22 +19,22 @@ namespace BraviNo.Rest.Editor
         {
             // Method and Property get their own icons. Any other key type falls back to the HTTP
             // header icon.
-            var tipe = "";
+            var image = "";
             if (type == CompletionKeyType.Method) {
-                tipe = "..\\Resources\\vs_stop_purple.png";
+                image = "..\\Resources\\vs_stop_purple.png";
             }
             else if (type == CompletionKeyType.Property)
             {
-                tipe = "..\\Resources\\vs_properties.png";
+                image = "..\\Resources\\vs_properties.png";
             }
             else
             {
-                tipe = "..\\Resources\\vs_httpHead.png";
+                image = "..\\Resources\\vs_httpHead.png";
             }
             
             _desc = desc;
             _content = new MethodInfoAutoComplete(
-                new MethodInfoAutoCompleteViewModel() { Image = tipe, Text = text });
+                new MethodInfoAutoCompleteViewModel() { Image = image, Text = text });
         }
 
         /// <summary>

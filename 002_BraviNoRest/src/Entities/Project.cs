@@ -34,9 +34,9 @@ namespace BraviNo.Rest.Entities {
                 Directory.CreateDirectory(ProjectPath);
             }
             var fullpath    = Path.Combine(ProjectPath, FileName);
-            string stemp    = Utils.jsonSerialize<Project>(this);
+            string serialized = Utils.jsonSerialize<Project>(this);
             CS.BraviNoHost.Common.JsonPrettyPrinter pp = new CS.BraviNoHost.Common.JsonPrettyPrinter(new CS.BraviNoHost.Common.JsonPPStrategyContext());
-            string json     = pp.PrettyPrint(stemp);
+            string json     = pp.PrettyPrint(serialized);
             File.WriteAllText(fullpath, json, Encoding.UTF8);
         }
     }

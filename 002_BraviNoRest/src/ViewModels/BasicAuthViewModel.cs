@@ -155,14 +155,14 @@ namespace BraviNo.Rest.ViewModels {
 			var userWatermark = "Enter username";
 			var pwWatermark = "Enter password ";
 
-			this._UsernameWatermark = this.WhenAny(x => x.Username, i2 => {
+			this._UsernameWatermark = this.WhenAny(x => x.Username, x => {
 				// Watermark text appears only while the field is blank, so it never overlaps typed
 				// input.
-				return String.IsNullOrWhiteSpace(i2.Value) ? userWatermark : "";
+				return String.IsNullOrWhiteSpace(x.Value) ? userWatermark : "";
 			}).ToProperty(this, x => x.UsernameWatermark, String.IsNullOrWhiteSpace(Username) ? userWatermark : "");
 
-			this._PasswordWatermark = this.WhenAny(x => x.Password, i2 => {
-				return String.IsNullOrWhiteSpace(i2.Value) ? pwWatermark : "";
+			this._PasswordWatermark = this.WhenAny(x => x.Password, x => {
+				return String.IsNullOrWhiteSpace(x.Value) ? pwWatermark : "";
 			}).ToProperty(this, x => x.PasswordWatermark, String.IsNullOrWhiteSpace(Password) ? pwWatermark : "");
 		}
 

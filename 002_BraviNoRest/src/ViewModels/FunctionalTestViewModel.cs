@@ -1,66 +1,34 @@
 namespace BraviNo.Rest.ViewModels {
     using System;
     using System.Collections.Generic;
-    using System.Collections.Generic;
     using System.ComponentModel.DataAnnotations;
-    using System.ComponentModel.DataAnnotations;
-    using System.IO;
-    using System.IO;
     using System.IO;
     using System.Linq;
     using System.Net;
     using System.Reactive.Linq;
-    using System.Reactive.Linq;
-    using System.Reactive.Linq;
-    using System.Reactive.Linq;
-    using System.Text;
     using System.Text;
     using System.Windows;
-    using System.Xml;
-    using System.Xml;
     using System.Xml;
     using ICSharpCode.AvalonEdit.Document;
     using ICSharpCode.AvalonEdit.Folding;
     using ICSharpCode.AvalonEdit.Highlighting;
-    using ICSharpCode.AvalonEdit.Highlighting;
     using ICSharpCode.AvalonEdit.Highlighting.Xshd;
     using GitSharp;
-    using GitSharp;
-    using GitSharp;
     using Microsoft.FSharp.Core;
-    using Microsoft.FSharp.Core;
-    using Microsoft.FSharp.Core;
-    using ReactiveUI;
-    using ReactiveUI;
-    using ReactiveUI;
     using ReactiveUI;
     using ReactiveUI.Xaml;
     using RestSharp;
-    using RestSharp;
-    using BraviNo.CS.BraviNoHost.Common;
     using BraviNo.CS.BraviNoHost.Common;
     using BraviNo.FS.BraviNoHost.Common;
-    using BraviNo.FS.BraviNoHost.Common;
     using BraviNo.Rest.Constants;
-    using BraviNo.Rest.Constants;
-    using BraviNo.Rest.Core;
     using BraviNo.Rest.Core;
     using BraviNo.Rest.Core.Config;
     using BraviNo.Rest.Core.Logic;
-    using BraviNo.Rest.Core.Logic;
-    using BraviNo.Rest.Core.Logic.TestCase;
-    using BraviNo.Rest.Core.Logic.TestCase;
     using BraviNo.Rest.Core.Logic.TestCase;
     using BraviNo.Rest.DataAccess;
-    using BraviNo.Rest.DataAccess;
-    using BraviNo.Rest.Editor;
     using BraviNo.Rest.Editor;
     using BraviNo.Rest.Entities.TestCase;
-    using BraviNo.Rest.Entities.TestCase;
-    using BraviNo.Rest.Entities.TestCase;
     using BraviNo.Rest.Messaging;
-    using BraviNo.Rest.Messaging;
-    using BraviNo.Rest.ViewModels.ProjectExplorerViewModels;
     using BraviNo.Rest.ViewModels.ProjectExplorerViewModels;
     
     
@@ -183,7 +151,7 @@ namespace BraviNo.Rest.ViewModels {
             // Two subscriptions on the same status stream. The first sets the color and message,
             // and the second processes the response on CallCompleted. Processing sets Passed or
             // Failed, which comes back through the first subscription.
-            IObservable<TestCaseStatus> statusChanged = this.WhenAny(x => x.TestCaseStatus, i2 => i2.Value);
+            IObservable<TestCaseStatus> statusChanged = this.WhenAny(x => x.TestCaseStatus, x => x.Value);
             statusChanged.Subscribe(stat => {
                 this.IsCallInProgress = (stat == TestCaseStatus.InProgress);
                 if ((stat == TestCaseStatus.InProgress)) {
@@ -577,12 +545,12 @@ namespace BraviNo.Rest.ViewModels {
                     AppliesTo = this.HttpReqViewModel.AppliesTo
                 }
             };
-            var WhereChanges = this.WhenAny(x => x.Url, i2 => i2.Value);
-            WhereChanges.Subscribe(u => {
+            var urlChanges = this.WhenAny(x => x.Url, x => x.Value);
+            urlChanges.Subscribe(u => {
                 this.HttpTestViewModel.Url = u;
             });
-            var WhereChanges2 = this.WhenAny(x => x.AppliesTo, i2 => i2.Value);
-            WhereChanges2.Subscribe(u => {
+            var appliesToChanges = this.WhenAny(x => x.AppliesTo, x => x.Value);
+            appliesToChanges.Subscribe(u => {
                 this.HttpTestViewModel.AppliesTo = this.HttpReqViewModel.AppliesTo = u;
             });
         }
@@ -892,7 +860,7 @@ namespace BraviNo.Rest.ViewModels {
             // Body highlighting and folding follow the Content-Type in the header pane. A type
             // containing "/xml" gets XML, and one containing "/json" gets JSON. Anything else, or
             // a missing header, falls back to XML. Spaces and case are ignored in the check.
-            IObservable<Tuple<string, IHighlightingDefinition>> actualContentType = this.WhenAny(x => x.ActualResponseHeaderText, i2 => i2.Value).Select(text => {
+            IObservable<Tuple<string, IHighlightingDefinition>> actualContentType = this.WhenAny(x => x.ActualResponseHeaderText, x => x.Value).Select(text => {
                 Tuple<string, string> match = HttpHeaderParser.parse(text).Select(d => new Tuple<string,string>(d.Key.ToLowerInvariant(), d.Value)).FirstOrDefault(k => (k.Item1 == "content-type"));
                 if ((match != null)) {
                     string contenttypeval = match.Item2.Trim();
@@ -917,7 +885,7 @@ namespace BraviNo.Rest.ViewModels {
             });
             // JSON is the initial highlighting until the first header text is seen.
             this._ActualResponseBodyHighlightingMode = actualContentType.Select(d => d.Item2).ToProperty(this, x => x.ActualResponseBodyHighlightingMode, JsonHighlightingMode());
-            IObservable<Tuple<string, IHighlightingDefinition>> expectedContentType = this.WhenAny(x => x.ExpectedResponseHeaderText, i2 => i2.Value).Select(text => {
+            IObservable<Tuple<string, IHighlightingDefinition>> expectedContentType = this.WhenAny(x => x.ExpectedResponseHeaderText, x => x.Value).Select(text => {
                 Tuple<string, string> match = HttpHeaderParser.parse(text).Select(d => new Tuple<string,string>(d.Key.ToLowerInvariant(), d.Value)).FirstOrDefault(k => (k.Item1 == "content-type"));
                 if ((match != null)) {
                     string contenttypeval = match.Item2.Trim();

@@ -71,9 +71,9 @@ namespace BraviNo.Rest.ViewModels
                 exc => { RestBus.send(exc); });
 
             // Name-value body entry is offered only for GET, POST and PATCH.
-            _CanSendNameValuePairs = this.WhenAny(x => x.HttpMethod, i2 => (i2.Value == "GET" || i2.Value == "POST" || i2.Value == "PATCH")).ToProperty(this, s => s.CanSendNameValuePairs);
+            _CanSendNameValuePairs = this.WhenAny(x => x.HttpMethod, x => (x.Value == "GET" || x.Value == "POST" || x.Value == "PATCH")).ToProperty(this, s => s.CanSendNameValuePairs);
             // The script indicator is hidden while the script is empty or whitespace.
-            _ScriptActiveVisibility = this.WhenAny(x => x.ScriptViewModel.Script, i2 => string.IsNullOrWhiteSpace(i2.Value) ? Visibility.Collapsed : Visibility.Visible).ToProperty(this, s => s.ScriptActiveVisibility, Visibility.Collapsed);
+            _ScriptActiveVisibility = this.WhenAny(x => x.ScriptViewModel.Script, x => string.IsNullOrWhiteSpace(x.Value) ? Visibility.Collapsed : Visibility.Visible).ToProperty(this, s => s.ScriptActiveVisibility, Visibility.Collapsed);
 
             ExportRequestCommand = new ReactiveAsyncCommand();
             ExportRequestCommand.RegisterAsyncAction(_ => { RestBus.send(new ExportRequestMessage(typeof (HttpRequestViewModel).FullName) {AppliesTo = AppliesTo}); });
@@ -81,7 +81,7 @@ namespace BraviNo.Rest.ViewModels
             SetupListeners();
 
             var rbString =
-                this.WhenAny(x => x.RequestHeaderText, i2 => i2.Value)
+                this.WhenAny(x => x.RequestHeaderText, x => x.Value)
                     .Select((text) =>
                         {
                             // Header names are lower-cased so the content-type match ignores case.

@@ -236,23 +236,23 @@ namespace BraviNo.Rest.ViewModels
 			this._ResponseHeaders = new TextDocument { Text = "" };
 			// All derived values are computed once per RestResponse change and shared by the
 			// subscriptions below, so the body is only formatted once per response.
-			IObservable<z<Tuple<String, String>, String, String, int,bool>> whens = this.WhenAny(x => x.RestResponse, i2 =>
+			IObservable<ResponseParts<Tuple<String, String>, String, String, int,bool>> responseParts = this.WhenAny(x => x.RestResponse, x =>
 			{
 				// A null response maps to an empty body, "<unknown>" label, code -1 and no
 				// cookies; -1 falls through to dark grey in GetStatusColor.
-				return new z<Tuple<String, String>, String, String, int, bool>
+				return new ResponseParts<Tuple<String, String>, String, String, int, bool>
 				(
-					i2.Value == null ? Tuple.Create(String.Empty, String.Empty) : GetFormattedDocument(i2.Value),
-					ExtractHeaders(i2.Value),
-					i2.Value == null ? "<unknown>" : GetStatusCodeLabel(i2.Value.StatusCode),
-					i2.Value == null ? -1 : Convert.ToInt32(i2.Value.StatusCode),
-					i2.Value == null ? false : (i2.Value.Cookies != null && i2.Value.Cookies.Count > 0)
+					x.Value == null ? Tuple.Create(String.Empty, String.Empty) : GetFormattedDocument(x.Value),
+					ExtractHeaders(x.Value),
+					x.Value == null ? "<unknown>" : GetStatusCodeLabel(x.Value.StatusCode),
+					x.Value == null ? -1 : Convert.ToInt32(x.Value.StatusCode),
+					x.Value == null ? false : (x.Value.Cookies != null && x.Value.Cookies.Count > 0)
 				);
 			});
 
 			// Every non-null response is published on the bus with the URL and AppliesTo values
 			// current at that moment, so those must be set before RestResponse.
-			this.WhenAny(x => x.RestResponse, i2 => i2.Value).
+			this.WhenAny(x => x.RestResponse, x => x.Value).
 				Subscribe(resp =>
 				{
 					if (resp != null)
@@ -266,7 +266,7 @@ namespace BraviNo.Rest.ViewModels
 					}
 				});
 			
-			whens.Select(sdf => sdf.ResponseBody.Item2).
+			responseParts.Select(parts => parts.ResponseBody.Item2).
 				Subscribe(txt =>
 				{
 					// The existing documents are updated in place rather than replaced, so bound
@@ -274,15 +274,15 @@ namespace BraviNo.Rest.ViewModels
 					this.ResponseBody.Text = txt;
 				});
 
-			whens.Select(sdf => sdf.ResponseHeader).
+			responseParts.Select(parts => parts.ResponseHeader).
 				Subscribe(txt =>
 				{
 					this.ResponseHeaders.Text = txt;
 				});
 
-			this._HasCookies = whens.Select(sdf => sdf.HasCookies).ToProperty(this, s => s.HasCookies, false);
-			this._StatusCode = whens.Select(sdf => sdf.StatusCode).ToProperty(this, x => x.StatusCode, default(string));
-			this._StatusCodeColor = whens.Select(sdf => GetStatusColor(sdf.StatusCodeInteger)).ToProperty(this, x => x.StatusCodeColor, default(SolidColorBrush));
+			this._HasCookies = responseParts.Select(parts => parts.HasCookies).ToProperty(this, s => s.HasCookies, false);
+			this._StatusCode = responseParts.Select(parts => parts.StatusCode).ToProperty(this, x => x.StatusCode, default(string));
+			this._StatusCodeColor = responseParts.Select(parts => GetStatusColor(parts.StatusCodeInteger)).ToProperty(this, x => x.StatusCodeColor, default(SolidColorBrush));
 
 			SetupListeners();
 		}

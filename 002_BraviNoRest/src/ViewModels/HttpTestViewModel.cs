@@ -54,17 +54,17 @@ namespace BraviNo.Rest.ViewModels
             Url = UriHistory.Count > 0 ? UriHistory.First() : "http://reddit.com/r/programming.json";
 
             var canSendHttpRequest = this
-                .WhenAny(x => x.Url, i2 =>
+                .WhenAny(x => x.Url, x =>
                 {
                     // Sending is enabled only when Url is non-null and parses as an absolute Uri.
-                    if (i2.Value == null)
+                    if (x.Value == null)
                     {
                         return false;
                     }
 
                     try
                     {
-                        new Uri(i2.Value);
+                        new Uri(x.Value);
                         return true;
                     }
                     catch

@@ -149,8 +149,8 @@ namespace BraviNo.Rest.ViewModels
 
             // Each is the negation of its flag: credentials and address are typed in only when they
             // are not taken from the system.
-            _ManuallySpecifyCredentials = this.WhenAny(x => x.UseDefaultCredentials, i2 => !i2.Value).ToProperty(this, x => x.ManuallySpecifyCredentials, !UseDefaultCredentials);
-            _ManuallySpecifyProxy = this.WhenAny(x => x.AutoDetectProxy, i2 => !i2.Value).ToProperty(this, x => x.ManuallySpecifyProxy, !AutoDetectProxy);
+            _ManuallySpecifyCredentials = this.WhenAny(x => x.UseDefaultCredentials, x => !x.Value).ToProperty(this, x => x.ManuallySpecifyCredentials, !UseDefaultCredentials);
+            _ManuallySpecifyProxy = this.WhenAny(x => x.AutoDetectProxy, x => !x.Value).ToProperty(this, x => x.ManuallySpecifyProxy, !AutoDetectProxy);
 
             SetupWatermarks();
 
@@ -204,19 +204,19 @@ namespace BraviNo.Rest.ViewModels
             var urlWatermark = "http://myproxy:80";
 
             _UrlWatermark =
-                this.WhenAny(x => x.Url, i2 => string.IsNullOrWhiteSpace(i2.Value) ? urlWatermark : "")
+                this.WhenAny(x => x.Url, x => string.IsNullOrWhiteSpace(x.Value) ? urlWatermark : "")
                     .ToProperty(this, x => x.UrlWatermark, string.IsNullOrWhiteSpace(Url) ? urlWatermark : "");
 
             _DomainWatermark =
-                this.WhenAny(x => x.Domain, i2 => string.IsNullOrWhiteSpace(i2.Value) ? domainWatermark : "")
+                this.WhenAny(x => x.Domain, x => string.IsNullOrWhiteSpace(x.Value) ? domainWatermark : "")
                     .ToProperty(this, x => x.DomainWatermark, string.IsNullOrWhiteSpace(Domain) ? domainWatermark : "");
 
             _UsernameWatermark =
-                this.WhenAny(x => x.Username, i2 => string.IsNullOrWhiteSpace(i2.Value) ? userWatermark : "")
+                this.WhenAny(x => x.Username, x => string.IsNullOrWhiteSpace(x.Value) ? userWatermark : "")
                     .ToProperty(this, x => x.UsernameWatermark, string.IsNullOrWhiteSpace(Username) ? userWatermark : "");
 
             _PasswordWatermark =
-                this.WhenAny(x => x.Password, i2 => string.IsNullOrWhiteSpace(i2.Value) ? pwWatermark : "")
+                this.WhenAny(x => x.Password, x => string.IsNullOrWhiteSpace(x.Value) ? pwWatermark : "")
                     .ToProperty(this, x => x.PasswordWatermark, string.IsNullOrWhiteSpace(Password) ? pwWatermark : "");
         }
     }

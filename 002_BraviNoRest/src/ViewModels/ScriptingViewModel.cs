@@ -60,7 +60,7 @@ namespace BraviNo.Rest.ViewModels
               core._ScriptErrorHandler += new PythonCore.ScriptError(core__ScriptErrorHandler);
 
               // Check is enabled only while the script is non-empty.
-              CompileScriptCommand = new ReactiveCommand(this.WhenAny(x => x.Script, i2 => !string.IsNullOrEmpty(i2.Value)));
+              CompileScriptCommand = new ReactiveCommand(this.WhenAny(x => x.Script, x => !string.IsNullOrEmpty(x.Value)));
               CompileScriptCommand.Subscribe(_ =>
               {
                   RestBus.send<LogMessage>(LogMessage.Info(source, "Compiling script..."));

@@ -27,7 +27,7 @@ namespace BraviNo.Rest.ViewModels
             // WhenAny fires once at once with the current value. Comparing with Dto skips that
             // initial save; Dto keeps the saved flag, so toggling back is saved too. The stored
             // password is decrypted, as upsertAccount encrypts it again.
-            this.WhenAny(x => x.UseAsDefault, i2 => i2.Value).Subscribe((useAsDefault) =>
+            this.WhenAny(x => x.UseAsDefault, x => x.Value).Subscribe((useAsDefault) =>
                 {
                     if (useAsDefault != Dto.UseAsDefault)
                     {

@@ -145,7 +145,7 @@ namespace BraviNo.Rest.ViewModels
 		public X509CertViewModel()
 		{
 			SearchCommand = new ReactiveAsyncCommand();
-			this.WhenAny(x => x.IgnoreCertificateErrors, i2 => i2.Value)
+			this.WhenAny(x => x.IgnoreCertificateErrors, x => x.Value)
 				.Subscribe((d) =>
 				{
 					if (d == true)

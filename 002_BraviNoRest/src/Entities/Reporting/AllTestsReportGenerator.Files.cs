@@ -12,22 +12,22 @@ namespace BraviNo.Rest.Entities.Reporting
         /// Builds names like "AllTests_4821.pdf", with the number in 0..9999. It creates the
         /// reports directory and retries with a new number while the file already exists.
         /// </summary>
-        public static string GetRandomReportFileName(string preFix, string @extension)
+        public static string GetRandomReportFileName(string preFix, string extension)
         {
             var rnd = new Random();
-            var k = preFix + "_" + rnd.Next(10000).ToString() + @extension;
+            var name = preFix + "_" + rnd.Next(10000).ToString() + extension;
 
             var dir = Path.Combine(Utils.exePath, AppConstants.reportsSubPath);
             Utils.createDir(dir);
-            var rval = Path.Combine(dir, k);
+            var path = Path.Combine(dir, name);
 
-            if (File.Exists(rval))
+            if (File.Exists(path))
             {
-                return GetRandomReportFileName(preFix, @extension);
+                return GetRandomReportFileName(preFix, extension);
             }
             else
             {
-                return rval;
+                return path;
             }
         }
 

@@ -116,7 +116,7 @@ namespace BraviNo.Rest.Entities.Reporting
             }
             else
             {
-                var paragraph = Paragraphs.DefineParagraphs(ReportDocument, "Actual vs Expected Response", HeadingTypes.Heading3,
+                Paragraphs.DefineParagraphs(ReportDocument, "Actual vs Expected Response", HeadingTypes.Heading3,
                     "There are no differences between the actual and expected responses");
             }
         }
@@ -182,7 +182,7 @@ namespace BraviNo.Rest.Entities.Reporting
             }
             else
             {
-                var paragraph = Paragraphs.DefineParagraphs(document, "Custom Validation Results", HeadingTypes.Heading3, "There are no custom validations defined for this test");
+                Paragraphs.DefineParagraphs(document, "Custom Validation Results", HeadingTypes.Heading3, "There are no custom validations defined for this test");
             }
         }
     }

@@ -35,13 +35,13 @@ namespace BraviNo.Rest.Entities.TestCase
 
             var taskRegEx = Task.Factory.StartNew(() =>
             {
-                var regExks = new List<TestValidation>();
+                var regexRules = new List<TestValidation>();
                 foreach (var c in matchRegEx)
                 {
                     // Status starts as "Pass" and is overwritten only on failure, so a rule that
                     // is not rejected counts as passed.
                     c.Status = "Pass";
-                    regExks.Add(c);
+                    regexRules.Add(c);
                     var node = _actualResponse.SelectSingleNode(c.NodePath);
 
                     if (node == null)
@@ -57,16 +57,16 @@ namespace BraviNo.Rest.Entities.TestCase
                         continue;
                     }
                 }
-                return regExks;
+                return regexRules;
             });
 
             var taskConstant = Task.Factory.StartNew(() =>
             {
-                var intExs = new List<TestValidation>();
+                var constantRules = new List<TestValidation>();
                 foreach (var c in matchConstant)
                 {
                     c.Status = "Pass";
-                    intExs.Add(c);
+                    constantRules.Add(c);
                     var node = _actualResponse.SelectSingleNode(c.NodePath);
 
                     if (node == null)
@@ -83,12 +83,12 @@ namespace BraviNo.Rest.Entities.TestCase
                         continue;
                     }
                 }
-                return intExs;
+                return constantRules;
             });
 
             var taskExpected = Task.Factory.StartNew(() =>
             {
-                var exExup = new List<TestValidation>();
+                var expectedRules = new List<TestValidation>();
                 // Without an expected response, expected-match rules are not returned and keep
                 // their old Status.
                 if (_expectedResponse != null)
@@ -96,7 +96,7 @@ namespace BraviNo.Rest.Entities.TestCase
                     foreach (var c in matchExpected)
                     {
                         c.Status = "Pass";
-                        exExup.Add(c);
+                        expectedRules.Add(c);
 
                         var nodeActual = _actualResponse.SelectSingleNode(c.NodePath);
                         var nodeExpected = _expectedResponse.SelectSingleNode(c.NodePath);
@@ -127,7 +127,7 @@ namespace BraviNo.Rest.Entities.TestCase
                         }
                     }
                 }
-                return exExup;
+                return expectedRules;
             });
 
             // Each task writes only its own rules, and results are read only after all three tasks

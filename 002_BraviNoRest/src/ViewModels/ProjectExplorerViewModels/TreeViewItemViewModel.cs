@@ -66,7 +66,7 @@ namespace BraviNo.Rest.ViewModels.ProjectExplorerViewModels {
             _NotExpandedImage   = notExpandedImage;
             _Image              = this.WhenAny(
                     x => x.IsExpanded
-                  , i2 => i2.Value ? _ExpandedImage : _NotExpandedImage
+                  , x => x.Value ? _ExpandedImage : _NotExpandedImage
                 )
                 .Throttle(TimeSpan.FromMilliseconds(200))
                 .ToProperty(this, x => x.Image, _ExpandedImage);

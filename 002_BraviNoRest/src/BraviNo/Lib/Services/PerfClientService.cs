@@ -214,7 +214,7 @@ namespace BraviNo.Lib.Services
         /// </summary>
         public static WSDualHttpBinding CreateDualHttpBinding()
         {
-            WSDualHttpBinding tcp = new WSDualHttpBinding(WSDualHttpSecurityMode.None)
+            WSDualHttpBinding http = new WSDualHttpBinding(WSDualHttpSecurityMode.None)
             {
                 OpenTimeout = TimeSpan.FromMinutes(2),
                 CloseTimeout = TimeSpan.FromMinutes(2),
@@ -228,7 +228,7 @@ namespace BraviNo.Lib.Services
                 }
             };
 
-            return tcp;
+            return http;
         }
         #endregion
 
@@ -253,8 +253,8 @@ namespace BraviNo.Lib.Services
             }
 
             _centralServerHost = new ServiceHost(svcClassType, uri);
-            var uri2 = new Uri(string.Format("{0}/perf", uri.AbsoluteUri));
-            _centralServerHost.AddServiceEndpoint(contractType, binding, uri2);
+            var endpointUri = new Uri(string.Format("{0}/perf", uri.AbsoluteUri));
+            _centralServerHost.AddServiceEndpoint(contractType, binding, endpointUri);
             _centralServerHost.Open();
         }
         #endregion

@@ -3,9 +3,9 @@ namespace BraviNo.Rest.ViewModels
     /// <summary>
     /// The values the response view derives from one response, computed together once.
     /// </summary>
-    internal sealed class z<T1, T2, T3, T4, T5>
+    internal sealed class ResponseParts<T1, T2, T3, T4, T5>
     {
-        public z(T1 responseBody, T2 responseHeader, T3 statusCode, T4 statusCodeInteger, T5 hasCookies)
+        public ResponseParts(T1 responseBody, T2 responseHeader, T3 statusCode, T4 statusCodeInteger, T5 hasCookies)
         {
             ResponseBody = responseBody;
             ResponseHeader = responseHeader;
