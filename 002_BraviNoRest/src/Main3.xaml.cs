@@ -39,7 +39,7 @@ namespace BraviNo.Rest
         #region local viewmodel fields
 
         bool ignoreNextMouseMove;
-        bool canResizeExapander;
+        bool canResizeExpander;
         GridLength _rememberWidth;
         BlankWindow logWindow;
 
@@ -501,7 +501,7 @@ namespace BraviNo.Rest
             // Expander events that fire before this point are ignored, so the initial collapsed
             // state does not overwrite the remembered row height, which starts as the row's own.
             _rememberWidth = MainContentGrid.RowDefinitions[2].Height;
-            canResizeExapander = true;
+            canResizeExpander = true;
 
             TryShowInstallRelease();
 
@@ -1003,7 +1003,7 @@ namespace BraviNo.Rest
 
         public void MainContentGrid_Expanded(object sender, RoutedEventArgs e)
         {
-            if (canResizeExapander)
+            if (canResizeExpander)
             {
                 var eg = sender as Grid;
                 if (null != eg)
@@ -1019,7 +1019,7 @@ namespace BraviNo.Rest
         /// </summary>
         public void MainContentGrid_Collapsed(object sender, RoutedEventArgs e)
         {
-            if (canResizeExapander)
+            if (canResizeExpander)
             {
                 var eg = sender as Grid;
                 if (null != eg)

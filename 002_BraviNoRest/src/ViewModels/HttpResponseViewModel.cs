@@ -182,18 +182,18 @@ namespace BraviNo.Rest.ViewModels
 						// The content type is forced temporarily so the recursive call takes the
 						// JSON branch, then restored so the caller's response is left as it was.
 						resp.ContentType = "application/json";
-						var rtn=this.GetFormattedDocument(resp);
+						var formatted = this.GetFormattedDocument(resp);
 						resp.ContentType = orgContentType;
-						return rtn;
+						return formatted;
 					}
 					// Only a leading XML declaration counts as XML here; markup without one stays
 					// as plain text with an empty document type.
 					if (txt.TrimStart().StartsWith("<?xml"))
 					{
 						resp.ContentType = "application/xml";
-						var rtn= this.GetFormattedDocument(resp);
+						var formatted = this.GetFormattedDocument(resp);
 						resp.ContentType = orgContentType;
-						return rtn;
+						return formatted;
 					}
 				}
 			}

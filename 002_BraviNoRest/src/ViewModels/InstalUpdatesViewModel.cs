@@ -33,12 +33,12 @@ namespace BraviNo.Rest.ViewModels
 			// Visibility is 1 while any install is in flight and 0 otherwise.
 			_CheckingUpdateVisibility = InstallCommand.ItemsInflight.Select(c => (c <= 0) ? 0 : 1).
 									ToProperty(this, x => x.CheckingUpdateVisibility, 0);
-			var whens = InstallCommand.RegisterAsyncFunction<string>(a =>
+			var installResults = InstallCommand.RegisterAsyncFunction<string>(a =>
 			{
 				// The message follows the install's result; the log tells why one failed.
 				return this.StartInstallation(str => Msg.Add(str)) ? "Install completed." : "Install failed.";
 			});
-			_CenterMessage = whens.
+			_CenterMessage = installResults.
 				Merge(InstallCommand.ThrownExceptions.Select(exc => exc.Message)).
 				ToProperty(this, x => x.CenterMessage, "Installing new release...");
 
@@ -57,9 +57,7 @@ namespace BraviNo.Rest.ViewModels
 			string installpath = System.IO.Path.Combine(Utils.exePath, "Install.log");
 			// Any previous install log is removed first so each run starts a fresh file.
 			Utils.fileDeleteForced(installpath);
-			System.IO.FileInfo f = new System.IO.FileInfo(installpath);
-			var f2 = System.IO.File.CreateText(installpath);
-			f2.Dispose();
+			System.IO.File.CreateText(installpath).Dispose();
 			UpdateManager rm = new UpdateManager();
 			bool IsSuccessful = false;
 			log("Creating a backup...");

@@ -53,7 +53,7 @@ namespace BraviNo.Rest.Views
 
             DocumentLine line;
             line = reqHeader.Document.GetLineByNumber(reqHeader.TextArea.Caret.Line);
-            string line_text = reqHeader.Document.GetText(line.Offset, line.Length);
+            string lineText = reqHeader.Document.GetText(line.Offset, line.Length);
 
             // When the user types the : we need the previous text anyway
             if (e.Text == ":")
@@ -61,12 +61,12 @@ namespace BraviNo.Rest.Views
                 // Substring assumes the caret line still contains the colon that was just typed;
                 // it keeps only the header name before it, e.g. "Accept:" gives "Accept" as the
                 // key for value suggestions.
-                line_text = line_text.Substring(0, line_text.IndexOf(':'));
-                ShowAutoComplete(line_text);
+                lineText = lineText.Substring(0, lineText.IndexOf(':'));
+                ShowAutoComplete(lineText);
             }
 
             // When the user types Newline character or a white space we will show it (key header)
-            if (e.Text == "\n" || string.IsNullOrWhiteSpace(line_text))
+            if (e.Text == "\n" || string.IsNullOrWhiteSpace(lineText))
             {
                 ShowAutoComplete("request-header");
             }
@@ -82,10 +82,10 @@ namespace BraviNo.Rest.Views
             if (data.Count > 0)
             {
                 completionWindow = new AutoCompleteBox(this.reqHeader.TextArea) { Width = 300, WindowStyle = WindowStyle.None };
-                IList<ICompletionData> data1 = completionWindow.CompletionList.CompletionData;
+                IList<ICompletionData> completionData = completionWindow.CompletionList.CompletionData;
                 foreach (var x in data)
                 {
-                    data1.Add(new HttpHeaderCompletionData(x.Key, x.Value, CompletionKeyType.Http));
+                    completionData.Add(new HttpHeaderCompletionData(x.Key, x.Value, CompletionKeyType.Http));
                 }
 
                 completionWindow.MoveListBox();

@@ -82,9 +82,7 @@ namespace BraviNo.Rest.Views {
         }
 
         private void SetupHighlighting() {
-            var data1 = AppResources.PythonSyntax;
-            var data2 = new MemoryStream(data1);
-            pyEditor.SyntaxHighlighting = HighlightingLoader.Load(new XmlTextReader(data2), HighlightingManager.Instance);
+            pyEditor.SyntaxHighlighting = HighlightingLoader.Load(new XmlTextReader(new MemoryStream(AppResources.PythonSyntax)), HighlightingManager.Instance);
         }
 
         /// <summary>
@@ -140,10 +138,10 @@ namespace BraviNo.Rest.Views {
                 };
                 completionWindow.Background = new SolidColorBrush(Colors.LightYellow);
                 IList<ICompletionData> data = completionWindow.CompletionList.CompletionData;
-                foreach (var object_keyValue in funcs) {
+                foreach (var func in funcs) {
                     // Keys containing "(" are methods; everything else is listed as a
                     // property-style variable.
-                    data.Add(new BraviNo.Rest.Editor.HttpHeaderCompletionData(object_keyValue.Key, object_keyValue.Value, (object_keyValue.Key.Contains("(") ? CompletionKeyType.Method : CompletionKeyType.Property)));
+                    data.Add(new BraviNo.Rest.Editor.HttpHeaderCompletionData(func.Key, func.Value, (func.Key.Contains("(") ? CompletionKeyType.Method : CompletionKeyType.Property)));
                 }
                 completionWindow.MoveListBox();
                 completionWindow.Show();
