@@ -21,7 +21,7 @@ namespace BraviNo.Rest.ViewModels
             // Keeps the ten projects with the highest ID, newest first. The query is deferred, so
             // it runs again on the Count() below.
             var top10Projects = ProjectCop.getAllValid()
-                .OrderByDescending(d => ((IDataTransferObject)d).ID)
+                .OrderByDescending(d => d.ID)
                 .Take(10);
 
             foreach(var proj in top10Projects)

@@ -219,7 +219,7 @@ namespace BraviNo.Rest.ViewModels
 		internal void DeleteCert(object dto)
 		{
 			var myNodeData = dto as X509CertDTO;
-			X509CertCop.delete(((IDataTransferObject)myNodeData).ID);
+			X509CertCop.delete(myNodeData.ID);
 			AllCertificates.Remove(myNodeData);
 		}
 	}
