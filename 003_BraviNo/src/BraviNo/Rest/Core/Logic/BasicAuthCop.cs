@@ -8,8 +8,6 @@ using BraviNo.Rest.Core.Config;
 using BraviNo.Rest.DataAccess;
 using BraviNo.FS.BraviNoHost.Common;
 
-using AESUtils = BraviNo.FS.BraviNoHost.Common.StringEncryptionOps;
-
 namespace BraviNo.Rest.Core.Logic
 {
     /// <summary>
