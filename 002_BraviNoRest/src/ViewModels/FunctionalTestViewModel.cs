@@ -571,24 +571,24 @@ namespace BraviNo.Rest.ViewModels {
                 // text is escaped so it stays well-formed XML.
                 if (((this.ActualRestResponse.ContentType == null) 
                             && !string.IsNullOrWhiteSpace(this.ActualRestResponse.ErrorMessage))) {
-                    XmlDocument tempxml = new XmlDocument();
-                    tempxml.LoadXml(("<ErrorMessage>" 
+                    XmlDocument errorXml = new XmlDocument();
+                    errorXml.LoadXml(("<ErrorMessage>" 
                                     + (BraviNo.Core.Utils.EscapeXmlSpecialChars(this.ActualRestResponse.ErrorMessage) + "</ErrorMessage>")));
-                    return tempxml;
+                    return errorXml;
                 } else {
                     // Only the media type before the first ";" is passed on. For example,
                     // "application/json; charset=utf-8" becomes "application/json", and no
                     // content type becomes "".
-                    ITestCaseResponse tcserespobj = TestCaseResponse.create((this.ActualRestResponse.ContentType ?? "").Split(new string[] {
+                    ITestCaseResponse testCaseResponse = TestCaseResponse.create((this.ActualRestResponse.ContentType ?? "").Split(new string[] {
                                 ";"}, 2, System.StringSplitOptions.None).First(), this.ActualRestResponse.Content, headers, ((int)(this.ActualRestResponse.StatusCode)), Enum.GetName(typeof(HttpStatusCode), this.ActualRestResponse.StatusCode));
-                    XmlDocument testcaseresp = new XmlDocument();
-                    testcaseresp.LoadXml(tcserespobj.Raw);
-                    return testcaseresp;
+                    XmlDocument responseXml = new XmlDocument();
+                    responseXml.LoadXml(testCaseResponse.Raw);
+                    return responseXml;
                 }
             } else {
-                XmlDocument messagexml = new XmlDocument();
-                messagexml.LoadXml("<Message>Execute the test case to be able to create new validation</Message>");
-                return messagexml;
+                XmlDocument messageXml = new XmlDocument();
+                messageXml.LoadXml("<Message>Execute the test case to be able to create new validation</Message>");
+                return messageXml;
             }
         }
         
