@@ -364,6 +364,21 @@ namespace BraviNo.Rest.Run
             return new Tuple<bool, IRestRequest, Uri>(false, req, null);
         }
 
+        /// <summary>
+        /// Points the call at the address a script supplied: only its path and query are copied
+        /// into the request, and the call's client is pointed at its host, keeping the proxy,
+        /// certificates, cookies, timeout and redirect settings.
+        /// </summary>
+        internal static void moveTo(Uri scriptUri, Method method, RestClient client, IRestRequest req)
+        {
+            var target = setup(scriptUri, method);
+            req.Resource = target.Item2.Resource;
+            // The new address's query parameters replace the old address's.
+            req.Parameters.RemoveAll(p => p.Type == ParameterType.QueryString);
+            req.Parameters.AddRange(target.Item2.Parameters);
+            client.BaseUrl = target.Item1.BaseUrl;
+        }
+
         public static Tuple<IRestResponse, IRestRequest, TimeSpan> run(Uri uri, Dictionary<string, string> headers, string reqBody, bool reqIsNameValue, Method method, ClientConfig cfg, List<Tuple<string, string>> files, string script)
         {
             switch (method)
@@ -378,17 +393,9 @@ namespace BraviNo.Rest.Run
                     var scriptResult = processScript(clientReq.Item2, cfg, script);
                     var req = scriptResult.Item2;
                     var scriptUri = scriptResult.Item3;
-                    // When the script supplies a new address, only its path and query are copied
-                    // into the request, and the call's client is pointed at its host, keeping the
-                    // proxy, certificates, cookies, timeout and redirect settings.
                     if (scriptUri != null)
                     {
-                        var target = setup(scriptUri, method);
-                        req.Resource = target.Item2.Resource;
-                        // The new address's query parameters replace the old address's.
-                        req.Parameters.RemoveAll(p => p.Type == ParameterType.QueryString);
-                        req.Parameters.AddRange(target.Item2.Parameters);
-                        client.BaseUrl = target.Item1.BaseUrl;
+                        moveTo(scriptUri, method, client, req);
                     }
                     return execute(client, cfg, req);
                 }
@@ -404,12 +411,7 @@ namespace BraviNo.Rest.Run
                     var scriptUri = scriptResult.Item3;
                     if (scriptUri != null)
                     {
-                        var target = setup(scriptUri, method);
-                        req.Resource = target.Item2.Resource;
-                        // The new address's query parameters replace the old address's.
-                        req.Parameters.RemoveAll(p => p.Type == ParameterType.QueryString);
-                        req.Parameters.AddRange(target.Item2.Parameters);
-                        client.BaseUrl = target.Item1.BaseUrl;
+                        moveTo(scriptUri, method, client, req);
                     }
                     // Files are attached whether or not the script changed the address.
                     foreach (var file in files)
